@@ -1,0 +1,95 @@
+using System;
+using Android.Content;
+using Android.Runtime;
+using AndroidX.AppCompat.App;
+using Android.Views;
+using Android.Widget;
+using Com.Lilarcor.Cheeseknife;
+using RaltaBex.Droid;
+using System.Collections.Generic;
+using RaltaBex.Droid.Helpers;
+using Android.Graphics;
+using RaltaBex.Droid.Fragments.Base;
+
+namespace RaltaBex.Droid.Dialogs
+{
+    public class ActionSheetDialog
+    {
+        readonly Context mContext;
+        Android.App.AlertDialog _mainDialog;
+
+        [InjectView(Resource.Id.ll_buttons)]
+        public LinearLayout ButtonsView;
+        
+        [InjectView(Resource.Id.ll_container)]
+        public LinearLayout ContainerView;
+        
+        [InjectView(Resource.Id.action_title)]
+        public TextView ActionTitle;
+
+        readonly LayoutInflater inflater;
+        readonly List<View> buttons = new List<View>();
+
+        public EventHandler onDismiss;
+
+        public ActionSheetDialog(Context mContext)
+        {
+            this.mContext = mContext;
+            inflater = (LayoutInflater)mContext.GetSystemService(Context.LayoutInflaterService);
+        }
+
+        public Android.App.AlertDialog Show()
+        {
+            var builder = new Android.App.AlertDialog.Builder(mContext);
+            var view = inflater.Inflate(Resource.Layout.action_sheet_dialog, null);
+            view.SetBackgroundColor(Color.Transparent);
+            Cheeseknife.Inject(this, view);
+
+            ButtonsView.SetBackgroundColor(ColorHelper.GetBackgroundColor());
+
+            foreach (var item in buttons)
+            {
+                ContainerView.AddView(item);
+
+                if (item == buttons[buttons.Count - 1])
+                {
+                    item.FindViewById<View>(Resource.Id.v_divider).Visibility = ViewStates.Gone;
+                }
+            }
+
+            builder.SetView(view);
+            var dialog = builder.Create();
+            dialog.SetCanceledOnTouchOutside(true);
+            dialog.Show();
+
+            _mainDialog = dialog;
+
+            dialog.Window.SetBackgroundDrawableResource(Android.Resource.Color.Transparent);
+
+            return dialog;
+        }
+
+        public void AddButton(string title, EventHandler buttonClicked, Color? color)
+        {
+            var view = inflater.Inflate(Resource.Layout.button_item, null);
+            var ll_container = view.FindViewById<LinearLayout>(Resource.Id.ll_container);
+            var tv_title = view.FindViewById<TextView>(Resource.Id.tv_title);
+            tv_title.Typeface = FontHelper.GetSFTextBold(BaseActivity.Instance);
+
+            if (color != null)
+            {
+                tv_title.SetTextColor((Color)color);
+            }
+
+            tv_title.Text = title;
+
+            ll_container.Click += (a, b) =>
+            {
+                buttonClicked?.Invoke(this, null);
+                _mainDialog.Dismiss();
+            };
+
+            buttons.Add(view);
+        }
+    }
+}

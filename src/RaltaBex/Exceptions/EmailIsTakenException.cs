@@ -1,0 +1,10 @@
+using System;
+namespace RaltaBex.Exceptions
+{
+    public class EmailIsTakenException : Exception
+    {
+        public EmailIsTakenException()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+namespace RaltaBex.Exceptions.Http
+{
+    public class HttpNotFoundException : Exception
+    {
+        public HttpNotFoundException()
+        {
+        }
+    }
+}

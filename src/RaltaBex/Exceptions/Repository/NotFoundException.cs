@@ -1,0 +1,10 @@
+using System;
+namespace RaltaBex.Exceptions.Repository
+{
+    public class NotFoundException : Exception
+    {
+        public NotFoundException()
+        {
+        }
+    }
+}

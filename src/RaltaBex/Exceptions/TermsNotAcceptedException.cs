@@ -1,0 +1,10 @@
+using System;
+namespace RaltaBex.Exceptions
+{
+    public class TermsNotAcceptedException : Exception
+    {
+        public TermsNotAcceptedException()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaltaBex.Interfaces
+{
+    public interface IAuthenticatedApiClient : IApiClient
+    {
+        IAuthenticatedApiClient SetToken(string token);
+    }
+}
