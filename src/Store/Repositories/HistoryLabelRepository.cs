@@ -4,12 +4,9 @@ using System.Threading.Tasks;
 using SQLite;
 using RaltaBex.Store.Models;
 using System.Linq.Expressions;
-using RaltaBex.Store.V2.Controllers.Repos;
-using RaltaBex.Store.V2.Repositories;
 using RaltaBex.Store.Models.Posts;
 using RaltaBex.Interfaces;
 using RaltaBex.Interfaces.Repositories;
-using N = RaltaBex.Notifications;
           
 namespace RaltaBex.Store.Repositories
 {

@@ -2,11 +2,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using SQLite;
 using RaltaBex.Store.Models;
-using RaltaBex.Store.V2.Controllers.Repos;
-using RaltaBex.Store.V2.Repositories;
 using RaltaBex.Interfaces;
 using RaltaBex.Interfaces.Repositories;
-using N = RaltaBex.Notifications;
 
 namespace RaltaBex.Store.Repositories;
 

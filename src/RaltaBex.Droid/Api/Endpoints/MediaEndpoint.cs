@@ -3,7 +3,6 @@ using RaltaBex.Exceptions.Http;
 using RaltaBex.Interfaces.ApiEndpoints;
 using RaltaBex.Interfaces.Repositories;
 using RaltaBex.Interfaces.Services;
-using RaltaBex.Models;
 using RaltaBex.Store.Enums;
 using RaltaBex.Store.Models;
 using RaltaBex.Store.Models.Posts;
@@ -12,7 +11,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using ApiResponse = RaltaBex.Interfaces.ApiResponse;
 
 namespace RaltaBex.Api.Endpoints
 {
@@ -131,7 +129,7 @@ namespace RaltaBex.Api.Endpoints
             {
                 var byteData = new System.Net.Http.ByteArrayContent(media.ToArray());
                 var user = await DI.Container.GetInstance<IUserService>().CurrentUser();
-                if (user.AppUsage == AppUsage.Online)
+                if (user.AppUsage == AppUsage.Backend)
                 {
                     var response = await ProtectedCaller.PerformCall(
                         async client =>
@@ -215,7 +213,7 @@ namespace RaltaBex.Api.Endpoints
             try
             {
                 var user = await DI.Container.GetInstance<IUserService>().CurrentUser();
-                if (user.AppUsage == AppUsage.Online)
+                if (user.AppUsage == AppUsage.Backend)
                 {
                     var protectedCaller = DI.Container.GetInstance<IProtectedEndpointCaller>();
                     var response = await protectedCaller.PerformCall(

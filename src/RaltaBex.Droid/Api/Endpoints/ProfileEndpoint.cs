@@ -9,7 +9,6 @@ using RaltaBex.Interfaces;
 using RaltaBex.Interfaces.ApiEndpoints;
 using RaltaBex.Store.Models;
 using Xamarin.Essentials;
-using ApiResponse = RaltaBex.Interfaces.ApiResponse;
 using Newtonsoft.Json;
 using RaltaBex.Exceptions;
 using FormUrlEncodedContent = System.Net.Http.FormUrlEncodedContent;

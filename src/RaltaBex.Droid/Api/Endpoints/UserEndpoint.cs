@@ -9,19 +9,18 @@ using RaltaBex.Interfaces;
 using RaltaBex.Interfaces.ApiEndpoints;
 using RaltaBex.Interfaces.Repositories;
 using RaltaBex.Store.Models;
-using ApiResponse = RaltaBex.Interfaces.ApiResponse;
 using FormUrlEncodedContent = System.Net.Http.FormUrlEncodedContent;
 using MultipartFormDataContent = System.Net.Http.MultipartFormDataContent;
 using StringContent = System.Net.Http.StringContent;
 
 namespace RaltaBex.Api.Endpoints
 {
-    public class User : BaseEndpoint, IUser
+    public class UserEndpoint : BaseEndpoint, IUser
     {
         protected IApiClient client;
         private IProtectedEndpointCaller ProtectedCaller;
 
-        public User(IApiClient client, IProtectedEndpointCaller caller)
+        public UserEndpoint(IApiClient client, IProtectedEndpointCaller caller)
         {
             this.client = client;
             ProtectedCaller = caller;

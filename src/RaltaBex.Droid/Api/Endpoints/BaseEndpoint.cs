@@ -1,0 +1,6 @@
+namespace RaltaBex.Api.Endpoints
+{
+    public abstract class BaseEndpoint
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace RaltaBex.Store.Enums
+{
+    public enum SubscriptionType
+    {
+        Free,
+        Monthly,
+        EveryThreeMonths,
+        Yearly,
+    }
+}

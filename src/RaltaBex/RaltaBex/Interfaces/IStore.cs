@@ -1,0 +1,6 @@
+namespace RaltaBex.Interfaces
+{
+    public interface IStore
+    {
+    }
+}

@@ -1,0 +1,60 @@
+using System.Runtime.CompilerServices;
+using RaltaBex.Interfaces.Repositories;
+using RaltaBex.Interfaces.Services;
+using RaltaBex.Server;
+using RaltaBex.Store.Models.Posts;
+using Microsoft.AspNetCore.Builder;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RaltaBex.Tests;
+
+// Starts the backend in-process on a free loopback port and points the app at it; the app's local state lives in a
+// temporary folder of this run.
+public static class TestApp
+{
+    public static readonly string DataDirectory = Path.Combine(Path.GetTempPath(), "raltabex-tests-" + Environment.ProcessId);
+    static readonly Lazy<string> apiUrl = new(() => StartServer());
+
+    [ModuleInitializer]
+    internal static void UseOwnFolders()
+    {
+        Directory.CreateDirectory(DataDirectory);
+        Environment.SetEnvironmentVariable("HOME", DataDirectory);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataDirectory);
+        Environment.SetEnvironmentVariable("RALTABEX_DATA", DataDirectory);
+    }
+
+    public static string StartServer(params string[] args)
+    {
+        var app = BackendServer.Build(["--urls", "http://127.0.0.1:0", .. args]);
+        app.StartAsync().GetAwaiter().GetResult();
+        return app.Urls.First() + "/api/";
+    }
+
+    // A fresh app state against the shared server: no stored user, no cached posts, no preferences.
+    public static async Task Reset()
+    {
+        ConfigSettings.ApiUrl = apiUrl.Value;
+        DIInjector.BuildDI();
+        Android.Standin.Host.ResetStorage();
+        await DI.Container.GetInstance<IUserRepository>().Logout();
+        await DI.Container.GetInstance<IPostRepository>().Truncate();
+    }
+
+    public static string NewEmail() => $"user{Guid.NewGuid():N}@devoted.test";
+
+    // Registers a new account and logs it in through the app's own service.
+    public static async Task<(string email, string password)> LoggedInUser()
+    {
+        await Reset();
+        var email = NewEmail();
+        var users = DI.Container.GetInstance<IUserService>();
+        Assert.True(await users.Register(email, email, "secret12", "secret12", true));
+        Assert.NotNull(await users.Login(email, "secret12"));
+        return (email, "secret12");
+    }
+
+    public static Post NewPost(string category, string title) =>
+        new Post { Id = 0, Category = category, Title = title, Content = "Content of " + title };
+}
