@@ -20,7 +20,7 @@ namespace RaltaBex.Droid.Services
         public override bool OnStartJob(JobParameters @params)
         {
             Intent intent = new Intent();
-            intent.PutExtra(NotificationService.IntentNotificationID, @params.JobId);
+            intent.PutExtra(Services.NotificationService.IntentNotificationID, @params.JobId);
             DI.Container.GetInstance<INotificationService>().HandleIncomingIntent(this, intent);
 
             JobFinished(@params, false);

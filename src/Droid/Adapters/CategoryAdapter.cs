@@ -5,7 +5,6 @@ using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using RaltaBex.Droid.ViewHolders;
 using RaltaBex.Helpers;
-using RaltaBex.Settings;
 namespace RaltaBex.Droid.Adapters
 {
     public class CategoryAdapter : RecyclerView.Adapter

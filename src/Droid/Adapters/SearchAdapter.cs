@@ -4,7 +4,6 @@ using System.Linq;
 using Android.Content;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
-using RaltaBex.Settings;
 using RaltaBex.Store.Models.Posts;
 
 namespace RaltaBex.Droid.Adapters

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using RaltaBex.Droid.ViewHolders;
-using RaltaBex.Settings;
 using RaltaBex.Store.Models;
 
 namespace RaltaBex.Droid.Adapters
@@ -56,12 +55,12 @@ namespace RaltaBex.Droid.Adapters
                     label = "";
                     break;
                 case ReminderKey:
-                    label = CurrentUser.AppUsage == User.UserApplicationType.Remote
+                    label = CurrentUser.AppUsage == AppUsage.Backend
                         ? "Remote"
                         : "Local";
                     break;
             }
-            holderContent.SetData(item.title, item.icon, label);
+            holderContent.SetData(item.icon, item.title, label);
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)

@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using RaltaBex.Droid.ViewHolders;
-using RaltaBex.Settings;
 using RaltaBex.Store.Models.Posts;
 namespace RaltaBex.Droid.Adapters
 {

@@ -28,7 +28,7 @@ namespace RaltaBex
 			return true;
 		}
 
-        public static bool AllEmpty(List<string> toValidateStrings)
+        public static bool AllEmpty(this List<string> toValidateStrings)
 		{
 			var output = true;
 

@@ -19,7 +19,6 @@ using Java.Util;
 using RaltaBex.Droid.Fragments.Base;
 using RaltaBex.Api.Endpoints;
 using RaltaBex.Interfaces.ApiEndpoints;
-using RaltaBex.Droid.Helpers.EventArgs;
 
 namespace RaltaBex.Droid.Helpers
 {
@@ -124,7 +123,7 @@ namespace RaltaBex.Droid.Helpers
 
             return stream;
         }
-        private static int CalculateInSampleSize(BitmapFactory.Options options, int reqWidth, int reqHeight)
+        internal static int CalculateInSampleSize(BitmapFactory.Options options, int reqWidth, int reqHeight)
         {
             // Raw height and width of image
             float height = options.OutHeight;

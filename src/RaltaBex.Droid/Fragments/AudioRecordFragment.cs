@@ -61,12 +61,12 @@ namespace RaltaBex.Droid.Fragments
                 {
                     AlertHelperClass.ShowCustomView("confirm", "confirm_text", "sure", new EventHandler((ob, ev) =>
                     {
-                        BaseActivity.Instance.HideFragment(this, redirect: true);
+                        BaseActivity.Instance.HideFragment(this, animated: true);
                     }), "cancel");
                 }
                 else
                 {
-                    BaseActivity.Instance.HideFragment(this, redirect: true);
+                    BaseActivity.Instance.HideFragment(this, animated: true);
                 }
             }));
 
@@ -122,7 +122,7 @@ namespace RaltaBex.Droid.Fragments
 
             if (IsEditingItem)
             {
-                this.HideFragment(this, redirect: true);
+                this.HideFragment(this, animated: true);
                 return;
             }
 
@@ -256,7 +256,7 @@ namespace RaltaBex.Droid.Fragments
             else if (Status == Status.Recording)
             {
                 StopRecording();
-                this.ShowRightBtn("Save", new EventHandler(SaveBtnOnClick), color: null, visible: false);
+                this.ShowRightBtn("Save", new EventHandler(SaveBtnOnClick), null, false);
             }
             else if (Status == Status.Recorded)
             {

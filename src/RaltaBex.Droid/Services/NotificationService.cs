@@ -12,7 +12,6 @@ using AndroidX.Core.Content;
 using AndroidX.Work;
 using RaltaBex.Interfaces;
 using RaltaBex.Interfaces.Services;
-using RaltaBex.Store.Interfaces;
 using RaltaBex.Store.Models.Posts;
 using RaltaBex.Interfaces.Repositories;
 using Java.Util.Concurrent;

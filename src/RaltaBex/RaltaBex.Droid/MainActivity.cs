@@ -4,13 +4,11 @@ using Android.App;
 using Android.OS;
 using AndroidX.AppCompat.Widget;
 
-using RaltaBex.Controllers.User;
 using RaltaBex.Droid.Fragments.Base;
 using RaltaBex.Droid.Fragments.Tabs.Menu;
 using RaltaBex.Droid.Helpers;
 using RaltaBex.Droid.Services;
 using RaltaBex.Droid.Fragments.Auth;
-using RaltaBex.Models;
 using Firebase.Iid;
 using Firebase.Messaging;
 using System.Threading.Tasks;
@@ -18,6 +16,7 @@ using RaltaBex.Interfaces.Services;
 using Android.Content;
 using Sentry;
 using RaltaBex.Interfaces;
+using RaltaBex.Store.Models;
 using Xamarin.Essentials;
 using System.Collections.Generic;
 using Sentry.Protocol;
@@ -51,7 +50,7 @@ namespace RaltaBex.Droid
                 {
                     CurrentUser = await DI.Container.GetInstance<IUserService>().CurrentUser();
 
-                    if (CurrentUser != null && CurrentUser.AppUsage == AppUseType.SimpleApp)
+                    if (CurrentUser != null && CurrentUser.AppUsage == AppUsage.Backend)
                     {
                         CurrentUser = await DI.Container.GetInstance<IUserService>().GetUserFromServer();
                     }
@@ -60,14 +59,14 @@ namespace RaltaBex.Droid
                     {
                         if (CurrentUser != null)
                         {
-                            if (CurrentUser.AppUsage == AppUseType.SimpleApp)
+                            if (CurrentUser.AppUsage == AppUsage.Backend)
                             {
                                 HandleFireBaseInitialisation();
                             }
 
                             if (OwnNotificationService.IsNotificationIntent(this.Intent))
                             {
-                                this.GetPrayer(this.Intent.GetIntExtra(NotificationService.IntentNotificationID, -1));
+                                this.GetPrayer(this.Intent.GetIntExtra(Services.NotificationService.IntentNotificationID, -1));
                             }
 
                             ShowHome();
@@ -127,7 +126,7 @@ namespace RaltaBex.Droid
 
             if (OwnNotificationService.IsNotificationIntent(intent))
             {
-                this.GetPrayer(this.Intent.GetIntExtra(NotificationService.IntentNotificationID, -1));
+                this.GetPrayer(this.Intent.GetIntExtra(Services.NotificationService.IntentNotificationID, -1));
             }
         }
 

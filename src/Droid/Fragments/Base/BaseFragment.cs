@@ -16,7 +16,6 @@
     using Com.Lilarcor.Cheeseknife;
     using RaltaBex.Droid.Dialogs;
     using RaltaBex.Droid.Fragments.Categories;
-    using RaltaBex.Droid.Fragments.Label;
     using RaltaBex.Droid.Fragments.Prayer;
     using RaltaBex.Droid.Fragments.Tabs.Menu;
     using RaltaBex.Droid.Fragments.Tabs.Search;
@@ -24,15 +23,11 @@
     using RaltaBex.Droid.Helpers;
     using RaltaBex.Interfaces.Repositories;
     using RaltaBex.Store.Models;
-    using RaltaBex.Store.Models.Base;
     using RaltaBex.Store.Models.Posts;
-    using RaltaBex.Store.Models.Subscriptions;
     using Java.Lang;
     using Java.Interop;
     using SimpleInjector;
     using static Android.App.ActivityManager;
-    using ApiException = RaltaBex.Store.Models.ApiException;
-    using ContentType = RaltaBex.Droid.Helpers.ConstantHelper.ContentType;
     using AndroidX.Fragment.App;
 	using RaltaBex.Interfaces.ApiEndpoints;
 	using RaltaBex.Interfaces.Services;
@@ -163,7 +158,7 @@
                 RightBtnImage.Visibility = ViewStates.Visible;
                 RightBtnImage.Click -= clickAction;
                 RightBtnImage.Click += clickAction;
-                RightBtnImage.Background = ColorHelper.GetBorder(bgColor.HasValue ? bgColor.Value : ColorHelper.GetBackgroundColor(), strokeWidth: 0, fillColor: bgColor.HasValue ? bgColor.Value : ColorHelper.GetBackgroundColor(), cornerRadius: 20, BaseActivity.Instance);
+                RightBtnImage.Background = ColorHelper.GetBorder(bgColor.HasValue ? bgColor.Value : ColorHelper.GetBackgroundColor(), borderWidth: 0, borderColor: bgColor.HasValue ? bgColor.Value : ColorHelper.GetBackgroundColor(), cornerRadius: 20, BaseActivity.Instance);
                 return;
             }
 
@@ -174,7 +169,7 @@
             RightBtn.Visibility = ViewStates.Visible;
             RightBtn.Click -= clickAction;
             RightBtn.Click += clickAction;
-            RightBtn.Background = ColorHelper.GetBorder(bgColor.HasValue ? bgColor.Value : ColorHelper.GetBackgroundColor(), strokeWidth: 0, fillColor: bgColor.HasValue ? bgColor.Value : ColorHelper.GetBackgroundColor(), cornerRadius: 20, BaseActivity.Instance);
+            RightBtn.Background = ColorHelper.GetBorder(bgColor.HasValue ? bgColor.Value : ColorHelper.GetBackgroundColor(), borderWidth: 0, borderColor: bgColor.HasValue ? bgColor.Value : ColorHelper.GetBackgroundColor(), cornerRadius: 20, BaseActivity.Instance);
             RightBtn.Typeface = FontHelper.GetSFTextBold(BaseActivity.Instance);
         }
 
@@ -258,7 +253,7 @@
             BaseActivity.Instance.Vibrate(100, 10);
         }
 
-        protected void ShowFragment(BaseFragment fragment, List<int> animationResources)
+        protected void ShowFragment(BaseFragment fragment, List<int> animationResources = null)
         {
             animationResources = (animationResources != null && animationResources.Count == 0) ? DefaultAnimations() : animationResources;
             BaseActivity.Instance.ShowFragment(fragment, animationResources);

@@ -332,7 +332,7 @@ namespace RaltaBex.Droid.Fragments.Type
 			}
 
             AudioPlayerView = new AudioPlayerView(Instance, itemId, Url, false);
-            AudioPlayerView.SetView(hasBorder: true, false);
+            AudioPlayerView.SetView(addMarginTopBottom: true, false);
             ContainerLayout.AddView(AudioPlayerView);
         }
 

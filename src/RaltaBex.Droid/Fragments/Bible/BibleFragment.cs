@@ -39,7 +39,7 @@ namespace RaltaBex.Droid.Fragments.Bible
 
             Adapter = new BibleAdapter(BaseActivity.Instance, (args) =>
              {
-                 var fragment = new ChaptersFragment(CurrentBookArgs: args, FirstChapterStarted: (s) =>
+                 var fragment = new ChaptersFragment(bibleChapters: args, chapterSelected: (s) =>
                  {
                      ChapterSelected?.Invoke(s);
                      HideFragment(this, true);

@@ -5,7 +5,6 @@ using AndroidX.SwipeRefreshLayout.Widget;
 using Com.Lilarcor.Cheeseknife;
 using RaltaBex.Droid.Adapters;
 using RaltaBex.Droid.Fragments.Base;
-using RaltaBex.Droid.Fragments.DeveotionalDay;
 using RaltaBex.Droid.Fragments.Prayer;
 using RaltaBex.Droid.Fragments.Settings;
 using RaltaBex.Droid.Fragments.Type;

@@ -694,7 +694,7 @@ namespace RaltaBex.Droid.Fragments.Type
 
                 AudioPlayerView = new AudioPlayerView(BaseActivity.Instance, itemId, AudioFilePath ?? audioURL, audioURL == null);
 
-                AudioPlayerView.SetView(showBTN: true, deletable: true, action: this.deleteAudio);
+                AudioPlayerView.SetView(addMarginTopBottom: true, showDelete: true, delete: this.deleteAudio);
 
                 LLMain.AddView(AudioPlayerView, (CurrentType.ItemType == MenuItemType.Proclamation || CurrentType.ItemType == MenuItemType.Prayer || CurrentType.ItemType == MenuItemType.Goals)
                     ? LLMain.ChildCount - 10

@@ -8,7 +8,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using RaltaBex.Droid.Helpers;
-using RaltaBex.Droid.Views.Base;
 using Java.IO;
 using System.Timers;
 using RaltaBex.Helpers;

@@ -394,7 +394,7 @@ namespace RaltaBex.Droid.Fragments.Base
         /// </summary>
         /// <param name="permissions">The permissions.</param>
         /// <returns></returns>
-        public bool hasPermissions(string[] permissions)
+        public bool hasPermissions(params string[] permissions)
         {
             bool granted = true;
             foreach (string perm in permissions)

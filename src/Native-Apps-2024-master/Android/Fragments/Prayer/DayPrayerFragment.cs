@@ -11,7 +11,6 @@ using RaltaBex.Droid.Fragments.Base;
 using Com.Lilarcor.Cheeseknife;
 using RaltaBex.Droid.Helpers;
 using System.Threading.Tasks;
-using RaltaBex.App;
 using RaltaBex.Store.Models.Posts;
 using Android.Content;
 
@@ -117,7 +116,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 			{
 				try
 				{
-					var posts = await DI.Container.GetInstance<Interfaces.Services.IPostService>().GetDayItems(new Dictionary<string, object> {
+					var posts = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IPostService>().GetDayItems(new Dictionary<string, object> {
 						{ "category", "dayprayer" },
 						{ "max", MaxItemsPerRequest }
 					},

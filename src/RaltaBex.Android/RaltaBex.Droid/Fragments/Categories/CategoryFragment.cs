@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Com.Lilarcor.Cheeseknife;
-using RaltaBex.Base;
 using RaltaBex.Droid.Adapters;
 using RaltaBex.Droid.Fragments.Base;
 using RaltaBex.Droid.Fragments.Type;
@@ -52,7 +51,7 @@ namespace RaltaBex.Droid.Fragments.Categories
         {
             if (category.ItemType == MenuItemType.DayPrayer)
             {
-                var fragment = new MutateDayPrayerFragment(null, chosenAudioPath: AudioFillPath);
+                var fragment = new MutateDayPrayerFragment(null, audioPath: AudioFillPath);
                 ShowFragment(fragment, new List<int>());
                 return;
             }

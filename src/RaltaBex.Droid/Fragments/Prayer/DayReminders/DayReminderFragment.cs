@@ -81,7 +81,7 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
             IsLoading = true;
             try
             {
-                var didSucceed = await DI.Container.GetInstance<Interfaces.Services.IUserService>().MutateDayReminder(TodaysReminders.Day, TodaysReminders.ReminderAt, TodaysReminders.Id);
+                var didSucceed = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IUserService>().MutateDayReminder(TodaysReminders.Day, TodaysReminders.ReminderAt, TodaysReminders.Id);
                 if (didSucceed)
                 {
                     GetData();
@@ -114,7 +114,7 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
                     RunOnUiThread(setColorsAndFonts);
                     return;
                 }
-                var didSucceed = await DI.Container.GetInstance<Interfaces.Services.IUserService>().DeleteDayReminder(TodaysReminders.Id);
+                var didSucceed = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IUserService>().DeleteDayReminder(TodaysReminders.Id);
                 if (didSucceed)
                 {
                     Update?.Invoke();
@@ -144,7 +144,7 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
             IsLoading = true;
             try
             {
-                CurrentUser = await DI.Container.GetInstance<Interfaces.Services.IUserService>().CurrentUser();
+                CurrentUser = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IUserService>().CurrentUser();
                 TodaysReminders = CurrentUser.DayReminders.FirstOrDefault(dr => dr.Day == Day) ?? new DayReminder { Day = Day };
                 RunOnUiThread(() =>
                 {

@@ -63,7 +63,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
             ToggleBack(true);
             SetTitle(ConfigSettings.Days.First(d => d.Key == CurrentDay).Value);
-            ShowRightBtn("alarm", RightBtnTapped);
+            ShowRightBtn("alarm", RightBtnTapped, null, true);
 
             var _layoutManager = new LinearLayoutManager(Activity);
             _layoutManager.Orientation = AndroidX.RecyclerView.Widget.LinearLayoutManager.Vertical;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Android.OS;
 using System;
 using RaltaBex.Store.Models;
+using RaltaBex.Store.Enums;
 using RaltaBex.Store.Models.Posts;
 using RaltaBex.Interfaces.Services;
 using RaltaBex.Droid.Dialogs;
@@ -20,7 +21,6 @@ using System.IO;
 using RaltaBex.Interfaces.ApiEndpoints;
 using RaltaBex.Droid.Views;
 using RaltaBex.Droid.Fragments.ViewPager;
-using RaltaBex.Droid.Fragments.Media;
 using RaltaBex.Droid.Fragments.Base;
 using Android.Graphics.Fonts;
 
@@ -76,7 +76,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
             ToggleBack(true);
             SetTitle("");
-            ShowRightBtn("options", RightBtnTapped);
+            ShowRightBtn("options", RightBtnTapped, null, true);
             setContents();
             setColorsAndFonts();
 
@@ -96,12 +96,12 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     List<ShareFile> files = new List<ShareFile>();
                     foreach (MediaItem media in Prayer.Media)
                     {
-                        var result = await DI.Container.GetInstance<IMediaEndpoint>().DownloadFile((int)media.Id, media.Type == MediaTypes.Image ? "image" : "audio", ImageResizerHelper.RemoveSpecialCharacters(media.Type == MediaTypes.Image ? media.Conversions.Standard : media.Url));
+                        var result = await DI.Container.GetInstance<IMediaEndpoint>().DownloadFile((int)media.Id, media.Type == MediaType.Image ? "image" : "audio", ImageResizerHelper.RemoveSpecialCharacters(media.Type == MediaType.Image ? media.Conversions.Standard : media.Url));
                         if (!String.IsNullOrEmpty(result))
                         {
                             var bytes = await File.ReadAllBytesAsync(result);
 
-                            string file = System.IO.Path.Combine(FileSystem.CacheDirectory, ImageResizerHelper.RemoveSpecialCharacters(media.Type == MediaTypes.Image ? media.Conversions.Standard : media.Url));
+                            string file = System.IO.Path.Combine(FileSystem.CacheDirectory, ImageResizerHelper.RemoveSpecialCharacters(media.Type == MediaType.Image ? media.Conversions.Standard : media.Url));
                             await File.WriteAllBytesAsync(file, bytes);
 
                             files.Add(new ShareFile(file));
@@ -248,7 +248,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             int i = 0;
             foreach (var media in Prayer.Media)
             {
-                if (media.Type == Store.Models.MediaTypes.Image)
+                if (media.Type == MediaType.Image)
                 {
                     ImageView image = new ImageView(BaseActivity.Instance);
                     image.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);

@@ -141,7 +141,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
                     foreach (var i in selectedPost.Media)
                     {
-                        if (i.Type == MediaType.Photo)
+                        if (i.Type == MediaType.Image)
                         {
                             var target = await DI.Container.GetInstance<IMediaEndpoint>().DownloadFile(i.Id.Value, "image", ImageResizerHelper.RemoveSpecialCharacters(i.Conversions.Standard));
                             if (!String.IsNullOrEmpty(target))
@@ -296,7 +296,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             {
                 foreach (var mediaitem in selectedPost.Media)
                 {
-                    if (mediaitem.Type == MediaType.Photo)
+                    if (mediaitem.Type == MediaType.Image)
                     {
                         hasImages = true;
                         var i = new DeletableImageView(BaseActivity.Instance, mediaitem.Url, mediaitem.Id.Value, (toOpen) =>
@@ -304,7 +304,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                             List<(int, string)> mediaIds = new List<(int, string)>();
                             foreach (var j in selectedPost.Media)
                             {
-                                if (j.Type == MediaType.Photo)
+                                if (j.Type == MediaType.Image)
                                 {
                                     mediaIds.Add((j.Id.Value, j.Conversions.Standard));
                                 }

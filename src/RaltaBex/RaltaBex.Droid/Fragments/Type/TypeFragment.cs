@@ -14,7 +14,6 @@ using Android.Graphics.Drawables;
 using Com.Lilarcor.Cheeseknife;
 using SimpleInjector;
 
-using RaltaBex.Enums;
 using RaltaBex.Store.Models;
 using RaltaBex.Store.Models.Posts;
 using RaltaBex.Interfaces.Services;

@@ -12,7 +12,6 @@ using RaltaBex.Droid.Dialogs;
 using RaltaBex.Droid.Fragments.Base;
 using RaltaBex.Droid.Fragments.TagsFilter;
 using RaltaBex.Droid.Fragments.ViewPager;
-using RaltaBex.Droid.Fragments.Create;
 using RaltaBex.Droid.Fragments.Type;
 using RaltaBex.Droid.Helpers;
 using RaltaBex.Droid.Views;
@@ -20,7 +19,6 @@ using RaltaBex.Helpers;
 using RaltaBex.Interfaces.ApiEndpoints;
 using RaltaBex.Interfaces.Services;
 using RaltaBex.Store.Models.Posts;
-using RaltaBex.Store.Models.User;
 using Xamarin.Essentials;
 using Environment = Android.OS.Environment;
 using File = Java.IO.File;
@@ -298,7 +296,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 		private void SetAudio(int itemId, string Url)
 		{
 			AudioPlayerView = new AudioPlayerView(BaseActivity.Instance, itemId, Url, false);
-			AudioPlayerView.SetView(showTime:true, showDelete: false);
+			AudioPlayerView.SetView(addMarginTopBottom: true, showDelete: false);
             ContainerLayout.AddView(AudioPlayerView);
 		}
 
