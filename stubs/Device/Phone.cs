@@ -13,7 +13,7 @@ using Android.Widget;
 
 namespace RaltaBex.Device;
 
-public class Phone
+public class Phone : IDisposable
 {
     const string Help = @"screen                 the current screen, the open dialog first
 tap ID|TEXT [N]        tap the Nth visible view with that id name or text
@@ -49,6 +49,8 @@ help | quit";
         Host.StartActivity(app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
         Settle();
     }
+
+    public void Dispose() => Stop();
 
     // Closes what is open, as a phone does when the app's process ends.
     public void Stop()

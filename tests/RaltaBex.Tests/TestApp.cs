@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using RaltaBex.Interfaces.Repositories;
 using RaltaBex.Interfaces.Services;
+using RaltaBex.Device;
 using RaltaBex.Server;
 using RaltaBex.Store.Models.Posts;
 using Microsoft.AspNetCore.Builder;
@@ -40,6 +41,14 @@ public static class TestApp
         Android.Standin.Host.ResetStorage();
         await DI.Container.GetInstance<IUserRepository>().Logout();
         await DI.Container.GetInstance<IPostRepository>().Truncate();
+    }
+
+    // The phone with the app started on it, as a user starts it.
+    public static Phone StartPhone()
+    {
+        var phone = new Phone();
+        phone.Start();
+        return phone;
     }
 
     public static string NewEmail() => $"user{Guid.NewGuid():N}@devoted.test";

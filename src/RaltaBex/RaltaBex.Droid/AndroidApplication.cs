@@ -36,7 +36,7 @@ namespace RaltaBex.Droid
 
             MainThread.BeginInvokeOnMainThread(() =>
              {
-                 SentrySdk.Init("YOUR_SENTRY_DSN");
+                 SentrySdk.Init(string.Empty); // no Sentry project: an empty DSN keeps the SDK off
 
                  SentrySdk.ConfigureScope(scope =>
                  {
