@@ -44,6 +44,7 @@ help | quit";
     public void Start()
     {
         Host.AppAssembly = app;
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify));
         errorsShown = Host.Errors.Count;
         Host.StartApplication(app.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null));
         Host.StartActivity(app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
@@ -339,7 +340,8 @@ help | quit";
         {
             if (!string.IsNullOrEmpty(t.Text))
             {
-                line.Append(" \"").Append(t.Text.Replace("\n", "\\n")).Append('"');
+                var shown = t.TransformationMethod is Android.Text.Method.PasswordTransformationMethod ? new string('•', t.Text.Length) : t.Text;
+                line.Append(" \"").Append(shown.Replace("\n", "\\n")).Append('"');
             }
             else if (!string.IsNullOrEmpty(t.Hint))
             {
