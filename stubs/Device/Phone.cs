@@ -10,6 +10,7 @@ using Android.Standin;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
+using AndroidX.AppCompat.Widget;
 
 namespace RaltaBex.Device;
 
@@ -160,23 +161,23 @@ help | quit";
         return Do(() => Host.RunOnUi(() => Touch(view)));
     }
 
-    public string Type(string id, string text)
+    public string Type(string id, string text) => Find(id, 1) switch
     {
-        if (Find(id, 1) is not TextView field)
-        {
-            return "no such field: " + id;
-        }
-        return Do(() => Host.RunOnUi(() => field.Text = text));
-    }
+        TextView field => Do(() => Host.RunOnUi(() => field.Text = text)),
+        SearchView search => Do(() => Host.RunOnUi(() => search.SetQuery(text, false))),
+        _ => "no such field: " + id,
+    };
 
+    // The keyboard's action key; on a search field it submits the query.
     public string Key(string id, string action)
     {
-        if (Find(id, 1) is not TextView field)
-        {
-            return "no such field: " + id;
-        }
         var ime = action switch { "go" => ImeAction.Go, "next" => ImeAction.Next, _ => ImeAction.Done };
-        return Do(() => Host.RunOnUi(() => field.OnEditorAction(ime)));
+        return Find(id, 1) switch
+        {
+            TextView field => Do(() => Host.RunOnUi(() => field.OnEditorAction(ime))),
+            SearchView search => Do(() => Host.RunOnUi(() => search.SetQuery(search.Query, true))),
+            _ => "no such field: " + id,
+        };
     }
 
     public bool Wait(string text, int seconds = 10)
@@ -347,6 +348,10 @@ help | quit";
             {
                 line.Append(" hint \"").Append(t.Hint).Append('"');
             }
+        }
+        if (view is SearchView search)
+        {
+            line.Append(string.IsNullOrEmpty(search.Query) ? " hint \"" + search.QueryHint + "\"" : " \"" + search.Query + "\"");
         }
         if (view is CompoundButton c)
         {

@@ -825,7 +825,18 @@ sealed class Backend
         }
         post.Id = nextPost++;
         posts.Add(post);
+        KeepBook(r.Me, post);
         return Ok(("post", PostJson(post)));
+    }
+
+    // A book's title joins the user's shelf, as the app does on its side.
+    static void KeepBook(Account me, PostRec post)
+    {
+        var title = post.Data["title"]?.ToString();
+        if (Same(post.Data["category"]?.ToString(), "books") && !string.IsNullOrWhiteSpace(title) && !me.Books.Contains(title))
+        {
+            me.Books.Add(title);
+        }
     }
 
     IResult UpdatePost(Req r)
@@ -834,7 +845,12 @@ sealed class Backend
         {
             return PostNotFound();
         }
-        return Fill(post, r.Body, false) ?? Ok(("post", PostJson(post)));
+        if (Fill(post, r.Body, false) is { } error)
+        {
+            return error;
+        }
+        KeepBook(r.Me, post);
+        return Ok(("post", PostJson(post)));
     }
 
     IResult DeletePosts(Req r)
@@ -845,7 +861,8 @@ sealed class Backend
 
     IResult Summaries(Req r)
     {
-        var months = Mine(r.Me).Where(p => !Same(Str(p, "category"), "dayprayer"))
+        // The months of the posts, drafts aside: the timeline lists the drafts with the current month.
+        var months = Mine(r.Me).Where(p => !Same(Str(p, "category"), "dayprayer") && !IsDraft(p))
             .GroupBy(p => new DateTime(p.CreatedAt.Year, p.CreatedAt.Month, 1))
             .OrderByDescending(g => g.Key)
             .Select(g => (JsonNode?)new JsonObject

@@ -388,6 +388,11 @@ namespace RaltaBex.Services
                     filteredList = filteredList.Where(i => i.Tags.Any(t => (filters["tags"] as string[]).ToList().Contains(t)) == true).ToList();
                 }
             }
+            else if (filters != null)
+            {
+                string query = filters["title"].ToString().ToLower();
+                filteredList = filteredList.Where(i => (i.Title ?? "").ToLower().Contains(query) || i.Tags.Any(t => t.ToLower().Contains(query))).ToList();
+            }
 
             return filteredList;
         }
