@@ -11,6 +11,8 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
+using AndroidX.RecyclerView.Widget;
+using AndroidX.SwipeRefreshLayout.Widget;
 
 namespace RaltaBex.Device;
 
@@ -18,6 +20,8 @@ public class Phone : IDisposable
 {
     const string Help = @"screen                 the current screen, the open dialog first
 tap ID|TEXT [N]        tap the Nth visible view with that id name or text
+swipe ID|TEXT [N]      swipe away the list row that holds that view
+pull                   pull the list down to refresh it
 type ID TEXT           type TEXT into the field ID
 key ID go|next|done    the keyboard's action key on the field ID
 back | home            the back button | leave the app and come back
@@ -92,6 +96,8 @@ help | quit";
             {
                 "screen" => Screen(),
                 "tap" => Tap(rest),
+                "swipe" => Swipe(rest),
+                "pull" => Pull(),
                 "type" => Type(First(rest), After(rest)),
                 "key" => Key(First(rest), After(rest)),
                 "back" => Do(Host.Back),
@@ -124,7 +130,7 @@ help | quit";
         }
         if (Host.TopDialog is Dialog dialog)
         {
-            text.AppendLine("[dialog] " + Host.DialogTitle(dialog));
+            text.AppendLine("[dialog] " + (dialog is DatePickerDialog ? "date picker" : dialog is TimePickerDialog ? "time picker" : Host.DialogTitle(dialog)));
             if (!string.IsNullOrEmpty(Host.DialogMessage(dialog)))
             {
                 text.AppendLine("  " + Host.DialogMessage(dialog));
@@ -159,6 +165,28 @@ help | quit";
             return "no such view: " + target;
         }
         return Do(() => Host.RunOnUi(() => Touch(view)));
+    }
+
+    public string Swipe(string target)
+    {
+        var (name, n) = SplitIndex(target);
+        var row = Find(name, n);
+        while (row?.Parent is View parent && parent is not RecyclerView)
+        {
+            row = parent;
+        }
+        if (row?.Parent is not RecyclerView list)
+        {
+            return "no list row with " + target;
+        }
+        var position = Host.RunOnUi(() => Enumerable.Range(0, list.ChildCount).First(i => list.GetChildAt(i) == row));
+        return Host.Swipe(list, position) ? "ok" + Settled() : "that list cannot be swiped";
+    }
+
+    public string Pull()
+    {
+        var layout = Host.CurrentActivity == null ? null : Host.RunOnUi(() => Visible(Host.CurrentActivity.Window.DecorView).OfType<SwipeRefreshLayout>().LastOrDefault());
+        return layout == null ? "nothing to pull here" : Do(() => Host.PullToRefresh(layout));
     }
 
     public string Type(string id, string text) => Find(id, 1) switch
@@ -313,9 +341,13 @@ help | quit";
         };
     }
 
-    // A finger on the view: the touch goes to the view, or up to the first parent that takes it.
+    // A finger on the view: a field takes the focus; the touch goes to the view, or up to the first parent that takes it.
     static void Touch(View view)
     {
+        if (view.FocusableInTouchMode || view is EditText)
+        {
+            view.RequestFocus();
+        }
         for (var v = view; v != null; v = v.Parent as View)
         {
             var down = v.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
