@@ -19,8 +19,8 @@ namespace RaltaBex.Device;
 public class Phone : IDisposable
 {
     const string Help = @"screen                 the current screen, the open dialog first
-tap ID|TEXT [N]        tap the Nth visible view with that id name or text
-swipe ID|TEXT [N]      swipe away the list row that holds that view
+tap ID|TEXT [N]        tap the Nth visible view with that id name, text or type
+swipe ID|TEXT [N]      swipe away the list row that holds that view, or a pager to its next page
 pull                   pull the list down to refresh it
 type ID TEXT           type TEXT into the field ID
 key ID go|next|done    the keyboard's action key on the field ID
@@ -171,6 +171,10 @@ help | quit";
     {
         var (name, n) = SplitIndex(target);
         var row = Find(name, n);
+        if (row is AndroidX.ViewPager.Widget.ViewPager pager)
+        {
+            return Do(() => Host.RunOnUi(() => pager.SetCurrentItem(pager.CurrentItem + 1, true)));
+        }
         while (row?.Parent is View parent && parent is not RecyclerView)
         {
             row = parent;
@@ -289,7 +293,7 @@ help | quit";
         return text;
     }
 
-    // The view the user sees with that id name or text: the open dialog's first, then the app's.
+    // The view the user sees with that id name, text or type: the open dialog's first, then the app's.
     View Find(string name, int n) => Host.RunOnUi(() =>
     {
         var roots = new List<View>();
@@ -302,7 +306,7 @@ help | quit";
             roots.Add(activity.Window.DecorView);
         }
         var matches = roots.Where(r => r != null).SelectMany(Visible)
-            .Where(v => (v.Id > 0 && Host.IdName(v.Id) == name) || (v is TextView t && (t.Text == name || (string.IsNullOrEmpty(t.Text) && t.Hint == name))))
+            .Where(v => (v.Id > 0 && Host.IdName(v.Id) == name) || v.GetType().Name == name || (v is TextView t && (t.Text == name || (string.IsNullOrEmpty(t.Text) && t.Hint == name))))
             .ToList();
         return n <= matches.Count ? matches[n - 1] : null;
     });
@@ -381,6 +385,10 @@ help | quit";
                 line.Append(" hint \"").Append(t.Hint).Append('"');
             }
         }
+        if (view is ImageView image && Host.ImageSource(image) is string source)
+        {
+            line.Append(" [").Append(source).Append(']');
+        }
         if (view is SearchView search)
         {
             line.Append(string.IsNullOrEmpty(search.Query) ? " hint \"" + search.QueryHint + "\"" : " \"" + search.Query + "\"");
@@ -396,8 +404,12 @@ help | quit";
         }
     }
 
-    static string Describe(Intent intent) =>
-        string.Join(" ", new[] { intent.Action, intent.Data?.ToString(), intent.GetStringExtra(Intent.ExtraText) }.Where(s => !string.IsNullOrEmpty(s)));
+    // An intent as the other app shows it; a chooser shows what it offers to send.
+    static string Describe(Intent intent)
+    {
+        var offered = intent.GetParcelableExtra(Intent.ExtraIntent) is Intent inner ? "(" + Describe(inner) + ")" : null;
+        return string.Join(" ", new[] { intent.Action, intent.Data?.ToString(), intent.GetStringExtra(Intent.ExtraText), offered }.Where(s => !string.IsNullOrEmpty(s)));
+    }
 
     static (string name, int n) SplitIndex(string target)
     {

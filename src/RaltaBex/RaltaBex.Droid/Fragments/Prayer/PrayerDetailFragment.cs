@@ -221,7 +221,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
             try
             {
-                var ItemDelete = await DI.Container.GetInstance<IModelEndpoint<Store.Models.Posts.Post>>().DeleteItem(category.Id.Value);
+                var ItemDelete = await DI.Container.GetInstance<IPostService>().DeleteItem(category.Id.Value);
                 if (!ItemDelete)
                 {
                     throw new Exception("APIError");

@@ -1,0 +1,136 @@
+using RaltaBex.Device;
+using RaltaBex.Interfaces.Services;
+using RaltaBex.Store.Models.Posts;
+
+namespace RaltaBex.Tests;
+
+// J11-J14, J20 (view): the details of an entry, prayer points, the options sheet, and photos full screen.
+public class DetailsTests
+{
+    static IPostService Posts => DI.Container.GetInstance<IPostService>();
+
+    static Phone PastSubscription()
+    {
+        var phone = TestApp.StartPhone();
+        Assert.True(phone.Wait("Choose a plan"));
+        phone.Tap("Free");
+        phone.Tap("SubscriptionBtn");
+        return phone;
+    }
+
+    static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
+    static async Task<Post> DiaryWithTwoPhotos()
+    {
+        var diary = TestApp.NewPost("diary", "A day at sea");
+        diary.Tags = new List<string> { "sea" };
+        diary = await Posts.AddItem(diary);
+        await Posts.AddMedia(diary.Id.Value, "picture", new MemoryStream(Png));
+        await Posts.AddMedia(diary.Id.Value, "picture", new MemoryStream(Png));
+        return diary;
+    }
+
+    static async Task<Post> PrayerWithPoints()
+    {
+        var prayer = TestApp.NewPost("prayer", "For the harvest");
+        prayer.Content = "◯ rain\n◯ workers";
+        prayer.PrayerPoints = new List<PrayerPoint> { new PrayerPoint { Point = "rain" }, new PrayerPoint { Point = "workers" } };
+        return await Posts.AddItem(prayer);
+    }
+
+    static async Task<List<Post>> ServerPosts() =>
+        (await Posts.GetListItems(null, true)).Where(p => p.PostType == PostType.Post).ToList();
+
+    [Fact]
+    public async Task Details_show_the_entry_and_its_photos_full_screen()
+    {
+        await TestApp.LoggedInUser();
+        await DiaryWithTwoPhotos();
+        using var phone = PastSubscription();
+
+        phone.Tap("A day at sea");
+        var details = phone.Screen();
+        Assert.Contains("#fragment_type_details_title \"A day at sea\"", details);
+        Assert.Contains("#fragment_type_details_contents \"Content of A day at sea\"", details);
+        Assert.Contains("\"#sea\"", details);
+        Assert.Equal(2, details.Split("DeletableImageView").Length - 1);
+
+        phone.Tap("ImageButton 3");
+        string Photo() => phone.Screen().Split('\n').Single(l => l.Contains("#image_touch"));
+        var first = Photo();
+        phone.Execute("swipe viewPager");
+        Assert.NotEqual(first, Photo());
+        phone.Tap("closeButton");
+        Assert.Contains("#fragment_type_details_title", phone.Screen());
+    }
+
+    [Fact]
+    public async Task Ticked_prayer_points_are_kept_and_the_prayer_moves_to_blessings()
+    {
+        await TestApp.LoggedInUser();
+        await PrayerWithPoints();
+        using var phone = PastSubscription();
+        phone.Tap("For the harvest");
+
+        phone.Tap("CheckBox");
+        Assert.Equal(new[] { true, false }, (await ServerPosts()).Single().PrayerPoints.Select(p => p.Done));
+        phone.Tap("CHECK EVERYTHING OFF");
+        phone.Tap("ADD TO BLESSINGS");
+
+        Assert.Contains("#TypeBtn \"BLESSING\"", phone.Screen());
+        var blessing = (await ServerPosts()).Single();
+        Assert.Equal("blessing", blessing.Category);
+        Assert.All(blessing.PrayerPoints, p => Assert.True(p.Done));
+    }
+
+    [Fact]
+    public async Task The_options_share_and_edit_an_entry()
+    {
+        await TestApp.LoggedInUser();
+        await DiaryWithTwoPhotos();
+        using var phone = PastSubscription();
+        phone.Tap("A day at sea");
+
+        phone.Tap("RightBtnImage");
+        phone.Tap("Share");
+        var shared = phone.Screen().Split('\n')[0];
+        Assert.StartsWith("[other app] android.intent.action.CHOOSER", shared);
+        var text = shared.Split(", ").Last().TrimEnd(')');
+        Assert.Contains("Content of A day at sea", File.ReadAllText(text));
+        phone.Execute("back");
+
+        phone.Tap("RightBtnImage");
+        phone.Tap("Edit");
+        phone.Type("ETTitle", "A week at sea");
+        phone.Tap("Post");
+        Assert.True(phone.Wait("Your item has been added!"));
+        phone.Tap("Ok");
+        Assert.Contains("#TitleTextView \"A week at sea\"", phone.Screen());
+        Assert.Equal("A week at sea", (await ServerPosts()).Single().Title);
+    }
+
+    [Theory]
+    [InlineData("Backend")]
+    [InlineData("Local")]
+    public async Task Delete_removes_an_entry_in_either_storage_mode(string mode)
+    {
+        await TestApp.LoggedInUser();
+        var users = DI.Container.GetInstance<IUserService>();
+        var user = await users.CurrentUser();
+        user.AppUsage = Enum.Parse<RaltaBex.Store.Models.AppUsage>(mode);
+        await users.UpdateProfile(user);
+        await DiaryWithTwoPhotos();
+        await PrayerWithPoints();
+        using var phone = PastSubscription();
+
+        foreach (var (title, options) in new[] { ("For the harvest", "RightBtn"), ("A day at sea", "RightBtnImage") })
+        {
+            phone.Tap(title);
+            phone.Tap(options);
+            phone.Tap("Delete this post");
+            phone.Tap("Delete this post");
+            Assert.DoesNotContain(title, phone.Screen());
+        }
+        Assert.Empty((await Posts.GetListItems(null, false)).Where(p => p.PostType == PostType.Post));
+    }
+}
