@@ -1,0 +1,129 @@
+using RaltaBex.Device;
+using RaltaBex.Interfaces.Services;
+using RaltaBex.Store.Models.Posts;
+
+namespace RaltaBex.Tests;
+
+// J15-J19: day prayers by weekday, a day's prayers, the day prayer editor and details, and day reminders.
+public class DayPrayerTests
+{
+    static IPostService Posts => DI.Container.GetInstance<IPostService>();
+
+    static async Task AddDayPrayer(string title, int day, string category)
+    {
+        var prayer = TestApp.NewPost("dayprayer", title);
+        prayer.RemindEvery = day;
+        prayer.Label = category;
+        await Posts.AddItem(prayer);
+    }
+
+    static async Task<List<Post>> DayPrayers() =>
+        await Posts.GetDayItemsPerCategoryAsList(new Dictionary<string, object> { { "category", "dayprayer" } }, true);
+
+    // Monday: one for the family; every day: one for the church; any day: one for the world.
+    static async Task<Phone> WeekOverview()
+    {
+        await TestApp.LoggedInUser();
+        await AddDayPrayer("Pray for my family", 1, "Family");
+        await AddDayPrayer("Thanks for the church", 7, "Church");
+        await AddDayPrayer("Peace on earth", -1, "World");
+        var phone = TestApp.StartPhone();
+        Assert.True(phone.Wait("Choose a plan"));
+        phone.Tap("Free");
+        phone.Tap("SubscriptionBtn");
+        phone.Tap("MenuLayout");
+        phone.Tap("DayPrayer");
+        return phone;
+    }
+
+    [Fact]
+    public async Task The_week_shows_each_day_from_today_then_any_day()
+    {
+        using var phone = await WeekOverview();
+
+        var rows = phone.Screen().Split('\n').Where(l => l.Contains("#topTv") || l.Contains("#bottomTv")).Select(l => l.Split('"')[1]).ToList();
+        var week = Enumerable.Range(0, 7).Select(i => DateTime.Today.AddDays(i).DayOfWeek.ToString()).ToList();
+        Assert.Equal(week.Append("Others"), rows.Where((r, i) => i % 2 == 0));
+        Assert.Equal("Family", rows[rows.IndexOf("Monday") + 1]);
+        Assert.Equal("Church", rows[rows.IndexOf("Tuesday") + 1]);
+        Assert.Equal("World", rows[rows.IndexOf("Others") + 1]);
+        Assert.Contains("#goToBlessingText", phone.Screen());
+    }
+
+    [Fact]
+    public async Task A_day_groups_its_prayers_by_category_and_ticking_finishes_one_today()
+    {
+        using var phone = await WeekOverview();
+        phone.Tap("Monday");
+
+        var day = phone.Screen();
+        Assert.Contains("#PageTitle \"Monday\"", day);
+        Assert.True(day.IndexOf("\"Church\"") < day.IndexOf("\"Thanks for the church\""));
+        Assert.True(day.IndexOf("\"Family\"") < day.IndexOf("\"Pray for my family\""));
+        Assert.DoesNotContain("Peace on earth", day);
+
+        var first = day.Split('\n').SkipWhile(l => !l.Contains("#SectionTextView")).Skip(1).First(l => l.Contains("#textTextView")).Split('"')[1];
+        phone.Tap("checkedBtn");
+        Assert.Contains("checkbox_on", phone.Screen());
+        var ticked = (await DayPrayers()).Single(p => p.Title == first);
+        Assert.Equal(DateTime.Today, ticked.FinishedOn);
+    }
+
+    [Fact]
+    public async Task Add_a_day_prayer_with_its_category_and_day()
+    {
+        using var phone = await WeekOverview();
+        phone.Tap("AddLayout");
+        phone.Tap("Post");
+        Assert.True(phone.Wait("Title is empty"));
+        phone.Tap("Ok");
+
+        phone.Type("et_title", "Strength for work");
+        phone.Tap("tv_category");
+        phone.Tap("Personal");
+        phone.Tap("tv_select_day");
+        phone.Tap("Friday");
+        phone.Tap("Post");
+        Assert.True(phone.Wait("Your item has been added!"));
+        phone.Tap("Ok");
+
+        Assert.Contains("#bottomTv \"Personal\"", phone.Screen());
+        var added = (await DayPrayers()).Single(p => p.Title == "Strength for work");
+        Assert.Equal((5, "Personal"), (added.RemindEvery, added.Label));
+    }
+
+    [Fact]
+    public async Task A_day_prayer_moves_to_blessings_from_its_details()
+    {
+        using var phone = await WeekOverview();
+        phone.Tap("Monday");
+        phone.Tap("Pray for my family");
+        Assert.Contains("#list_button_text \"Pray for my family\"", phone.Screen());
+
+        phone.Tap("move_to_blessing");
+        Assert.DoesNotContain(await DayPrayers(), p => p.Title == "Pray for my family");
+        Assert.Contains((await Posts.GetListItems(null, true)), p => p.Title == "Pray for my family" && p.Category == "blessing");
+    }
+
+    [Fact]
+    public async Task A_day_reminder_is_saved_for_its_day_and_deleted()
+    {
+        using var phone = await WeekOverview();
+        var users = DI.Container.GetInstance<IUserService>();
+        phone.Tap("Monday");
+        phone.Tap("RightBtnImage");
+
+        phone.Tap("Save");
+        Assert.Empty((await users.GetUserFromServer()).DayReminders);
+        phone.Tap("etReminder");
+        phone.Execute("time 06:45");
+        phone.Tap("Save");
+        var reminder = Assert.Single((await users.GetUserFromServer()).DayReminders);
+        Assert.Equal((1, 6, 45), (reminder.Day, reminder.ReminderAt.Hour, reminder.ReminderAt.Minute));
+
+        phone.Tap("RightBtnImage");
+        Assert.Contains("#etReminder \"06:45\"", phone.Screen());
+        phone.Tap("ivReminderDelete");
+        Assert.Empty((await users.GetUserFromServer()).DayReminders);
+    }
+}
