@@ -193,7 +193,7 @@ help | quit";
         return layout == null ? "nothing to pull here" : Do(() => Host.PullToRefresh(layout));
     }
 
-    public string Type(string id, string text) => Find(id, 1) switch
+    public string Type(string id, string text) => Find(id, 1, v => v is EditText or SearchView) switch
     {
         TextView field => Do(() => Host.RunOnUi(() => field.Text = text)),
         SearchView search => Do(() => Host.RunOnUi(() => search.SetQuery(text, false))),
@@ -204,7 +204,7 @@ help | quit";
     public string Key(string id, string action)
     {
         var ime = action switch { "go" => ImeAction.Go, "next" => ImeAction.Next, _ => ImeAction.Done };
-        return Find(id, 1) switch
+        return Find(id, 1, v => v is EditText or SearchView) switch
         {
             TextView field => Do(() => Host.RunOnUi(() => field.OnEditorAction(ime))),
             SearchView search => Do(() => Host.RunOnUi(() => search.SetQuery(search.Query, true))),
@@ -294,7 +294,7 @@ help | quit";
     }
 
     // The view the user sees with that id name, text or type: the open dialog's first, then the app's.
-    View Find(string name, int n) => Host.RunOnUi(() =>
+    View Find(string name, int n, Func<View, bool> field = null) => Host.RunOnUi(() =>
     {
         var roots = new List<View>();
         if (Host.TopDialog is Dialog dialog)
@@ -307,6 +307,7 @@ help | quit";
         }
         var matches = roots.Where(r => r != null).SelectMany(Visible)
             .Where(v => (v.Id > 0 && Host.IdName(v.Id) == name) || v.GetType().Name == name || (v is TextView t && (t.Text == name || (string.IsNullOrEmpty(t.Text) && t.Hint == name))))
+            .Where(v => field == null || field(v))
             .ToList();
         return n <= matches.Count ? matches[n - 1] : null;
     });

@@ -1,0 +1,102 @@
+using RaltaBex.Device;
+using RaltaBex.Interfaces.Services;
+using RaltaBex.Store.Models.Posts;
+
+namespace RaltaBex.Tests;
+
+// J24-J27: the profile, editing it with a photo, the vision and the goals.
+public class ProfileTests
+{
+    static IUserService Users => DI.Container.GetInstance<IUserService>();
+
+    static Phone Start()
+    {
+        var phone = TestApp.StartPhone();
+        Assert.True(phone.Wait("Choose a plan"));
+        phone.Tap("Free");
+        phone.Tap("SubscriptionBtn");
+        return phone;
+    }
+
+    static void OpenProfileOption(Phone phone, string option)
+    {
+        phone.Tap("MenuLayout");
+        phone.Tap("profileLayout");
+        phone.Tap("iBtnSave");
+        phone.Tap(option);
+    }
+
+    [Fact]
+    public async Task Edit_the_profile_with_a_photo_and_see_only_the_filled_fields()
+    {
+        await TestApp.LoggedInUser();
+        var photo = Path.Combine(TestApp.DataDirectory, "avatar.png");
+        File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+        using var phone = Start();
+
+        OpenProfileOption(phone, "Edit profile");
+        phone.Type("name_et", "Anna");
+        phone.Type("meaning_et", "Grace");
+        phone.Tap("editBtn");
+        phone.Tap("Choose photo");
+        phone.Pick(photo);
+        phone.Tap("saveBtn");
+
+        var profile = phone.Screen();
+        Assert.Contains("#nameText \"Anna\"", profile);
+        Assert.Contains("#meaningText \"Grace\"", profile);
+        Assert.DoesNotContain("#birthText", profile);
+        var user = await Users.GetUserFromServer();
+        Assert.Equal(("Anna", "Grace"), (user.Name, user.NameMeaning));
+        Assert.True(user.AvatarId > 0);
+        Assert.Contains($"#profileImage [{Droid.Helpers.ImageResizerHelper.RemoveSpecialCharacters(user.AvatarURL)}]", profile);
+    }
+
+    [Fact]
+    public async Task The_vision_opens_in_its_editor_first_and_shows_once_written()
+    {
+        await TestApp.LoggedInUser();
+        using var phone = Start();
+
+        OpenProfileOption(phone, "Vision");
+        Assert.Contains("#save_btn_b", phone.Screen());
+        phone.Type("Personal", "Grow in prayer");
+        phone.Type("Israel", "Peace");
+        phone.Tap("Save");
+        var user = await Users.GetUserFromServer();
+        Assert.Equal(("Grow in prayer", "Peace", null), (user.Personal, user.Israel, user.World));
+
+        phone.Tap("iBtnSave");
+        phone.Tap("Vision");
+        var vision = phone.Screen();
+        Assert.Contains("\"Grow in prayer\"", vision);
+        Assert.DoesNotContain("For the world", vision);
+    }
+
+    [Fact]
+    public async Task A_goal_is_written_then_its_points_are_made_blessings_or_removed()
+    {
+        await TestApp.LoggedInUser();
+        using var phone = Start();
+        OpenProfileOption(phone, "Goals");
+        phone.Type("ETTitle", "Grow");
+        phone.Type("ETContent", "◯ read the bible ◯ pray daily ◯ fast");
+        phone.Tap("Post");
+        phone.Stop();
+        phone.Start();
+
+        OpenProfileOption(phone, "Goals");
+        Assert.Contains("#goalsInfoTextView \"Grow\"", phone.Screen());
+        phone.Tap("CheckBox");
+        phone.Tap("Add to Blessings");
+        phone.Tap("Ok");
+        phone.Tap("CheckBox 2");
+        phone.Tap("Checkout and remove");
+
+        var goal = (await Users.GetUserFromServer()).Goals;
+        var left = Assert.Single(goal.PrayerPoints);
+        Assert.DoesNotContain("read the bible", left.Point);
+        var blessings = await DI.Container.GetInstance<IPostService>().GetListItems(new Dictionary<string, object> { { "category", "blessing" } }, true);
+        Assert.Contains(blessings, p => p.Category == "blessing" && p.Content.Trim() == "read the bible");
+    }
+}
