@@ -39,6 +39,7 @@ public static class TestApp
         ConfigSettings.ApiUrl = apiUrl.Value;
         DIInjector.BuildDI();
         Android.Standin.Host.ResetStorage();
+        Plugin.XFInAppBilling.BillingStandIn.Purchases.Clear();
         await DI.Container.GetInstance<IUserRepository>().Logout();
         await DI.Container.GetInstance<IPostRepository>().Truncate();
     }
