@@ -63,7 +63,7 @@ namespace RaltaBex.Services
         {
             try
             {
-                DI.Container.GetInstance<IProfileEndpoint>().SaveNotificationToken("");
+                await DI.Container.GetInstance<IProfileEndpoint>().SaveNotificationToken("");
             }
             catch (Exception)
             {

@@ -126,7 +126,7 @@ namespace RaltaBex.Droid
 
             if (OwnNotificationService.IsNotificationIntent(intent))
             {
-                this.GetPrayer(this.Intent.GetIntExtra(Services.NotificationService.IntentNotificationID, -1));
+                this.GetPrayer(intent.GetIntExtra(Services.NotificationService.IntentNotificationID, -1));
             }
         }
 
