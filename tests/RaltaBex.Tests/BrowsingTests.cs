@@ -15,15 +15,6 @@ public class BrowsingTests
         return await DI.Container.GetInstance<IPostService>().AddItem(post);
     }
 
-    static Phone PastSubscription()
-    {
-        var phone = TestApp.StartPhone();
-        Assert.True(phone.Wait("Choose a plan"));
-        phone.Tap("Free");
-        phone.Tap("SubscriptionBtn");
-        return phone;
-    }
-
     // A user with entries of several types and months, past the subscription screen on the timeline.
     static async Task<Phone> UserWithEntries()
     {
@@ -37,7 +28,7 @@ public class BrowsingTests
         draft.IsDraft = true;
         draft.CreatedAt = new DateTime(3000, 1, 1);
         await DI.Container.GetInstance<IPostService>().AddItem(draft);
-        return PastSubscription();
+        return TestApp.StartPastSubscription();
     }
 
     [Fact]

@@ -27,10 +27,7 @@ public class DayPrayerTests
         await AddDayPrayer("Pray for my family", 1, "Family");
         await AddDayPrayer("Thanks for the church", 7, "Church");
         await AddDayPrayer("Peace on earth", -1, "World");
-        var phone = TestApp.StartPhone();
-        Assert.True(phone.Wait("Choose a plan"));
-        phone.Tap("Free");
-        phone.Tap("SubscriptionBtn");
+        var phone = TestApp.StartPastSubscription();
         phone.Tap("MenuLayout");
         phone.Tap("DayPrayer");
         return phone;

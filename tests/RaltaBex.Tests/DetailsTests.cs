@@ -1,4 +1,3 @@
-using RaltaBex.Device;
 using RaltaBex.Interfaces.Services;
 using RaltaBex.Store.Models.Posts;
 
@@ -9,24 +8,14 @@ public class DetailsTests
 {
     static IPostService Posts => DI.Container.GetInstance<IPostService>();
 
-    static Phone PastSubscription()
-    {
-        var phone = TestApp.StartPhone();
-        Assert.True(phone.Wait("Choose a plan"));
-        phone.Tap("Free");
-        phone.Tap("SubscriptionBtn");
-        return phone;
-    }
-
-    static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
 
     static async Task<Post> DiaryWithTwoPhotos()
     {
         var diary = TestApp.NewPost("diary", "A day at sea");
         diary.Tags = new List<string> { "sea" };
         diary = await Posts.AddItem(diary);
-        await Posts.AddMedia(diary.Id.Value, "picture", new MemoryStream(Png));
-        await Posts.AddMedia(diary.Id.Value, "picture", new MemoryStream(Png));
+        await Posts.AddMedia(diary.Id.Value, "picture", new MemoryStream(TestApp.Png));
+        await Posts.AddMedia(diary.Id.Value, "picture", new MemoryStream(TestApp.Png));
         return diary;
     }
 
@@ -46,7 +35,7 @@ public class DetailsTests
     {
         await TestApp.LoggedInUser();
         await DiaryWithTwoPhotos();
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
 
         phone.Tap("A day at sea");
         var details = phone.Screen();
@@ -69,7 +58,7 @@ public class DetailsTests
     {
         await TestApp.LoggedInUser();
         await PrayerWithPoints();
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
         phone.Tap("For the harvest");
 
         phone.Tap("CheckBox");
@@ -88,7 +77,7 @@ public class DetailsTests
     {
         await TestApp.LoggedInUser();
         await DiaryWithTwoPhotos();
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
         phone.Tap("A day at sea");
 
         phone.Tap("RightBtnImage");
@@ -121,7 +110,7 @@ public class DetailsTests
         await users.UpdateProfile(user);
         await DiaryWithTwoPhotos();
         await PrayerWithPoints();
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
 
         foreach (var (title, options) in new[] { ("For the harvest", "RightBtn"), ("A day at sea", "RightBtnImage") })
         {
@@ -131,6 +120,6 @@ public class DetailsTests
             phone.Tap("Delete this post");
             Assert.DoesNotContain(title, phone.Screen());
         }
-        Assert.Empty((await Posts.GetListItems(null, false)).Where(p => p.PostType == PostType.Post));
+        Assert.DoesNotContain(await Posts.GetListItems(null, false), p => p.PostType == PostType.Post);
     }
 }

@@ -7,14 +7,6 @@ namespace RaltaBex.Tests;
 // J8-J10, J20 (attach), J21: the editor of each type, its label pickers, the Bible chapter picker, photos and audio.
 public class EditorTests
 {
-    static Phone PastSubscription()
-    {
-        var phone = TestApp.StartPhone();
-        Assert.True(phone.Wait("Choose a plan"));
-        phone.Tap("Free");
-        phone.Tap("SubscriptionBtn");
-        return phone;
-    }
 
     static void OpenEditor(Phone phone, string category)
     {
@@ -30,7 +22,7 @@ public class EditorTests
     public async Task Add_a_prayer_with_its_points_tags_and_reminder()
     {
         await TestApp.LoggedInUser();
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
         OpenEditor(phone, "Prayer");
         var day = DateTime.Today.AddDays(3);
 
@@ -56,7 +48,7 @@ public class EditorTests
     public async Task A_title_is_needed_and_back_or_home_keep_a_draft()
     {
         await TestApp.LoggedInUser();
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
 
         OpenEditor(phone, "Diary");
         phone.Type("ETContent", "No title yet");
@@ -85,7 +77,7 @@ public class EditorTests
         {
             await DI.Container.GetInstance<IPostService>().AddItem(TestApp.NewPost("diary", "Day " + i));
         }
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
 
         OpenEditor(phone, "Diary");
         phone.Type("ETTitle", "Day 32");
@@ -100,7 +92,7 @@ public class EditorTests
     public async Task A_label_typed_once_is_offered_again_until_swiped_away()
     {
         await TestApp.LoggedInUser();
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
         OpenEditor(phone, "Sermons");
         phone.Tap("Teacher");
         phone.Type("et_title", "Paul");
@@ -123,7 +115,7 @@ public class EditorTests
     public async Task The_Bible_picker_fills_book_and_chapter()
     {
         await TestApp.LoggedInUser();
-        using var phone = PastSubscription();
+        using var phone = TestApp.StartPastSubscription();
         OpenEditor(phone, "Books");
         phone.Tap("Book Title");
         phone.Type("et_title", "Bible");
@@ -150,8 +142,8 @@ public class EditorTests
     {
         await TestApp.LoggedInUser();
         var photo = Path.Combine(TestApp.DataDirectory, "photo.png");
-        File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
-        using var phone = PastSubscription();
+        File.WriteAllBytes(photo, TestApp.Png);
+        using var phone = TestApp.StartPastSubscription();
         OpenEditor(phone, "Diary");
         phone.Type("ETTitle", "A day at sea");
 

@@ -9,15 +9,6 @@ public class ProfileTests
 {
     static IUserService Users => DI.Container.GetInstance<IUserService>();
 
-    static Phone Start()
-    {
-        var phone = TestApp.StartPhone();
-        Assert.True(phone.Wait("Choose a plan"));
-        phone.Tap("Free");
-        phone.Tap("SubscriptionBtn");
-        return phone;
-    }
-
     static void OpenProfileOption(Phone phone, string option)
     {
         phone.Tap("MenuLayout");
@@ -31,8 +22,8 @@ public class ProfileTests
     {
         await TestApp.LoggedInUser();
         var photo = Path.Combine(TestApp.DataDirectory, "avatar.png");
-        File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
-        using var phone = Start();
+        File.WriteAllBytes(photo, TestApp.Png);
+        using var phone = TestApp.StartPastSubscription();
 
         OpenProfileOption(phone, "Edit profile");
         phone.Type("name_et", "Anna");
@@ -56,7 +47,7 @@ public class ProfileTests
     public async Task The_vision_opens_in_its_editor_first_and_shows_once_written()
     {
         await TestApp.LoggedInUser();
-        using var phone = Start();
+        using var phone = TestApp.StartPastSubscription();
 
         OpenProfileOption(phone, "Vision");
         Assert.Contains("#save_btn_b", phone.Screen());
@@ -77,7 +68,7 @@ public class ProfileTests
     public async Task A_goal_is_written_then_its_points_are_made_blessings_or_removed()
     {
         await TestApp.LoggedInUser();
-        using var phone = Start();
+        using var phone = TestApp.StartPastSubscription();
         OpenProfileOption(phone, "Goals");
         phone.Type("ETTitle", "Grow");
         phone.Type("ETContent", "◯ read the bible ◯ pray daily ◯ fast");

@@ -15,10 +15,7 @@ public class SettingsTests
 
     static Phone Settings()
     {
-        var phone = TestApp.StartPhone();
-        Assert.True(phone.Wait("Choose a plan"));
-        phone.Tap("Free");
-        phone.Tap("SubscriptionBtn");
+        var phone = TestApp.StartPastSubscription();
         phone.Tap("MenuLayout");
         phone.Tap("settingsLayout");
         return phone;
@@ -128,7 +125,7 @@ public class SettingsTests
         await TestApp.LoggedInUser();
         var posts = DI.Container.GetInstance<IPostService>();
         var diary = await posts.AddItem(TestApp.NewPost("diary", "Kept at home"));
-        await posts.AddMedia(diary.Id.Value, "picture", new MemoryStream(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==")));
+        await posts.AddMedia(diary.Id.Value, "picture", new MemoryStream(TestApp.Png));
         using var phone = Settings();
         phone.Tap("Storage");
 

@@ -52,6 +52,18 @@ public static class TestApp
         return phone;
     }
 
+    // The phone started for a stored user, past the subscription screen that the first open after a log-in shows.
+    public static Phone StartPastSubscription()
+    {
+        var phone = StartPhone();
+        Assert.True(phone.Wait("Choose a plan"));
+        phone.Tap("Free");
+        phone.Tap("SubscriptionBtn");
+        return phone;
+    }
+
+    public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
     public static string NewEmail() => $"user{Guid.NewGuid():N}@devoted.test";
 
     // Registers a new account and logs it in through the app's own service.
