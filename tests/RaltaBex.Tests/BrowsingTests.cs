@@ -32,7 +32,7 @@ public class BrowsingTests
     }
 
     [Fact]
-    public async Task Timeline_groups_this_month_and_expands_an_earlier_month_in_place()
+    public async Task Timeline_groups_this_month_expands_an_earlier_month_and_refreshes()
     {
         using var phone = await UserWithEntries();
 
@@ -46,6 +46,10 @@ public class BrowsingTests
         screen = phone.Screen();
         Assert.Contains("\"Old sermon\"", screen);
         Assert.DoesNotContain("Show 1 items", screen);
+
+        await Add("diary", "Written elsewhere", DateTime.Now);
+        phone.Execute("pull");
+        Assert.Contains("\"Written elsewhere\"", phone.Screen());
     }
 
     [Fact]
