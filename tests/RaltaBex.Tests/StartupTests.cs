@@ -18,12 +18,9 @@ public class StartupTests
     public async Task With_a_stored_user_the_timeline_and_its_menu_show()
     {
         await TestApp.LoggedInUser();
-        using var phone = TestApp.StartPhone();
-        Assert.True(phone.Wait("Choose a plan"));
-        phone.Tap("Free");
-        phone.Tap("SubscriptionBtn");
+        using var phone = TestApp.StartPastSubscription();
 
-        Assert.True(phone.Screen().Contains("#TabbarLayout"), phone.Screen());
+        Assert.Contains("#TabbarLayout", phone.Screen());
         phone.Tap("MenuLayout");
         var menu = phone.Screen();
         foreach (var item in ConfigSettings.MenuItems)
