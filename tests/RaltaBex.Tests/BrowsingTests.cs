@@ -1,4 +1,5 @@
 using RaltaBex.Device;
+using RaltaBex.Interfaces.Repositories;
 using RaltaBex.Interfaces.Services;
 using RaltaBex.Store.Models.Posts;
 
@@ -15,19 +16,21 @@ public class BrowsingTests
         return await DI.Container.GetInstance<IPostService>().AddItem(post);
     }
 
-    // A user with entries of several types and months, past the subscription screen on the timeline.
+    // A user with entries of several types and months, past the subscription screen on the timeline, with nothing
+    // stored on the phone yet, as after a log-in on a fresh install.
     static async Task<Phone> UserWithEntries()
     {
         await TestApp.LoggedInUser();
         var monthStart = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
         await Add("prayer", "Pray for rain", DateTime.Now, "hope");
-        await Add("sermons", "Old sermon", monthStart.AddDays(-20), "hope");
+        await Add("sermons", "Old sermon", monthStart.AddDays(-20), "faith");
         await Add("books", "Mere Christianity", DateTime.Now, "faith");
         await Add("books", "Bible", DateTime.Now);
         var draft = TestApp.NewPost("diary", "Half a thought");
         draft.IsDraft = true;
         draft.CreatedAt = new DateTime(3000, 1, 1);
         await DI.Container.GetInstance<IPostService>().AddItem(draft);
+        await DI.Container.GetInstance<IPostRepository>().Truncate();
         return TestApp.StartPastSubscription();
     }
 
@@ -107,6 +110,10 @@ public class BrowsingTests
         Assert.Contains("\"Mere Christianity\"", byTag);
         Assert.DoesNotContain("Pray for rain", byTag);
 
+        phone.Type("fragment_search_Query", "old");
+        phone.Key("fragment_search_Query", "done");
+        Assert.Contains("\"Old sermon\"", phone.Screen());
+
         phone.Type("fragment_search_Query", "nothing like it");
         phone.Key("fragment_search_Query", "done");
         Assert.Contains("#fragment_search_no_results_string", phone.Screen());
@@ -121,6 +128,7 @@ public class BrowsingTests
         var tagged = phone.Screen();
         Assert.Contains("#PageTitle \"#faith\"", tagged);
         Assert.Contains("\"Mere Christianity\"", tagged);
+        Assert.Contains("\"Old sermon\"", tagged);
         Assert.DoesNotContain("Pray for rain", tagged);
     }
 }

@@ -22,8 +22,8 @@ public class DetailsTests
     static async Task<Post> PrayerWithPoints()
     {
         var prayer = TestApp.NewPost("prayer", "For the harvest");
-        prayer.Content = "◯ rain\n◯ workers";
-        prayer.PrayerPoints = new List<PrayerPoint> { new PrayerPoint { Point = "rain" }, new PrayerPoint { Point = "workers" } };
+        prayer.Content = "◯ rain\n◯ workers\n◯ tools";
+        prayer.PrayerPoints = new List<PrayerPoint> { new PrayerPoint { Point = "rain" }, new PrayerPoint { Point = "workers" }, new PrayerPoint { Point = "tools" } };
         return await Posts.AddItem(prayer);
     }
 
@@ -62,7 +62,8 @@ public class DetailsTests
         phone.Tap("For the harvest");
 
         phone.Tap("CheckBox");
-        Assert.Equal(new[] { true, false }, (await ServerPosts()).Single().PrayerPoints.Select(p => p.Done));
+        phone.Tap("CheckBox 2");
+        Assert.Equal(new[] { true, true, false }, (await ServerPosts()).Single().PrayerPoints.Select(p => p.Done));
         phone.Tap("CHECK EVERYTHING OFF");
         phone.Tap("ADD TO BLESSINGS");
 
@@ -84,7 +85,7 @@ public class DetailsTests
         phone.Tap("Share");
         var shared = phone.Screen().Split('\n')[0];
         Assert.StartsWith("[other app] android.intent.action.CHOOSER", shared);
-        var text = shared.Split(", ").Last().TrimEnd(')');
+        var text = shared.Split(" ").Last().TrimEnd(')');
         Assert.Contains("Content of A day at sea", File.ReadAllText(text));
         phone.Execute("back");
 
@@ -96,6 +97,34 @@ public class DetailsTests
         phone.Tap("Ok");
         Assert.Contains("#TitleTextView \"A week at sea\"", phone.Screen());
         Assert.Equal("A week at sea", (await ServerPosts()).Single().Title);
+    }
+
+    [Fact]
+    public async Task A_prayer_and_a_goal_are_shared_with_their_text()
+    {
+        await TestApp.LoggedInUser();
+        await PrayerWithPoints();
+        await Posts.AddItem(TestApp.NewPost("goals", "Grow"));
+        using var phone = TestApp.StartPastSubscription();
+
+        void ShareContains(string text)
+        {
+            phone.Tap("Share");
+            var shared = phone.Screen().Split('\n')[0];
+            Assert.StartsWith("[other app] android.intent.action.CHOOSER", shared);
+            Assert.Contains(text, File.ReadAllText(shared.Split(" ").Last().TrimEnd(')')));
+            phone.Execute("back");
+        }
+        phone.Tap("For the harvest");
+        phone.Tap("RightBtn");
+        ShareContains("workers");
+        phone.Tap("BackBtn");
+        phone.Tap("MenuLayout");
+        phone.Tap("profileLayout");
+        phone.Tap("iBtnSave");
+        phone.Tap("Goals");
+        phone.Tap("RightBtn");
+        ShareContains("Content of Grow");
     }
 
     [Theory]

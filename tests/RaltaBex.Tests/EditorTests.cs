@@ -39,7 +39,7 @@ public class EditorTests
 
         var prayer = Assert.Single(await ServerPosts());
         Assert.Equal("prayer", prayer.Category);
-        Assert.Equal(new[] { "harvest ", "rain" }, prayer.Tags);
+        Assert.Equal(new[] { "harvest", "rain" }, prayer.Tags);
         Assert.Equal(new[] { " rain in time", " workers" }, prayer.PrayerPoints.Select(p => p.Point));
         Assert.Equal(day.AddHours(7).AddMinutes(30), prayer.NextReminder);
     }
@@ -147,10 +147,13 @@ public class EditorTests
         OpenEditor(phone, "Diary");
         phone.Type("ETTitle", "A day at sea");
 
-        phone.Tap("Add photo");
-        phone.Tap("Choose photo");
-        Assert.Equal("ok", phone.Pick(photo));
-        Assert.Contains("DeletableImageView", phone.Screen());
+        foreach (var source in new[] { "Take a picture", "Choose photo" })
+        {
+            phone.Tap("Add photo");
+            phone.Tap(source);
+            Assert.Equal("ok", phone.Pick(photo));
+        }
+        Assert.Equal(2, phone.Screen().Split("DeletableImageView").Length - 1);
         phone.Tap("Add audio");
         phone.Tap("record_btn");
         Thread.Sleep(1000);
@@ -161,6 +164,6 @@ public class EditorTests
         Assert.True(phone.Wait("Your item has been added!"));
 
         var entry = (await ServerPosts()).Single();
-        Assert.Equal(new[] { "Image", "Audio" }, entry.Media.Select(m => m.Type.ToString()).Order().Reverse());
+        Assert.Equal(new[] { "Image", "Image", "Audio" }, entry.Media.Select(m => m.Type.ToString()).Order().Reverse());
     }
 }

@@ -70,13 +70,17 @@ public class ProfileTests
         await TestApp.LoggedInUser();
         using var phone = TestApp.StartPastSubscription();
         OpenProfileOption(phone, "Goals");
+        phone.Tap("BackBtn");
+        Assert.Contains("#nameText", phone.Screen());
+        phone.Tap("iBtnSave");
+        phone.Tap("Goals");
         phone.Type("ETTitle", "Grow");
         phone.Type("ETContent", "◯ read the bible ◯ pray daily ◯ fast");
         phone.Tap("Post");
-        phone.Stop();
-        phone.Start();
+        phone.Tap("Ok");
 
-        OpenProfileOption(phone, "Goals");
+        phone.Tap("iBtnSave");
+        phone.Tap("Goals");
         Assert.Contains("#goalsInfoTextView \"Grow\"", phone.Screen());
         phone.Tap("CheckBox");
         phone.Tap("Add to Blessings");

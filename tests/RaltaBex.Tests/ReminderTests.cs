@@ -40,7 +40,7 @@ public class ReminderTests
         Host.QueuedWork.Clear();
         phone.Execute("boot");
         Assert.Equal(expected, Scheduled());
-        Assert.All(Host.QueuedWork.Where(w => w.InputData.GetInt("PRAYERID", 0) == tuesday), w => Assert.Equal(0, w.InitialDelay.Days % 7));
+        Assert.All(Host.QueuedWork.Where(w => w.InputData.GetInt("PRAYERID", 0) == tuesday), w => Assert.Equal(DayOfWeek.Tuesday, (DateTime.Now + w.InitialDelay).DayOfWeek));
 
         phone.Execute("run-work");
         var notifications = phone.Notifications();

@@ -115,6 +115,9 @@ public class SettingsTests
         phone.Tap("Delete my account");
 
         Assert.True(phone.Wait("#createAccountBtn"));
+        Assert.DoesNotContain("Whoops", phone.Screen());
+        phone.Execute("back");
+        Assert.DoesNotContain("MenuLayout", phone.Screen());
         Assert.Null(await Users.CurrentUser());
         await Assert.ThrowsAsync<IncorrectLogin>(() => Users.Login(email, password));
     }
@@ -136,11 +139,18 @@ public class SettingsTests
         Assert.Equal(AppUsage.Local, (await Users.GetUserFromServer()).AppUsage);
         Assert.Empty(await DI.Container.GetInstance<IModelEndpoint<Post>>().GetItems(null));
         Assert.Contains(await posts.GetListItems(null, false), p => p.Title == "Kept at home");
+        await posts.AddItem(TestApp.NewPost("blessing", "Added at home"));
 
         phone.Tap("Storage");
         phone.Tap("Remote");
         phone.Tap("Ok");
         Assert.Equal(AppUsage.Backend, (await Users.GetUserFromServer()).AppUsage);
+        var uploaded = await DI.Container.GetInstance<IModelEndpoint<Post>>().GetItems(null);
+        Assert.Equal(new[] { "Added at home", "Kept at home" }, uploaded.Select(p => p.Title).Order());
+        Assert.Single(uploaded.Single(p => p.Title == "Kept at home").Media);
+        phone.Stop();
+        phone.Start();
+        Assert.Contains("\"Added at home\"", phone.Screen());
     }
 
     [Fact]

@@ -198,7 +198,7 @@ namespace RaltaBex.Droid.Services
 
             for (int i = 1; i <= numberOfDaysToSchedule; i++)
             {
-                var day = DateTime.Today.AddDays(i * (i == 0 ? daysUntilnextReminder : executeLoop));
+                var day = DateTime.Today.AddDays(daysUntilnextReminder + (i - 1) * executeLoop);
                 var scheduled = new DateTime(day.Year, day.Month, day.Day, prayer.NextReminder.Value.Hour, prayer.NextReminder.Value.Minute, 0);
 
                 var minutesTilChange = (int)(scheduled - DateTime.Now).TotalMinutes;

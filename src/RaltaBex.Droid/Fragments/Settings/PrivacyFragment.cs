@@ -143,7 +143,7 @@ namespace RaltaBex.Droid.Fragments.Settings
                             IsLoading = false;
                             BaseActivity.Instance.PopToRoot(false);
                             BaseActivity.Instance.StartActivity(typeof(MainActivity));
-                            Activity.Finish();
+                            BaseActivity.Instance.Finish();
                         });
                     }
                     catch (Exception ex)

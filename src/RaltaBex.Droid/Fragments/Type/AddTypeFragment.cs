@@ -215,7 +215,7 @@ namespace RaltaBex.Droid.Fragments.Type
                 return;
             }
 
-            this.PostToEdit.Tags = ETTags.Text.Split("#")?.ToList() ?? new List<string>();
+            this.PostToEdit.Tags = ETTags.Text.Split("#")?.Select(i => i.Trim()).ToList() ?? new List<string>();
             this.PostToEdit.Tags.RemoveAll(i => string.IsNullOrEmpty(i) || string.IsNullOrWhiteSpace(i));
             this.PostToEdit.Category = this.CurrentType.Name.ToLower();
 
@@ -248,10 +248,11 @@ namespace RaltaBex.Droid.Fragments.Type
 
                     if (this.PostToEdit != null)
                     {
-                        foreach (var deletableImageView in Images)
+                        foreach (var deletableImageView in Images.ToList())
                         {
                             MemoryStream imageData = await deletableImageView.GetBitmapStream();
                             bool imgAdded = await this.updateImages(imageData);
+                            if (imgAdded) Images.Remove(deletableImageView);
                         }
 
                         if (!string.IsNullOrEmpty(AudioFilePath))

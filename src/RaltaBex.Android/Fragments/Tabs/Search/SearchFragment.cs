@@ -114,7 +114,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Search
 					{"title", searchView.Query},
 					{"max", 999},
 					{"searching", 1}
-				}, false);
+				}, true);
 
 				RunOnUiThread(() =>
 				{

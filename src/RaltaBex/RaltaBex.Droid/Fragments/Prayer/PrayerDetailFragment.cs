@@ -157,6 +157,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
                     string fileNameText = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, ImageResizerHelper.RemoveSpecialCharacters(selectedPost.Title) + ".txt");
                     await File.WriteAllTextAsync(fileNameText, fullText);
+                    files.Add(new ShareFile(fileNameText));
 
                     await Xamarin.Essentials.Share.RequestAsync(new ShareMultipleFilesRequest
                     {
@@ -375,9 +376,11 @@ namespace RaltaBex.Droid.Fragments.Prayer
                         checkbox.ScaleX = 0.4f;
                         checkbox.ScaleY = 0.4f;
                         checkbox.Checked = point.Done;
+                        var index = selectedPost.PrayerPoints.IndexOf(point);
                         checkbox.CheckedChange += (a, b) =>
                         {
                             point.Done = checkbox.Checked;
+                            selectedPost.PrayerPoints[index].Done = point.Done;
                             checkbox.SetButtonDrawable(point.Done ? Resource.Drawable.iconcheckchecked : Resource.Drawable.iconcheckbox);
                             saveChanges(false);
                         };

@@ -20,5 +20,6 @@ namespace RaltaBex.Interfaces.Services
         Task<List<Post>> GetDayItemsPerCategoryAsList(Dictionary<string, object> filters = null, bool force = false);
         Task<bool> GetAllOffline(Action<(int count, int total)> downloadUpdated);
         Task<bool> DeleteAllOffline();
+        Task<bool> UploadAllOnline(Action<(int count, int total)> downloadUpdated);
     }
 }

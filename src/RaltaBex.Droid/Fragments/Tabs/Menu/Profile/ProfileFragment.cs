@@ -142,7 +142,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile
                 {
                     if (CurrentUser.Goals == null)
                     {
-                        ShowFragment(new AddTypeFragment(new MenuItemObject { Name = "Goals", ItemType = MenuItemType.Goals }, new Post(), null, null), new List<int>());
+                        ShowFragment(new AddTypeFragment(new MenuItemObject { Name = "Goals", ItemType = MenuItemType.Goals }, null, null, post => CurrentUser.Goals = post), new List<int>());
                     } else
                     {
                         ShowFragment(new GoalsFragment(), new List<int>());

@@ -146,6 +146,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 
                     string fileName = System.IO.Path.Combine(FileSystem.CacheDirectory, ImageResizerHelper.RemoveSpecialCharacters(selectedPost.Title) + ".txt");
                     await System.IO.File.WriteAllTextAsync(fileName, fullText);
+                    files.Add(new ShareFile(fileName));
 
                     await Share.RequestAsync(new ShareMultipleFilesRequest
                     {

@@ -129,6 +129,18 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Settings
             BackBtn.Click += (a, b) => { BaseActivity.Instance.HideFragment(this); };
         }
 
+        void ShowProgress(string action, (int count, int total) tuple)
+        {
+            RunOnUiThread(() =>
+            {
+                if (ProgressView == null)
+                {
+                    ProgressView = BaseActivity.Instance.AddProgressTV();
+                }
+                ProgressView.Text = $"{action} data\n{tuple.count} of {tuple.total}";
+            });
+        }
+
         void VOnClick(object sender, EventArgs e)
         {
             var btn = sender as View;
@@ -153,17 +165,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Settings
                         CurrentUser = await DI.Container.GetInstance<IUserService>().CurrentUser();
                         if (res)
                         {
-                            var success = await DI.Container.GetInstance<IPostService>().GetAllOffline((tuple) =>
-                            {
-                                RunOnUiThread(() =>
-                                {
-                                    if (ProgressView == null)
-                                    {
-                                        ProgressView = BaseActivity.Instance.AddProgressTV();
-                                    }
-                                    ProgressView.Text = $"Downloading data\n{tuple.Item2} of {tuple.Item1}";
-                                });
-                            });
+                            var success = await DI.Container.GetInstance<IPostService>().GetAllOffline((tuple) => ShowProgress("Downloading", tuple));
                             if (success)
                             {
                                 var success2 = await DI.Container.GetInstance<IPostService>().DeleteAllOffline();
@@ -204,6 +206,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Settings
                         CurrentUser = await DI.Container.GetInstance<IUserService>().CurrentUser();
                         if (res)
                         {
+                            await DI.Container.GetInstance<IPostService>().UploadAllOnline((tuple) => ShowProgress("Uploading", tuple));
+                            BaseActivity.Instance.RemoveProgressView();
                             HideFragment(this);
                         }
                     }
