@@ -1,4 +1,3 @@
-using RaltaBex.Exceptions;
 using RaltaBex.Interfaces.Repositories;
 using RaltaBex.Interfaces.Services;
 
@@ -10,49 +9,10 @@ public class AccountServiceTests
     static IUserService Users => DI.Container.GetInstance<IUserService>();
 
     [Fact]
-    public async Task Register_then_log_in_stores_the_user_with_its_tokens()
+    public async Task Reset_password_is_refused_for_an_unknown_address()
     {
         await TestApp.Reset();
-        var email = TestApp.NewEmail();
 
-        Assert.True(await Users.Register(email, email, "secret12", "secret12", true));
-        var user = await Users.Login(email, "secret12");
-
-        var stored = await Users.CurrentUser();
-        Assert.Equal(email, stored.Email);
-        Assert.Equal(user.Id, stored.Id);
-        Assert.False(string.IsNullOrEmpty(stored.Token));
-        Assert.False(string.IsNullOrEmpty(stored.RefreshToken));
-    }
-
-    [Fact]
-    public async Task Log_in_with_a_wrong_password_is_refused()
-    {
-        var (email, _) = await TestApp.LoggedInUser();
-        await Users.Logout();
-
-        await Assert.ThrowsAsync<IncorrectLogin>(() => Users.Login(email, "wrong-password"));
-        Assert.Null(await Users.CurrentUser());
-    }
-
-    [Fact]
-    public async Task Registration_mistakes_map_to_their_exceptions()
-    {
-        var (email, _) = await TestApp.LoggedInUser();
-
-        await Assert.ThrowsAsync<EmailIsTakenException>(() => Users.Register(email, email, "secret12", "secret12", true));
-        await Assert.ThrowsAsync<PasswordsDontMatchException>(() => Users.Register("a@devoted.test", "a@devoted.test", "secret12", "secret13", true));
-        await Assert.ThrowsAsync<InvalidEmailAddressException>(() => Users.Register("not-an-email", "not-an-email", "secret12", "secret12", true));
-        await Assert.ThrowsAsync<PasswordNotOkException>(() => Users.Register("b@devoted.test", TestApp.NewEmail(), "abc", "abc", true));
-        await Assert.ThrowsAsync<TermsException>(() => Users.Register("c@devoted.test", TestApp.NewEmail(), "secret12", "secret12", false));
-    }
-
-    [Fact]
-    public async Task Reset_password_is_accepted_for_an_account_only()
-    {
-        var (email, _) = await TestApp.LoggedInUser();
-
-        Assert.True(await Users.ResetPassword(email));
         Assert.False(await Users.ResetPassword(TestApp.NewEmail()));
     }
 

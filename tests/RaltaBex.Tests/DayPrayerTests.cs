@@ -90,6 +90,29 @@ public class DayPrayerTests
     }
 
     [Fact]
+    public async Task Edit_a_day_prayer_to_another_day()
+    {
+        using var phone = await WeekOverview();
+        phone.Tap("Monday");
+        phone.Tap("Pray for my family");
+        phone.Tap("RightBtnImage");
+        phone.Tap("Edit");
+
+        phone.Type("et_title", "Pray for my parents");
+        phone.Tap("tv_select_day");
+        phone.Tap("Wednesday");
+        phone.Tap("Save");
+        Assert.True(phone.Wait("Your item has been added!"));
+        phone.Tap("Ok");
+
+        var rows = phone.Screen().Split('\n').Where(l => l.Contains("#topTv") || l.Contains("#bottomTv")).Select(l => l.Split('"')[1]).ToList();
+        Assert.Equal("Family", rows[rows.IndexOf("Wednesday") + 1]);
+        Assert.NotEqual("Family", rows[rows.IndexOf("Monday") + 1]);
+        phone.Tap("Wednesday");
+        Assert.Contains("\"Pray for my parents\"", phone.Screen());
+    }
+
+    [Fact]
     public async Task A_day_prayer_moves_to_blessings_from_its_details()
     {
         using var phone = await WeekOverview();

@@ -54,6 +54,21 @@ public class DetailsTests
     }
 
     [Fact]
+    public async Task A_recording_plays_from_the_details_to_its_end()
+    {
+        await TestApp.LoggedInUser();
+        var diary = await Posts.AddItem(TestApp.NewPost("diary", "Sung at sea"));
+        await Posts.AddMedia(diary.Id.Value, "audio", new MemoryStream(new byte[16000]));
+        using var phone = TestApp.StartPastSubscription();
+        phone.Tap("Sung at sea");
+        Assert.Contains("TextView \"00:00:01\"", phone.Screen());
+
+        phone.Tap("ImageButton 3");
+        Assert.True(phone.Wait("TextView \"00:00:00\""));
+        Assert.True(phone.Wait("ImageButton [drawable/playlesson]"));
+    }
+
+    [Fact]
     public async Task Ticked_prayer_points_are_kept_and_the_prayer_moves_to_blessings()
     {
         await TestApp.LoggedInUser();
