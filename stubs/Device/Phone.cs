@@ -1,5 +1,6 @@
 // Stand-in for the phone: starts the app as Android does at launch (the [Application] class, then the MainLauncher
 // activity) and carries out what a user does on its screen, one command at a time. The tests drive the app through it.
+using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using System.Text;
@@ -13,6 +14,7 @@ using Android.Widget;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
+using Activity = Android.App.Activity;
 
 namespace RaltaBex.Device;
 
@@ -36,7 +38,18 @@ boot                   deliver BOOT_COMPLETED
 help | quit";
 
     readonly Assembly app = typeof(RaltaBex.Droid.Resource).Assembly;
-    int errorsShown;
+    int errorsShown, idleWorkers;
+
+    // Requests to the backend still waiting for their answer: HttpClient reports each as an activity of System.Net.Http.
+    static int requests;
+
+    static Phone() => ActivitySource.AddActivityListener(new ActivityListener
+    {
+        ShouldListenTo = source => source.Name == "System.Net.Http",
+        Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.PropagationData,
+        ActivityStarted = _ => Interlocked.Increment(ref requests),
+        ActivityStopped = _ => Interlocked.Decrement(ref requests),
+    });
 
     public Phone(string apiUrl = null)
     {
@@ -51,6 +64,8 @@ help | quit";
         Host.AppAssembly = app;
         Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify));
         errorsShown = Host.Errors.Count;
+        idleWorkers = int.MaxValue;
+        Settle();
         Host.StartApplication(app.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null));
         Host.StartActivity(app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
         Settle();
@@ -256,7 +271,9 @@ help | quit";
         return list.Count == 0 ? "no notifications" : string.Join("\n", list.Select((n, i) => $"{i + 1}. [{n.Channel}] {n.Title}: {n.BigText ?? n.Text}"));
     }
 
-    // Waits until the app has done what the last action started: the UI queue is empty and no background work runs.
+    // Waits until the app has done what the last action started: the UI queue is empty, no request to the backend waits
+    // for its answer, and the thread pool neither holds nor runs work (a long work item completes nothing meanwhile)
+    // beyond the threads that were busy when all was last idle (the caller's own host, a test runner, keeps some busy).
     public void Settle()
     {
         for (var i = 0; i < 100; i++)
@@ -264,11 +281,21 @@ help | quit";
             Host.WaitIdle();
             var done = ThreadPool.CompletedWorkItemCount;
             Thread.Sleep(50);
-            if (done == ThreadPool.CompletedWorkItemCount && ThreadPool.PendingWorkItemCount == 0 && Host.WaitIdle(0))
+            var working = Working();
+            if (done == ThreadPool.CompletedWorkItemCount && ThreadPool.PendingWorkItemCount == 0 && working <= idleWorkers && requests == 0 && Host.WaitIdle(0))
             {
+                idleWorkers = working;
                 return;
             }
         }
+    }
+
+    // The thread-pool threads running a work item, the caller's own left out.
+    static int Working()
+    {
+        ThreadPool.GetMaxThreads(out var threads, out _);
+        ThreadPool.GetAvailableThreads(out var free, out _);
+        return threads - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
     }
 
     string Do(Action action)
@@ -283,7 +310,7 @@ help | quit";
         return "";
     }
 
-    static string Answer(bool answered, string what) => answered ? "ok" : "no " + what + " is open";
+    string Answer(bool answered, string what) => answered ? "ok" + Settled() : "no " + what + " is open";
 
     string NewErrors()
     {
