@@ -62,7 +62,12 @@ help | quit";
     public void Start()
     {
         Host.AppAssembly = app;
-        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify));
+        // The folders a phone gives each app before it starts; its documents (the personal folder) are its own.
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.GetFullPath(Path.Combine(Host.DataDirectory, "files")));
+        foreach (var folder in new[] { Environment.SpecialFolder.ApplicationData, Environment.SpecialFolder.Personal })
+        {
+            Directory.CreateDirectory(Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify));
+        }
         errorsShown = Host.Errors.Count;
         idleWorkers = int.MaxValue;
         Settle();
