@@ -20,7 +20,7 @@ namespace RaltaBex.Device;
 
 public class Phone : IDisposable
 {
-    const string Help = @"screen                 the current screen, the open dialog first
+    const string Help = @"screen                 the current screen: a toast shown since the last command and the open dialog first
 tap ID|TEXT [N]        tap the Nth visible view with that id name, text or type
 swipe ID|TEXT [N]      swipe away the list row that holds that view, or a pager to its next page
 pull                   pull the list down to refresh it
@@ -38,7 +38,7 @@ boot                   deliver BOOT_COMPLETED
 help | quit";
 
     readonly Assembly app = typeof(RaltaBex.Droid.Resource).Assembly;
-    int errorsShown, idleWorkers;
+    int errorsShown, idleWorkers, toastsShown;
 
     // Requests to the backend still waiting for their answer: HttpClient reports each as an activity of System.Net.Http.
     static int requests;
@@ -69,6 +69,7 @@ help | quit";
             Directory.CreateDirectory(Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify));
         }
         errorsShown = Host.Errors.Count;
+        toastsShown = Host.Toasts.Count;
         idleWorkers = int.MaxValue;
         Settle();
         Host.StartApplication(app.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null));
@@ -109,6 +110,10 @@ help | quit";
             return "";
         }
         var rest = words.Length > 1 ? words[1].Trim() : "";
+        if (words[0] is not ("screen" or "wait"))
+        {
+            toastsShown = Host.Toasts.Count;
+        }
         string result;
         try
         {
@@ -147,6 +152,10 @@ help | quit";
         if (Host.ExternalIntent is Intent intent)
         {
             text.AppendLine("[other app] " + Describe(intent));
+        }
+        foreach (var toast in Host.Toasts.Skip(toastsShown).ToList())
+        {
+            text.AppendLine("[toast] " + toast);
         }
         if (Host.TopDialog is Dialog dialog)
         {
