@@ -24,8 +24,8 @@ public class Phone : IDisposable
 tap ID|TEXT [N]        tap the Nth visible view with that id name, text or type
 swipe ID|TEXT [N]      swipe away the list row that holds that view, or a pager to its next page
 pull                   pull the list down to refresh it
-type ID TEXT           type TEXT into the field ID
-key ID go|next|done    the keyboard's action key on the field ID
+type ID TEXT           type TEXT into the field ID: its id name, or its hint, in quotes if it has spaces
+key ID go|next|done    the keyboard's action key on the field ID (named as for type)
 back | home            the back button | leave the app and come back
 wait TEXT              wait until TEXT is on the screen
 pick FILE              answer the open image pick or camera with FILE
@@ -459,7 +459,11 @@ help | quit";
         return last > 0 && int.TryParse(target[(last + 1)..], out var n) ? (target[..last], n) : (target, 1);
     }
 
-    static string First(string rest) => rest.Split(' ', 2)[0];
+    // A field's name: the first word, or the words in quotes at the start (a hint with spaces); then what follows it.
+    static int NameEnd(string rest) =>
+        rest.StartsWith('"') && rest.IndexOf('"', 1) > 0 ? rest.IndexOf('"', 1) + 1 : rest.Contains(' ') ? rest.IndexOf(' ') : rest.Length;
 
-    static string After(string rest) => rest.Contains(' ') ? rest[(rest.IndexOf(' ') + 1)..] : "";
+    static string First(string rest) => rest[..NameEnd(rest)].Trim('"');
+
+    static string After(string rest) => rest.Length > NameEnd(rest) ? rest[(NameEnd(rest) + 1)..] : "";
 }
