@@ -347,9 +347,10 @@ sealed class Backend
         {
             AddError(errors, "password", "The password field is required.");
         }
-        else if (password.Length < 6)
+        // What the app's message for a refused password states: 8 characters or more, a small letter, a capital, a number.
+        else if (password.Length < 8 || !password.Any(char.IsLower) || !password.Any(char.IsUpper) || !password.Any(char.IsDigit))
         {
-            AddError(errors, "password", "The password must be at least 6 characters.");
+            AddError(errors, "password", "The password must be at least 8 characters and contain a lowercase letter, an uppercase letter and a number.");
         }
         if (r.F("terms")?.ToLowerInvariant() is not ("1" or "true" or "on" or "yes"))
         {

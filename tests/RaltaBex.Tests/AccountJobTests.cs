@@ -31,7 +31,7 @@ public class AccountJobTests
         await TestApp.Reset();
         using var phone = TestApp.StartPhone();
 
-        var alert = Register(phone, TestApp.NewEmail(), "secret12", "secret12", true);
+        var alert = Register(phone, TestApp.NewEmail(), "Secret12", "Secret12", true);
         Assert.Contains("Your account has been created.", alert);
         phone.Tap("Ok");
         Assert.Contains("#createAccountBtn", phone.Screen());
@@ -46,11 +46,11 @@ public class AccountJobTests
 
         var cases = new (string email, string password, string repeat, bool terms, string alert)[]
         {
-            (TestApp.NewEmail(), "secret12", "secret13", true, "Passwords do not match"),
-            (taken, "secret12", "secret12", true, "Email address is already in use"),
-            ("anna", "secret12", "secret12", true, "Email address is empty or invalid"),
+            (TestApp.NewEmail(), "Secret12", "Secret13", true, "Passwords do not match"),
+            (taken, "Secret12", "Secret12", true, "Email address is already in use"),
+            ("anna", "Secret12", "Secret12", true, "Email address is empty or invalid"),
             (TestApp.NewEmail(), "abc", "abc", true, "Password requires at least 8 characters"),
-            (TestApp.NewEmail(), "secret12", "secret12", false, "Terms are not accepted"),
+            (TestApp.NewEmail(), "Secret12", "Secret12", false, "Terms are not accepted"),
         };
         foreach (var c in cases)
         {

@@ -15,8 +15,8 @@ public class AccountServiceTests
         await TestApp.Reset();
         var email = TestApp.NewEmail();
 
-        Assert.True(await Users.Register(email, email, "secret12", "secret12", true));
-        var user = await Users.Login(email, "secret12");
+        Assert.True(await Users.Register(email, email, "Secret12", "Secret12", true));
+        var user = await Users.Login(email, "Secret12");
 
         var stored = await Users.CurrentUser();
         Assert.Equal(email, stored.Email);
@@ -40,11 +40,11 @@ public class AccountServiceTests
     {
         var (email, _) = await TestApp.LoggedInUser();
 
-        await Assert.ThrowsAsync<EmailIsTakenException>(() => Users.Register(email, email, "secret12", "secret12", true));
-        await Assert.ThrowsAsync<PasswordsDontMatchException>(() => Users.Register("a@devoted.test", "a@devoted.test", "secret12", "secret13", true));
-        await Assert.ThrowsAsync<InvalidEmailAddressException>(() => Users.Register("not-an-email", "not-an-email", "secret12", "secret12", true));
+        await Assert.ThrowsAsync<EmailIsTakenException>(() => Users.Register(email, email, "Secret12", "Secret12", true));
+        await Assert.ThrowsAsync<PasswordsDontMatchException>(() => Users.Register("a@devoted.test", "a@devoted.test", "Secret12", "Secret13", true));
+        await Assert.ThrowsAsync<InvalidEmailAddressException>(() => Users.Register("not-an-email", "not-an-email", "Secret12", "Secret12", true));
         await Assert.ThrowsAsync<PasswordNotOkException>(() => Users.Register("b@devoted.test", TestApp.NewEmail(), "abc", "abc", true));
-        await Assert.ThrowsAsync<TermsException>(() => Users.Register("c@devoted.test", TestApp.NewEmail(), "secret12", "secret12", false));
+        await Assert.ThrowsAsync<TermsException>(() => Users.Register("c@devoted.test", TestApp.NewEmail(), "Secret12", "Secret12", false));
     }
 
     [Fact]
@@ -64,8 +64,8 @@ public class AccountServiceTests
         try
         {
             var email = TestApp.NewEmail();
-            await Users.Register(email, email, "secret12", "secret12", true);
-            var first = await Users.Login(email, "secret12");
+            await Users.Register(email, email, "Secret12", "Secret12", true);
+            var first = await Users.Login(email, "Secret12");
             await Task.Delay(1500);
 
             var fromServer = await Users.GetUserFromServer();

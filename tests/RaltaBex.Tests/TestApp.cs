@@ -72,9 +72,9 @@ public static class TestApp
         await Reset();
         var email = NewEmail();
         var users = DI.Container.GetInstance<IUserService>();
-        Assert.True(await users.Register(email, email, "secret12", "secret12", true));
-        Assert.NotNull(await users.Login(email, "secret12"));
-        return (email, "secret12");
+        Assert.True(await users.Register(email, email, "Secret12", "Secret12", true));
+        Assert.NotNull(await users.Login(email, "Secret12"));
+        return (email, "Secret12");
     }
 
     public static Post NewPost(string category, string title) =>
