@@ -2,14 +2,12 @@
 //
 // Host API (used by stubs/Device and the tests; everything else they touch is public Android view API):
 //   Set-up      Assembly AppAssembly {get;set;}      the app assembly (found by scanning loaded assemblies for Resource.Layout if unset)
-//               string DataDirectory {get;set;}      $RALTABEX_DATA, else LocalApplicationData/RaltaBex; Preferences, SecureStorage, cache, files live here
-//               string PackageName {get;set;}        bool GrantPermissions {get;set;} (true: permission requests are granted)
-//               TextWriter LogWriter {get;set;}      where Log.* and host warnings go (null: only kept in Logs)
+//               string DataDirectory                 $RALTABEX_DATA, else LocalApplicationData/RaltaBex; Preferences, SecureStorage, cache, files live here
+//               string PackageName                   the app's package; every permission request is granted
 //               void ResetStorage()                  forget Preferences and SecureStorage (memory and files)
 //   UI thread   void RunOnUi(Action) / T RunOnUi<T>(Func<T>)   run on the UI thread and wait (exceptions reach the caller)
 //               void Post(Action)                    bool IsUiThread     bool WaitIdle(int timeoutMs = 10000)  (UI queue empty, incl. work due within 1 s)
 //               List<Exception> Errors               exceptions thrown by UI work items (the app would have crashed)
-//               List<string> Logs                    Log.* lines and host warnings (unknown layout tags, Cheeseknife type mismatches)
 //   App         Application Application               void StartApplication(Type applicationType)   (creates it, calls OnCreate)
 //               Activity StartActivity(Type activityType, Intent intent = null)   (OnCreate, OnStart, OnResume)
 //               Activity CurrentActivity              IReadOnlyList<Activity> Activities     bool InBackground
@@ -21,17 +19,14 @@
 //               bool ClickDialogButton(string text)   click a button or list item of the top dialog (handler, then dismiss)
 //               bool AnswerDatePicker(DateTime) / AnswerTimePicker(int hour, int minute)   answer the top picker dialog
 //               List<string> Toasts
-//   Intents     List<Intent> StartedIntents           every intent the app started (own activities, ACTION_VIEW, settings, choosers, shares, browser)
-//               Intent ExternalIntent                 the other app's screen now in front (the app is stopped), or null
+//   Intents     Intent ExternalIntent                 the other app's screen now in front (the app is stopped), or null
 //               ActivityRequest PendingActivityResult a StartActivityForResult waiting for an answer
 //               void AnswerActivityResult(Result resultCode, Intent data)   answer it (returns to the app)
-//               List<object> Shares                   Xamarin.Essentials share requests
-//               List<PermissionRequest> PermissionRequests
 //   System      List<PostedNotification> Notifications   void OpenNotification(int index)  (tap: deliver its intent)
 //               List<QueuedWork> QueuedWork           int RunQueuedWork()  (runs each queued Worker's DoWork now, on the caller's thread)
 //               void DeliverBroadcast(Type receiverType, Intent intent) / int DeliverBroadcast(Intent intent)  (to [IntentFilter] receivers of the app)
 //   Views       string IdName(int id) / int IdOf(string name)   string ImageSource(ImageView)   ("drawable/<name>", path, url)
-//               void DragSeekBar(SeekBar, int progress)   void PullToRefresh(SwipeRefreshLayout)   bool Swipe(RecyclerView, int position, int direction)
+//               void PullToRefresh(SwipeRefreshLayout)   bool Swipe(RecyclerView, int position, int direction)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,12 +74,6 @@ namespace Android.Standin
         public int RequestCode { get; internal set; }
     }
 
-    public sealed class PermissionRequest
-    {
-        public string[] Permissions { get; internal set; }
-        public int RequestCode { get; internal set; }
-    }
-
     public static class Host
     {
         static readonly object gate = new object();
@@ -96,24 +85,16 @@ namespace Android.Standin
         static Dictionary<int, string> resourceNames;
         static Application application;
         static Assembly appAssembly;
-        static string dataDirectory;
 
-        public static string PackageName { get; set; } = "nl.lorsaro.raltabex";
-        public static bool GrantPermissions { get; set; } = true;
-        public static TextWriter LogWriter { get; set; }
-        public static List<string> Logs { get; } = new List<string>();
+        public static string PackageName => "nl.lorsaro.raltabex";
         public static List<Exception> Errors { get; } = new List<Exception>();
         public static List<string> Toasts { get; } = new List<string>();
-        public static List<Intent> StartedIntents { get; } = new List<Intent>();
-        public static List<object> Shares { get; } = new List<object>();
-        public static List<PermissionRequest> PermissionRequests { get; } = new List<PermissionRequest>();
         public static List<PostedNotification> Notifications { get; } = new List<PostedNotification>();
         public static List<QueuedWork> QueuedWork { get; } = new List<QueuedWork>();
         public static Intent ExternalIntent { get; private set; }
         public static ActivityRequest PendingActivityResult { get; private set; }
         public static bool InBackground { get; private set; }
         internal static Dictionary<string, NotificationChannel> Channels { get; } = new Dictionary<string, NotificationChannel>();
-        internal static List<(long Time, PendingIntent Operation)> Alarms { get; } = new List<(long, PendingIntent)>();
 
         public static Assembly AppAssembly
         {
@@ -125,13 +106,9 @@ namespace Android.Standin
             }
         }
 
-        public static string DataDirectory
-        {
-            get => dataDirectory
-                ?? (Environment.GetEnvironmentVariable("RALTABEX_DATA") is string d && d.Length > 0 ? d
-                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RaltaBex"));
-            set => dataDirectory = value;
-        }
+        public static string DataDirectory =>
+            Environment.GetEnvironmentVariable("RALTABEX_DATA") is string d && d.Length > 0 ? d
+            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RaltaBex");
 
         public static void ResetStorage() => Xamarin.Essentials.JsonStore.ResetAll();
 
@@ -158,21 +135,7 @@ namespace Android.Standin
             {
                 Errors.Add(e);
             }
-            Log("E/AndroidRuntime: FATAL EXCEPTION: main " + e);
             Android.Runtime.AndroidEnvironment.Raise(e);
-        }
-
-        public static void Log(string line)
-        {
-            lock (Logs)
-            {
-                Logs.Add(line);
-                if (Logs.Count > 2000)
-                {
-                    Logs.RemoveRange(0, 1000);
-                }
-            }
-            LogWriter?.WriteLine(line);
         }
 
         // ---- application and activities ----
@@ -388,10 +351,6 @@ namespace Android.Standin
         // startActivity / startActivityForResult from an activity, fragment or other context.
         internal static void Start(Intent intent, Context from, Fragment fragment, int requestCode, bool forResult)
         {
-            lock (StartedIntents)
-            {
-                StartedIntents.Add(intent);
-            }
             var type = intent.ComponentType;
             if (type != null && typeof(Activity).IsAssignableFrom(type))
             {
@@ -473,19 +432,12 @@ namespace Android.Standin
 
         internal static void RequestPermissions(Activity activity, Fragment fragment, string[] permissions, int requestCode)
         {
-            lock (PermissionRequests)
-            {
-                PermissionRequests.Add(new PermissionRequest { Permissions = permissions, RequestCode = requestCode });
-            }
             Post(() =>
             {
-                var results = permissions.Select(p => GrantPermissions ? Permission.Granted : Permission.Denied).ToArray();
-                if (GrantPermissions)
+                var results = permissions.Select(p => Permission.Granted).ToArray();
+                lock (granted)
                 {
-                    lock (granted)
-                    {
-                        granted.UnionWith(permissions);
-                    }
+                    granted.UnionWith(permissions);
                 }
                 if (fragment != null)
                 {
@@ -583,7 +535,6 @@ namespace Android.Standin
             {
                 Toasts.Add(text);
             }
-            Log("I/Toast: " + text);
         }
 
         // ---- notifications, work, broadcasts ----
@@ -633,10 +584,6 @@ namespace Android.Standin
             RunOnUi(() =>
             {
                 InBackground = false;
-                lock (StartedIntents)
-                {
-                    StartedIntents.Add(n.Intent);
-                }
                 var top = CurrentActivity;
                 LaunchOwn(n.Intent.ComponentType, n.Intent);
                 if (top != null && top == CurrentActivity)
@@ -687,13 +634,9 @@ namespace Android.Standin
             return receivers.Count;
         }
 
-        internal static void Broadcast(Intent intent) => Post(() => DeliverBroadcast(intent));
-
         // ---- views ----
 
         public static string ImageSource(ImageView view) => view.Source;
-
-        public static void DragSeekBar(SeekBar seekBar, int progress) => RunOnUi(() => seekBar.Drag(progress));
 
         public static void PullToRefresh(SwipeRefreshLayout layout) => RunOnUi(layout.PullToRefresh);
 

@@ -40,8 +40,6 @@ namespace AndroidX.Fragment.App
         public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
         public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
 
-        public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not attached to an activity.");
-
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -237,19 +235,11 @@ namespace AndroidX.Fragment.App
             BackStackChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        internal int Enqueue(FragmentTransaction t, bool now)
+        internal int Enqueue(FragmentTransaction t)
         {
-            var id = t.ToBackStack ? nextId++ : -1;
-            if (now)
-            {
-                Run(t);
-            }
-            else
-            {
-                pending.Add(t);
-                Host.Post(() => ExecutePendingTransactions());
-            }
-            return id;
+            pending.Add(t);
+            Host.Post(() => ExecutePendingTransactions());
+            return t.ToBackStack ? nextId++ : -1;
         }
 
         void Run(FragmentTransaction t)
@@ -374,9 +364,8 @@ namespace AndroidX.Fragment.App
             return this;
         }
 
-        public int Commit() => Id = manager.Enqueue(this, false);
+        public int Commit() => Id = manager.Enqueue(this);
         public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() => Id = manager.Enqueue(this, true);
 
         internal void Execute()
         {

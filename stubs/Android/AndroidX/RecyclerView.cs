@@ -18,9 +18,7 @@ namespace AndroidX.RecyclerView.Widget
         public const int NoPosition = -1;
 
         Adapter adapter;
-        LayoutManager layout;
         readonly List<ViewHolder> holders = new List<ViewHolder>();
-        readonly List<OnScrollListener> scrollListeners = new List<OnScrollListener>();
         internal readonly List<ItemTouchHelper> TouchHelpers = new List<ItemTouchHelper>();
 
         public RecyclerView(Context context) : base(context) { }
@@ -28,21 +26,7 @@ namespace AndroidX.RecyclerView.Widget
         public RecyclerView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
         protected RecyclerView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public bool HasFixedSize { get; private set; }
-        public Adapter GetAdapter() => adapter;
-        public LayoutManager GetLayoutManager() => layout;
-        public void SetHasFixedSize(bool hasFixedSize) => HasFixedSize = hasFixedSize;
-        public void AddItemDecoration(ItemDecoration decor) { }
-        public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
-
-        public void SetLayoutManager(LayoutManager layout)
-        {
-            this.layout = layout;
-            if (layout != null)
-            {
-                layout.Recycler = this;
-            }
-        }
+        public void SetLayoutManager(LayoutManager layout) { }
 
         public void SetAdapter(Adapter adapter)
         {
@@ -53,7 +37,6 @@ namespace AndroidX.RecyclerView.Widget
         }
 
         public ViewHolder FindViewHolderForAdapterPosition(int position) => position >= 0 && position < holders.Count ? holders[position] : null;
-        public ViewHolder GetChildViewHolder(View child) => holders.FirstOrDefault(h => h.ItemView == child);
 
         // Creates and binds a holder for every item of the adapter.
         internal void Rebuild()
@@ -80,10 +63,6 @@ namespace AndroidX.RecyclerView.Widget
                 holders.Add(holder);
                 (holder.ItemView.Parent as ViewGroup)?.RemoveView(holder.ItemView);
                 AddView(holder.ItemView);
-            }
-            foreach (var l in scrollListeners.ToArray())
-            {
-                l.OnScrolled(this, 0, 0);
             }
         }
 
@@ -134,11 +113,6 @@ namespace AndroidX.RecyclerView.Widget
                     }
                 }
             }
-
-            public void NotifyItemChanged(int position) => NotifyDataSetChanged();
-            public void NotifyItemInserted(int position) => NotifyDataSetChanged();
-            public void NotifyItemRemoved(int position) => NotifyDataSetChanged();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => NotifyDataSetChanged();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -152,19 +126,9 @@ namespace AndroidX.RecyclerView.Widget
             public long ItemId { get; internal set; } = NoPosition;
         }
 
-        public abstract class LayoutManager : Java.Lang.Object
-        {
-            internal RecyclerView Recycler;
-            public int ItemCount => Recycler?.GetAdapter()?.ItemCount ?? 0;
-            public int ChildCount => Recycler?.ChildCount ?? 0;
-        }
+        public abstract class LayoutManager : Java.Lang.Object { }
 
         public abstract class ItemDecoration : Java.Lang.Object { }
-
-        public abstract class OnScrollListener : Java.Lang.Object
-        {
-            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
-        }
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -184,7 +148,6 @@ namespace AndroidX.RecyclerView.Widget
         }
 
         public int Orientation { get; set; } = Vertical;
-        public int FindFirstVisibleItemPosition() => ItemCount > 0 ? 0 : RecyclerView.NoPosition;
     }
 
     public class StaggeredGridLayoutManager : RecyclerView.LayoutManager

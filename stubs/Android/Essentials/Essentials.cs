@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials: Preferences and SecureStorage in JSON files on this machine, MainThread on the stand-in UI thread, Share/Browser/Launcher recorded in the Host, fixed device facts.
+// Stand-in for Xamarin.Essentials: Preferences and SecureStorage in JSON files on this machine, MainThread on the stand-in UI thread, Share/Browser/Launcher open another app's screen through the Host, fixed device facts.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -156,13 +156,10 @@ namespace Xamarin.Essentials
     public static class FileSystem
     {
         public static string CacheDirectory => Host.DataPath("cache");
-        public static string AppDataDirectory => Host.DataPath("files");
     }
 
     public static class MainThread
     {
-        public static bool IsMainThread => Host.IsUiThread;
-
         public static void BeginInvokeOnMainThread(Action action)
         {
             if (Host.IsUiThread)
@@ -253,10 +250,6 @@ namespace Xamarin.Essentials
 
         internal static void Record(Intent intent)
         {
-            lock (Host.StartedIntents)
-            {
-                Host.StartedIntents.Add(intent);
-            }
             Host.OpenExternal(intent);
         }
     }
@@ -285,17 +278,13 @@ namespace Xamarin.Essentials
         public override string ToString() => "share files \"" + Title + "\": " + string.Join(", ", Files.ConvertAll(f => f.FullPath));
     }
 
-    // Share opens the system chooser (another app's screen); the request is kept in Host.Shares.
+    // Share opens the system chooser (another app's screen).
     public static class Share
     {
         public static Task RequestAsync(ShareMultipleFilesRequest request) => Record(request, request.Title);
 
         static Task Record(object request, string title)
         {
-            lock (Host.Shares)
-            {
-                Host.Shares.Add(request);
-            }
             var chooser = Intent.CreateChooser(new Intent(Intent.ActionSend).PutExtra(Intent.ExtraText, request.ToString()), title);
             Browser.Record(chooser);
             return Task.CompletedTask;

@@ -37,7 +37,6 @@ namespace Com.Lilarcor.Cheeseknife
                 var found = view?.FindViewById(id);
                 if (found != null && !type.IsInstanceOfType(found))
                 {
-                    Host.Log("W/Cheeseknife: " + member.DeclaringType.Name + "." + member.Name + ": view " + Host.IdName(id) + " is a " + found.GetType().Name + ", not a " + type.Name);
                     found = null;
                 }
                 return found;

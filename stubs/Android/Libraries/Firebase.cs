@@ -31,8 +31,6 @@ namespace Android.Gms.Extensions
     {
         public static Task<TResult> AsAsync<TResult>(this Android.Gms.Tasks.Task task) where TResult : class, IJavaObject =>
             System.Threading.Tasks.Task.FromResult(task.Result as TResult);
-
-        public static System.Threading.Tasks.Task AsAsync(this Android.Gms.Tasks.Task task) => System.Threading.Tasks.Task.CompletedTask;
     }
 }
 
@@ -85,8 +83,8 @@ namespace Firebase.Iid
 
 namespace Firebase.Messaging
 {
+    // No member of it is used: it keeps the namespace that MainActivity's using directive names.
     public class FirebaseMessaging : Java.Lang.Object
     {
-        public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
     }
 }

@@ -98,7 +98,6 @@ namespace Plugin.XFInAppBilling
     {
         public static PurchaseResult NextPurchaseResult { get; set; }
         public static List<PurchaseResult> Purchases { get; } = new List<PurchaseResult>();
-        public static List<string> PurchaseAttempts { get; } = new List<string>();
     }
 
     public static class CrossXFInAppBilling
@@ -130,7 +129,6 @@ namespace Plugin.XFInAppBilling
             {
                 lock (BillingStandIn.Purchases)
                 {
-                    BillingStandIn.PurchaseAttempts.Add(productId);
                     var result = BillingStandIn.NextPurchaseResult ?? new PurchaseResult { Sku = productId, PurchaseState = PurchaseState.Failed };
                     BillingStandIn.NextPurchaseResult = null;
                     if (result.PurchaseState == PurchaseState.Purchased)

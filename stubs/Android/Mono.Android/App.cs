@@ -278,19 +278,9 @@ namespace Android.App
         public void Cancel() { }
     }
 
-    public enum AlarmType
-    {
-        RtcWakeup = 0,
-        Rtc = 1,
-        ElapsedRealtimeWakeup = 2,
-        ElapsedRealtime = 3
-    }
-
     public class AlarmManager : Java.Lang.Object
     {
         internal static readonly AlarmManager Instance = new AlarmManager();
-        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation) => Host.Alarms.Add((triggerAtMillis, operation));
-        public void Cancel(PendingIntent operation) => Host.Alarms.RemoveAll(a => a.Operation == operation);
     }
 
     // The deprecated framework fragments, used only by a navigation helper; this host never adds any.

@@ -35,7 +35,6 @@ namespace Android.Content
         public virtual Java.Lang.Object GetSystemService(string name) => Host.SystemService(name, this);
         public virtual void StartActivity(Intent intent) => Host.Start(intent, this, null, -1, false);
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
-        public virtual void SendBroadcast(Intent intent) => Host.Broadcast(intent);
     }
 
     public class ContextWrapper : Context
@@ -173,7 +172,6 @@ namespace Android.Content
     {
         internal static readonly ContentResolver Instance = new ContentResolver();
         public Database.ICursor Query(Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => null;
-        public Stream OpenInputStream(Uri uri) => File.OpenRead(uri.Path);
         public string GetType(Uri uri) => uri.Path.EndsWith(".png", StringComparison.OrdinalIgnoreCase) ? "image/png" : "image/jpeg";
     }
 }

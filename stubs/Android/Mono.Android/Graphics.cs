@@ -24,12 +24,8 @@ namespace Android.Graphics
         public static Color Transparent => new Color(0);
         public static Color DodgerBlue => new Color(unchecked((int)0xFF1E90FF));
         public static Color Gray => new Color(unchecked((int)0xFF808080));
-        public static Color Red => new Color(unchecked((int)0xFFFF0000));
-        public static Color Green => new Color(unchecked((int)0xFF008000));
-        public static Color Blue => new Color(unchecked((int)0xFF0000FF));
 
         public static Color Argb(int a, int r, int g, int b) => new Color(r, g, b, a);
-        public static Color Rgb(int r, int g, int b) => new Color(r, g, b);
 
         public static Color ParseColor(string text)
         {
@@ -77,8 +73,6 @@ namespace Android.Graphics
         }
 
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height) => CreateBitmap(source, x, y, width, height, null, false);
-
-        public static Bitmap CreateScaledBitmap(Bitmap source, int width, int height, bool filter) => new Bitmap(width, height, source.Data, source.Source);
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {

@@ -89,12 +89,7 @@ namespace Android.Standin
         static View Create(Context context, XElement element, string layout)
         {
             var tag = element.Name.LocalName == "view" ? element.Attribute("class")?.Value ?? "View" : element.Name.LocalName;
-            var type = ResolveType(tag);
-            if (type == null)
-            {
-                Host.Log("W/LayoutInflater: " + layout + ": unknown view <" + tag + ">, using a plain " + (element.HasElements ? "FrameLayout" : "View"));
-                type = element.HasElements ? typeof(FrameLayout) : typeof(View);
-            }
+            var type = ResolveType(tag) ?? (element.HasElements ? typeof(FrameLayout) : typeof(View));
             View view;
             try
             {

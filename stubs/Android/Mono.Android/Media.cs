@@ -251,7 +251,6 @@ namespace Android.Media
         public ExifInterface(string filename) { }
         public ExifInterface(Stream stream) { }
         public int GetAttributeInt(string tag, int defaultValue) => defaultValue;
-        public string GetAttribute(string tag) => null;
     }
 }
 

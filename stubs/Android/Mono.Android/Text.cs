@@ -153,13 +153,7 @@ namespace Android.Util
 
     public sealed class Log
     {
-        public static int Debug(string tag, string msg) => Write("D", tag, msg);
-
-        static int Write(string level, string tag, string msg)
-        {
-            Android.Standin.Host.Log(level + "/" + tag + ": " + msg);
-            return 0;
-        }
+        public static int Debug(string tag, string msg) => 0;
     }
 
     public class TypedValue : Java.Lang.Object

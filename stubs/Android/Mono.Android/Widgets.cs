@@ -389,8 +389,6 @@ namespace Android.Widget
         public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
-        public event EventHandler<StartTrackingTouchEventArgs> StartTrackingTouch;
-        public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
 
         internal override void SetProgressInternal(int value, bool fromUser)
         {
@@ -400,14 +398,6 @@ namespace Android.Widget
             {
                 ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, fromUser));
             }
-        }
-
-        // A drag by the user to the given progress.
-        internal void Drag(int value)
-        {
-            StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
-            SetProgressInternal(value, true);
-            StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
         }
 
         public class ProgressChangedEventArgs : EventArgs
@@ -421,18 +411,6 @@ namespace Android.Widget
             public SeekBar SeekBar { get; }
             public int Progress { get; }
             public bool FromUser { get; }
-        }
-
-        public class StartTrackingTouchEventArgs : EventArgs
-        {
-            public StartTrackingTouchEventArgs(SeekBar seekBar) { SeekBar = seekBar; }
-            public SeekBar SeekBar { get; }
-        }
-
-        public class StopTrackingTouchEventArgs : EventArgs
-        {
-            public StopTrackingTouchEventArgs(SeekBar seekBar) { SeekBar = seekBar; }
-            public SeekBar SeekBar { get; }
         }
     }
 

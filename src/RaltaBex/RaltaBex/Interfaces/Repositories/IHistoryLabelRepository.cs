@@ -9,6 +9,5 @@ namespace RaltaBex.Interfaces.Repositories
         Task<bool> SaveForLabel(string label, string category, string value);
         Task<List<HistoryLabel>> GetForLabel(string label, string category);
         Task<bool> DeleteForLabel(string label, string category, string value);
-        Task<bool> DeleteAll();
     }
 }

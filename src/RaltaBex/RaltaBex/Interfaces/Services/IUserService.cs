@@ -16,7 +16,6 @@ namespace RaltaBex.Interfaces.Services
         Task<bool> UpdateProfile(User user, byte[] imageData = null);
         Task<bool> UploadProfileImage(byte[] imageData);
         Task<bool> SaveNotificationToken(string notifToken);
-        Task ContinueWithoutLogin();
         Task<bool> SendFeedback(string message);
         Task<bool> MutateDayReminder(int day, DateTime reminderAt, int id = 0);
         Task<bool> DeleteDayReminder(int id);
