@@ -1,5 +1,6 @@
 // Stand-in for the phone: starts the app as Android does at launch (the [Application] class, then the MainLauncher
 // activity) and carries out what a user does on its screen, one command at a time. The tests drive the app through it.
+using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using System.Text;
@@ -13,17 +14,18 @@ using Android.Widget;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
+using Activity = Android.App.Activity;
 
 namespace RaltaBex.Device;
 
 public class Phone : IDisposable
 {
-    const string Help = @"screen                 the current screen, the open dialog first
+    const string Help = @"screen                 the current screen: a toast shown since the last command and the open dialog first
 tap ID|TEXT [N]        tap the Nth visible view with that id name, text or type
 swipe ID|TEXT [N]      swipe away the list row that holds that view, or a pager to its next page
 pull                   pull the list down to refresh it
-type ID TEXT           type TEXT into the field ID
-key ID go|next|done    the keyboard's action key on the field ID
+type ID TEXT           type TEXT into the field ID: its id name, or its hint, in quotes if it has spaces
+key ID go|next|done    the keyboard's action key on the field ID (named as for type)
 back | home            the back button | leave the app and come back
 wait TEXT              wait until TEXT is on the screen
 pick FILE              answer the open image pick or camera with FILE
@@ -36,7 +38,18 @@ boot                   deliver BOOT_COMPLETED
 help | quit";
 
     readonly Assembly app = typeof(RaltaBex.Droid.Resource).Assembly;
-    int errorsShown;
+    int errorsShown, idleWorkers, toastsShown;
+
+    // Requests to the backend still waiting for their answer: HttpClient reports each as an activity of System.Net.Http.
+    static int requests;
+
+    static Phone() => ActivitySource.AddActivityListener(new ActivityListener
+    {
+        ShouldListenTo = source => source.Name == "System.Net.Http",
+        Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.PropagationData,
+        ActivityStarted = _ => Interlocked.Increment(ref requests),
+        ActivityStopped = _ => Interlocked.Decrement(ref requests),
+    });
 
     public Phone(string apiUrl = null)
     {
@@ -49,8 +62,16 @@ help | quit";
     public void Start()
     {
         Host.AppAssembly = app;
-        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify));
+        // The folders a phone gives each app before it starts; its documents (the personal folder) are its own.
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.GetFullPath(Path.Combine(Host.DataDirectory, "files")));
+        foreach (var folder in new[] { Environment.SpecialFolder.ApplicationData, Environment.SpecialFolder.Personal })
+        {
+            Directory.CreateDirectory(Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify));
+        }
         errorsShown = Host.Errors.Count;
+        toastsShown = Host.Toasts.Count;
+        idleWorkers = int.MaxValue;
+        Settle();
         Host.StartApplication(app.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null));
         Host.StartActivity(app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
         Settle();
@@ -89,6 +110,10 @@ help | quit";
             return "";
         }
         var rest = words.Length > 1 ? words[1].Trim() : "";
+        if (words[0] is not ("screen" or "wait"))
+        {
+            toastsShown = Host.Toasts.Count;
+        }
         string result;
         try
         {
@@ -127,6 +152,10 @@ help | quit";
         if (Host.ExternalIntent is Intent intent)
         {
             text.AppendLine("[other app] " + Describe(intent));
+        }
+        foreach (var toast in Host.Toasts.Skip(toastsShown).ToList())
+        {
+            text.AppendLine("[toast] " + toast);
         }
         if (Host.TopDialog is Dialog dialog)
         {
@@ -256,7 +285,9 @@ help | quit";
         return list.Count == 0 ? "no notifications" : string.Join("\n", list.Select((n, i) => $"{i + 1}. [{n.Channel}] {n.Title}: {n.BigText ?? n.Text}"));
     }
 
-    // Waits until the app has done what the last action started: the UI queue is empty and no background work runs.
+    // Waits until the app has done what the last action started: the UI queue is empty, no request to the backend waits
+    // for its answer, and the thread pool neither holds nor runs work (a long work item completes nothing meanwhile)
+    // beyond the threads that were busy when all was last idle (the caller's own host, a test runner, keeps some busy).
     public void Settle()
     {
         for (var i = 0; i < 100; i++)
@@ -264,11 +295,21 @@ help | quit";
             Host.WaitIdle();
             var done = ThreadPool.CompletedWorkItemCount;
             Thread.Sleep(50);
-            if (done == ThreadPool.CompletedWorkItemCount && ThreadPool.PendingWorkItemCount == 0 && Host.WaitIdle(0))
+            var working = Working();
+            if (done == ThreadPool.CompletedWorkItemCount && ThreadPool.PendingWorkItemCount == 0 && working <= idleWorkers && requests == 0 && Host.WaitIdle(0))
             {
+                idleWorkers = working;
                 return;
             }
         }
+    }
+
+    // The thread-pool threads running a work item, the caller's own left out.
+    static int Working()
+    {
+        ThreadPool.GetMaxThreads(out var threads, out _);
+        ThreadPool.GetAvailableThreads(out var free, out _);
+        return threads - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
     }
 
     string Do(Action action)
@@ -283,7 +324,7 @@ help | quit";
         return "";
     }
 
-    static string Answer(bool answered, string what) => answered ? "ok" : "no " + what + " is open";
+    string Answer(bool answered, string what) => answered ? "ok" + Settled() : "no " + what + " is open";
 
     string NewErrors()
     {
@@ -418,7 +459,11 @@ help | quit";
         return last > 0 && int.TryParse(target[(last + 1)..], out var n) ? (target[..last], n) : (target, 1);
     }
 
-    static string First(string rest) => rest.Split(' ', 2)[0];
+    // A field's name: the first word, or the words in quotes at the start (a hint with spaces); then what follows it.
+    static int NameEnd(string rest) =>
+        rest.StartsWith('"') && rest.IndexOf('"', 1) > 0 ? rest.IndexOf('"', 1) + 1 : rest.Contains(' ') ? rest.IndexOf(' ') : rest.Length;
 
-    static string After(string rest) => rest.Contains(' ') ? rest[(rest.IndexOf(' ') + 1)..] : "";
+    static string First(string rest) => rest[..NameEnd(rest)].Trim('"');
+
+    static string After(string rest) => rest.Length > NameEnd(rest) ? rest[(NameEnd(rest) + 1)..] : "";
 }

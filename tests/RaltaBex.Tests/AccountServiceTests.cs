@@ -24,8 +24,8 @@ public class AccountServiceTests
         try
         {
             var email = TestApp.NewEmail();
-            await Users.Register(email, email, "secret12", "secret12", true);
-            var first = await Users.Login(email, "secret12");
+            await Users.Register(email, email, "Secret12", "Secret12", true);
+            var first = await Users.Login(email, "Secret12");
             await Task.Delay(1500);
 
             var fromServer = await Users.GetUserFromServer();

@@ -40,7 +40,7 @@ public class ProfileTests
         var user = await Users.GetUserFromServer();
         Assert.Equal(("Anna", "Grace"), (user.Name, user.NameMeaning));
         Assert.True(user.AvatarId > 0);
-        Assert.Contains($"#profileImage [{Droid.Helpers.ImageResizerHelper.RemoveSpecialCharacters(user.AvatarURL)}]", profile);
+        Assert.Contains($"#profileImage [{Path.Combine(TestApp.DataDirectory, "files", Droid.Helpers.ImageResizerHelper.RemoveSpecialCharacters(user.AvatarURL))}]", profile);
     }
 
     [Fact]
