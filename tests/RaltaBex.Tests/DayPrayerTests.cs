@@ -33,12 +33,16 @@ public class DayPrayerTests
         return phone;
     }
 
+    // The week overview's rows, each a day followed by its categories.
+    static List<string> WeekRows(Phone phone) =>
+        phone.Screen().Split('\n').Where(l => l.Contains("#topTv") || l.Contains("#bottomTv")).Select(l => l.Split('"')[1]).ToList();
+
     [Fact]
     public async Task The_week_shows_each_day_from_today_then_any_day()
     {
         using var phone = await WeekOverview();
 
-        var rows = phone.Screen().Split('\n').Where(l => l.Contains("#topTv") || l.Contains("#bottomTv")).Select(l => l.Split('"')[1]).ToList();
+        var rows = WeekRows(phone);
         var week = Enumerable.Range(0, 7).Select(i => DateTime.Today.AddDays(i).DayOfWeek.ToString()).ToList();
         Assert.Equal(week.Append("Others"), rows.Where((r, i) => i % 2 == 0));
         Assert.Equal("Family", rows[rows.IndexOf("Monday") + 1]);
@@ -105,7 +109,7 @@ public class DayPrayerTests
         Assert.True(phone.Wait("Your item has been added!"));
         phone.Tap("Ok");
 
-        var rows = phone.Screen().Split('\n').Where(l => l.Contains("#topTv") || l.Contains("#bottomTv")).Select(l => l.Split('"')[1]).ToList();
+        var rows = WeekRows(phone);
         Assert.Equal("Family", rows[rows.IndexOf("Wednesday") + 1]);
         Assert.NotEqual("Family", rows[rows.IndexOf("Monday") + 1]);
         phone.Tap("Wednesday");

@@ -1,3 +1,4 @@
+using RaltaBex.Device;
 using RaltaBex.Interfaces.Services;
 using RaltaBex.Store.Models.Posts;
 
@@ -25,6 +26,16 @@ public class DetailsTests
         prayer.Content = "◯ rain\n◯ workers\n◯ tools";
         prayer.PrayerPoints = new List<PrayerPoint> { new PrayerPoint { Point = "rain" }, new PrayerPoint { Point = "workers" }, new PrayerPoint { Point = "tools" } };
         return await Posts.AddItem(prayer);
+    }
+
+    // Share from the open options sheet: the system chooser comes up with the entry's text file; back returns.
+    static void ShareContains(Phone phone, string text)
+    {
+        phone.Tap("Share");
+        var shared = phone.Screen().Split('\n')[0];
+        Assert.StartsWith("[other app] android.intent.action.CHOOSER", shared);
+        Assert.Contains(text, File.ReadAllText(shared.Split(" ").Last().TrimEnd(')')));
+        phone.Execute("back");
     }
 
     static async Task<List<Post>> ServerPosts() =>
@@ -97,12 +108,7 @@ public class DetailsTests
         phone.Tap("A day at sea");
 
         phone.Tap("RightBtnImage");
-        phone.Tap("Share");
-        var shared = phone.Screen().Split('\n')[0];
-        Assert.StartsWith("[other app] android.intent.action.CHOOSER", shared);
-        var text = shared.Split(" ").Last().TrimEnd(')');
-        Assert.Contains("Content of A day at sea", File.ReadAllText(text));
-        phone.Execute("back");
+        ShareContains(phone, "Content of A day at sea");
 
         phone.Tap("RightBtnImage");
         phone.Tap("Edit");
@@ -122,24 +128,16 @@ public class DetailsTests
         await Posts.AddItem(TestApp.NewPost("goals", "Grow"));
         using var phone = TestApp.StartPastSubscription();
 
-        void ShareContains(string text)
-        {
-            phone.Tap("Share");
-            var shared = phone.Screen().Split('\n')[0];
-            Assert.StartsWith("[other app] android.intent.action.CHOOSER", shared);
-            Assert.Contains(text, File.ReadAllText(shared.Split(" ").Last().TrimEnd(')')));
-            phone.Execute("back");
-        }
         phone.Tap("For the harvest");
         phone.Tap("RightBtn");
-        ShareContains("workers");
+        ShareContains(phone, "workers");
         phone.Tap("BackBtn");
         phone.Tap("MenuLayout");
         phone.Tap("profileLayout");
         phone.Tap("iBtnSave");
         phone.Tap("Goals");
         phone.Tap("RightBtn");
-        ShareContains("Content of Grow");
+        ShareContains(phone, "Content of Grow");
     }
 
     [Theory]
