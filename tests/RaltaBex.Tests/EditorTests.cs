@@ -93,22 +93,23 @@ public class EditorTests
     {
         await TestApp.LoggedInUser();
         using var phone = TestApp.StartPastSubscription();
-        OpenEditor(phone, "Sermons");
-        phone.Tap("Teacher");
-        phone.Type("et_title", "Paul");
+        // "Family" is also one of the day-prayer categories stored at the first start.
+        OpenEditor(phone, "Prayer");
+        phone.Tap("Label");
+        phone.Type("et_title", "Family");
         phone.Key("et_title", "done");
-        phone.Type("ETTitle", "On grace");
+        phone.Type("ETTitle", "For home");
         phone.Tap("Post");
         phone.Tap("Ok");
-        Assert.Equal("Paul", (await ServerPosts()).Single().Speaker);
+        Assert.Equal("Family", (await ServerPosts()).Single().Label);
 
         phone.Tap("MenuLayout");
         phone.Tap("Timeline");
-        OpenEditor(phone, "Sermons");
-        phone.Tap("Teacher");
-        Assert.Contains("#title \"Paul\"", phone.Screen());
-        phone.Execute("swipe Paul");
-        Assert.DoesNotContain("Paul", phone.Screen());
+        OpenEditor(phone, "Prayer");
+        phone.Tap("Label");
+        Assert.Contains("#title \"Family\"", phone.Screen());
+        phone.Execute("swipe Family");
+        Assert.DoesNotContain("Family", phone.Screen());
     }
 
     [Fact]

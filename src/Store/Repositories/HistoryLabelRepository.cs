@@ -48,7 +48,7 @@ namespace RaltaBex.Store.Repositories
 
 		public async Task<bool> SaveForLabel(string label, string category, string value)
 		{
-			int existing = await connection.Table<HistoryLabel>().Where(a => a.Value.ToLower() == value.ToLower()).CountAsync();
+			int existing = await connection.Table<HistoryLabel>().Where(a => a.Category.ToLower() == category.ToLower() && a.Label.ToLower() == label.ToLower() && a.Value.ToLower() == value.ToLower()).CountAsync();
 			if (existing > 0)
 			{
 				return true;
