@@ -93,8 +93,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var returnModel = await GetItem(id);
 
                     return returnModel;
@@ -110,6 +111,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -171,8 +173,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var model = await GetItems(filters);
                     return model;
                 }
@@ -187,6 +190,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -248,8 +252,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var model = await GetItemsOffline();
                     return model;
                 }
@@ -264,6 +269,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -290,12 +296,14 @@ namespace RaltaBex.Api.Endpoints
                     throw new Exception(response.ErrorMessage);
                 }
 
+                NumberOfTries = 0;
                 return true;
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var returnBool = await DeleteAllOffline();
 
                     return returnBool;
@@ -311,6 +319,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -340,8 +349,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var returnModel = await AddItem(newModel);
 
                     return returnModel;
@@ -357,6 +367,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -385,8 +396,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var returnModel = await UpdateItem(newModel);
 
                     return returnModel;
@@ -402,6 +414,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
 
@@ -430,8 +443,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var returnModel = await DeleteItem(id);
 
                     return returnModel;
@@ -447,6 +461,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
 
@@ -480,8 +495,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var returnModel = await AddMedia(modelId, name, media);
 
                     return returnModel;
@@ -497,6 +513,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
 
@@ -524,8 +541,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var returnModel = await DeleteMedia(modelId, mediaId);
 
                     return returnModel;
@@ -541,6 +559,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
 
@@ -666,8 +685,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var success = await DeleteItems(ids);
 
                     return success;
@@ -684,6 +704,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
