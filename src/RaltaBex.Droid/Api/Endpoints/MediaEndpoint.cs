@@ -104,8 +104,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await UploadMedia(modelId, name, media);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -118,6 +119,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
 
@@ -190,8 +192,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await AddMedia(modelId, name, media);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -204,6 +207,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -254,8 +258,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await DeleteMedia(modelId, mediaId);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -268,6 +273,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
