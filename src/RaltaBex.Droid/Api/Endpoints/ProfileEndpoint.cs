@@ -54,8 +54,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await SaveNotificationToken(notifToken);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -68,6 +69,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -102,8 +104,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await GetUser(token);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -121,6 +124,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
 
@@ -185,8 +189,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await UpdateProfile(user);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -199,6 +204,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -240,8 +246,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await UploadProfileImage(imageData);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -253,6 +260,7 @@ namespace RaltaBex.Api.Endpoints
                     }
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
 
@@ -281,8 +289,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await SendFeedback(message);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -295,6 +304,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -374,8 +384,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await MutateDayReminder(day, reminderAt, id);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -388,6 +399,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
         }
@@ -415,8 +427,9 @@ namespace RaltaBex.Api.Endpoints
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await DeleteDayReminder(id);
                 }
                 if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
@@ -429,6 +442,7 @@ namespace RaltaBex.Api.Endpoints
 
                 }
 
+                NumberOfTries = 0;
                 throw ex;
             }
 
