@@ -12,6 +12,7 @@ namespace RaltaBex.Services
     public class ModelService<T> : IModelService<T>
     {
         IModelEndpoint<T> modelEndpoint;
+        private int NumberOfTries;
         public ModelService(IModelEndpoint<T> endpoint)
         {
             modelEndpoint = endpoint;
@@ -25,8 +26,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await AddItem(newModel);
                 }
                 throw e;
@@ -41,8 +43,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await AddMedia(modelId, name, media);
                 }
                 throw e;
@@ -57,8 +60,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await DeleteItem(id);
                 }
                 throw e;
@@ -73,8 +77,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await DeleteMedia(modelId, mediaId);
                 }
                 throw e;
@@ -89,8 +94,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await GetItem(id);
                 }
                 throw e;
@@ -105,8 +111,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await GetItems(filters);
                 }
                 throw e;
@@ -121,8 +128,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await UpdateItem(newModel);
                 }
                 throw e;

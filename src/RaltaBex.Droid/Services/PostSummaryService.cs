@@ -9,6 +9,7 @@ using RaltaBex.Store.Models.Posts;
 namespace RaltaBex.Services {
     public class PostSummaryService : IPostSummaryService {
         private IModelEndpoint<PostSummary> PostSummaryEdnpoint;
+        private int NumberOfTries;
 
         public PostSummaryService(IModelEndpoint<PostSummary> endpoint) {
             PostSummaryEdnpoint = endpoint;
@@ -54,7 +55,8 @@ namespace RaltaBex.Services {
                     return summary;
                 }
             } catch (Exception ex) {
-                if (ex.Message.ToLower().Contains("canceled")) {
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3) {
+                    NumberOfTries++;
                     return await GetItems(filters, force);
                 }
                 else {

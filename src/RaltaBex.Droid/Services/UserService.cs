@@ -22,6 +22,7 @@ namespace RaltaBex.Services
         }
 
         private readonly IUserRepository Repository;
+        private int NumberOfTries;
 
         public async Task<User> Login(string email, string password)
         {
@@ -47,8 +48,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var qUser = await Login(email, password);
                     return qUser;
                 }
@@ -109,8 +111,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var rUser = await Register(name, email, password, passwordRep, termsAccepted);
                     return rUser;
                 }
@@ -137,8 +140,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await GetUserFromServer();
                 }
                 else
@@ -161,8 +165,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var profU = await UpdateProfile(user, imageData);
                     return profU;
                 }
@@ -180,8 +185,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var imgU = await UploadProfileImage(imageData);
                     return imgU;
                 }
@@ -198,8 +204,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var notifU = await SaveNotificationToken(notifToken);
                     return notifU;
                 }
@@ -226,8 +233,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var feedbackU = await SendFeedback(message);
                     return feedbackU;
                 }
