@@ -21,6 +21,7 @@ namespace RaltaBex.Services
     public class PostService : IPostService
     {
         IModelEndpoint<Post> PostEdnpoint;
+        private int NumberOfTries;
 
         public PostService(IModelEndpoint<Post> endpoint)
         {
@@ -89,8 +90,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     Post res = await AddItem(newModel);
                     return res;
                 } else
@@ -113,8 +115,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     bool res = await AddMedia(modelId, name, media);
                     return res;
                 }
@@ -165,8 +168,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     bool r = await DeleteMedia(modelId, mediaId);
                     return r;
                 }
@@ -187,8 +191,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     Post r = await GetItem(id, force);
                     return r;
                 }
@@ -241,8 +246,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     bool res = await GetAllOffline(downloadUpdated);
                     return res;
                 }
@@ -263,8 +269,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     bool r = await DeleteAllOffline();
                     return r;
                 }
@@ -308,9 +315,10 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
-                    bool res = await GetAllOffline(downloadUpdated);
+                    NumberOfTries++;
+                    bool res = await UploadAllOnline(downloadUpdated);
                     return res;
                 }
                 else
@@ -579,8 +587,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     return await GetListItems(filters, force);
                 }
                 else
@@ -613,8 +622,9 @@ namespace RaltaBex.Services
             }
             catch (Exception e)
             {
-                if (e.Message.ToLower().Contains("canceled"))
+                if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     Post res = await UpdateItem(newModel);
                     return res;
                 }
