@@ -164,4 +164,29 @@ public class DetailsTests
         }
         Assert.DoesNotContain(await Posts.GetListItems(null, false), p => p.PostType == PostType.Post);
     }
+
+    [Fact]
+    public async Task A_delete_that_does_not_reach_the_server_keeps_the_entry()
+    {
+        await TestApp.LoggedInUser();
+        await PrayerWithPoints();
+        using var phone = TestApp.StartPastSubscription();
+        phone.Tap("For the harvest");
+        phone.Tap("RightBtn");
+        phone.Tap("Delete this post");
+
+        var api = ConfigSettings.ApiUrl;
+        ConfigSettings.ApiUrl = "http://127.0.0.1:9/api/";
+        try
+        {
+            phone.Tap("Delete this post");
+            Assert.Contains("There is a problem with your connection", phone.Screen());
+        }
+        finally
+        {
+            ConfigSettings.ApiUrl = api;
+        }
+        phone.Tap("Ok");
+        Assert.Contains("#title \"For the harvest\"", phone.Screen());
+    }
 }

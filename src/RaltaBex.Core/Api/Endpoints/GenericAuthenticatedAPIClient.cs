@@ -438,6 +438,11 @@ namespace RaltaBex.Api.Endpoints
                     throw new HttpNotFoundException();
                 }
 
+                if (!response.Success)
+                {
+                    throw new Exception(response.ErrorMessage);
+                }
+
                 NumberOfTries = 0;
                 return true;
             }
