@@ -622,7 +622,7 @@ namespace RaltaBex.Api.Endpoints
                 {
                     if ( filter.Value is DateTime)
                     {
-                        query += ((DateTime)filter.Value).ToString("O");
+                        query += WebUtility.UrlEncode(((DateTime)filter.Value).ToString("O"));
                     }
 
                     if ( filter.Value is string || filter.Value is int )
