@@ -17,6 +17,22 @@ public class AccountServiceTests
     }
 
     [Fact]
+    public async Task Registering_while_the_server_cannot_be_reached_fails()
+    {
+        await TestApp.Reset();
+        ConfigSettings.ApiUrl = "http://127.0.0.1:9/api/";
+        try
+        {
+            var email = TestApp.NewEmail();
+            Assert.False(await Users.Register(email, email, "Secret12", "Secret12", true));
+        }
+        finally
+        {
+            await TestApp.Reset();
+        }
+    }
+
+    [Fact]
     public async Task An_expired_access_token_is_renewed_with_the_refresh_token()
     {
         await TestApp.Reset();

@@ -88,7 +88,7 @@ namespace RaltaBex.Api.Endpoints
             var response = await client.PostWithMultiPart("registration/register", content);
             if (!response.Success)
             {
-                if (response.Payload["errors"]["email"] != null)
+                if (response.Payload?["errors"]?["email"] != null)
                 {
                     if (response.Payload["errors"]["email"][0].ToString() == "The email has already been taken.")
                     {
@@ -98,12 +98,12 @@ namespace RaltaBex.Api.Endpoints
                     throw new InvalidEmailAddressException("");
                 }
 
-                if (response.Payload["errors"]["password"] != null)
+                if (response.Payload?["errors"]?["password"] != null)
                 {
                     throw new PasswordNotOkException();
                 }
 
-                if (response.Payload["errors"]["terms"] != null)
+                if (response.Payload?["errors"]?["terms"] != null)
                 {
                     throw new TermsException();
                 }
