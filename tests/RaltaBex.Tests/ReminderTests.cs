@@ -49,6 +49,20 @@ public class ReminderTests
     }
 
     [Fact]
+    public async Task A_weekly_reminder_for_a_later_day_comes_this_week()
+    {
+        await TestApp.LoggedInUser();
+        var tomorrow = TestApp.NewPost("prayer", "Tomorrow's prayer");
+        tomorrow.RemindEvery = (int)DateTime.Today.AddDays(1).DayOfWeek;
+        tomorrow.NextReminder = DateTime.Today.AddHours(7);
+        await DI.Container.GetInstance<IPostService>().AddItem(tomorrow);
+        Host.QueuedWork.Clear();
+        using var phone = TestApp.StartPhone();
+
+        Assert.Equal(DateTime.Today.AddDays(1), (DateTime.Now + Host.QueuedWork.Min(w => w.InitialDelay)).Date);
+    }
+
+    [Fact]
     public async Task Each_notification_opens_the_alert_of_its_own_prayer()
     {
         await Prayers();

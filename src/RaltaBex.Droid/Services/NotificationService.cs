@@ -191,7 +191,7 @@ namespace RaltaBex.Droid.Services
             }
             else
             {
-                daysUntilnextReminder = (7 - today) + dayInterval; // day interval
+                daysUntilnextReminder = (6 - today + dayInterval) % 7 + 1; // day interval
                 executeLoop = 7; //weekly
             }
             var numberOfDaysToSchedule = 31 / executeLoop;
