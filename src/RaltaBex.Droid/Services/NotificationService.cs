@@ -99,7 +99,7 @@ namespace RaltaBex.Droid.Services
             //For knowing which notification the user pressed
             intent.PutExtra(IntentNotificationID, prayer.Id.Value);
 
-            var pendingIntent = PendingIntent.GetActivity(context, 0, intent, 0);
+            var pendingIntent = PendingIntent.GetActivity(context, prayer.Id.Value, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             builder.SetContentIntent(pendingIntent);
 
             GetManager(context).Notify(prayer.Id.Value, builder.Build());

@@ -271,10 +271,29 @@ namespace Android.App
             Kind = kind;
             RequestCode = requestCode;
         }
-        internal Intent Intent { get; }
+        internal Intent Intent { get; private set; }
         internal string Kind { get; }
         internal int RequestCode { get; }
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent, "activity", requestCode);
+        static readonly Dictionary<(int, System.Type), PendingIntent> made = new Dictionary<(int, System.Type), PendingIntent>();
+
+        // As on Android: an intent for the same activity with the same request code gets the pending intent made before,
+        // which keeps its first extras unless UpdateCurrent gives it the new ones.
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (made)
+            {
+                var key = (requestCode, intent.ComponentType);
+                if (!made.TryGetValue(key, out var pending))
+                {
+                    return made[key] = new PendingIntent(intent, "activity", requestCode);
+                }
+                if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+                {
+                    pending.Intent = intent;
+                }
+                return pending;
+            }
+        }
         public void Cancel() { }
     }
 
