@@ -150,4 +150,16 @@ public class DayPrayerTests
         phone.Tap("ivReminderDelete");
         Assert.Empty((await users.GetUserFromServer()).DayReminders);
     }
+
+    [Fact]
+    public async Task Day_prayers_are_deleted_also_when_this_phone_has_not_loaded_them()
+    {
+        await TestApp.LoggedInUser();
+        var fromOtherPhone = TestApp.NewPost("dayprayer", "Added on the tablet");
+        fromOtherPhone.RemindEvery = 1;
+        var id = (await DI.Container.GetInstance<RaltaBex.Interfaces.ApiEndpoints.IModelEndpoint<Post>>().AddItem(fromOtherPhone)).Id.Value;
+
+        Assert.True(await Posts.DeleteItems(new List<int> { id }));
+        Assert.Empty(await DayPrayers());
+    }
 }

@@ -164,7 +164,7 @@ namespace RaltaBex.Store.Repositories
             return await _repository.Delete(predicate);
         }
 
-        public Task<bool> Insert(List<V> items)
+        public async Task<bool> Insert(List<V> items)
         {
             List<Task> tasks = new List<Task>();
             for (int i = 0; i < items.Count; i++)
@@ -172,9 +172,9 @@ namespace RaltaBex.Store.Repositories
                 tasks.Add(Insert(items[i]));
             }
 
-            Task.WaitAll(tasks.ToArray());
+            await Task.WhenAll(tasks.ToArray());
 
-            return Task.FromResult(true);
+            return true;
 
         }
 
@@ -231,7 +231,10 @@ namespace RaltaBex.Store.Repositories
             foreach (int id in ids)
             {
                 V model = await _repository.Get(id);
-                await _repository.Delete(model);
+                if (model != null)
+                {
+                    await _repository.Delete(model);
+                }
             }
           
             return true;
