@@ -152,7 +152,7 @@ public class DayPrayerTests
     }
 
     [Fact]
-    public async Task Day_prayers_are_deleted_also_when_this_phone_has_not_loaded_them()
+    public async Task Deleting_day_prayers_skips_those_not_loaded_here_and_fails_when_the_server_refuses()
     {
         await TestApp.LoggedInUser();
         var fromOtherPhone = TestApp.NewPost("dayprayer", "Added on the tablet");
@@ -161,5 +161,18 @@ public class DayPrayerTests
 
         Assert.True(await Posts.DeleteItems(new List<int> { id }));
         Assert.Empty(await DayPrayers());
+
+        await AddDayPrayer("Kept when offline", 1, "Family");
+        var kept = (await DayPrayers()).Single(p => p.Title == "Kept when offline").Id.Value;
+        var api = ConfigSettings.ApiUrl;
+        ConfigSettings.ApiUrl = "http://127.0.0.1:9/api/";
+        try
+        {
+            Assert.False(await Posts.DeleteItems(new List<int> { kept }));
+        }
+        finally
+        {
+            ConfigSettings.ApiUrl = api;
+        }
     }
 }

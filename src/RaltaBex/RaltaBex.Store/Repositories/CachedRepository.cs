@@ -220,7 +220,10 @@ namespace RaltaBex.Store.Repositories
             {
                 try
                 {
-                    await this._apiClient.DeleteItems(ids);
+                    if (!await this._apiClient.DeleteItems(ids))
+                    {
+                        return false;
+                    }
                 }
                 catch (HttpNotFoundException)
                 {
