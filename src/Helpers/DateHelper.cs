@@ -20,14 +20,14 @@ namespace RaltaBex.Droid.Helpers
 
         public static string DateTimeToUnixTimeStamp(DateTime dateTime)
         {
-            int unixTimestamp = (int)(dateTime.ToLocalTime().Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
+            int unixTimestamp = (int)(dateTime.ToUniversalTime().Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
             return unixTimestamp.ToString();
         }
 
         public static long DateTimeToMiliSeconds(DateTime dateTime)
         {
-            DateTime localTime = dateTime.ToLocalTime();
-            int unixTimestamp = (int)(localTime.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
+            DateTime universalTime = dateTime.ToUniversalTime();
+            int unixTimestamp = (int)(universalTime.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
             return (long)unixTimestamp * 1000;
         }
     }
