@@ -71,8 +71,8 @@ namespace RaltaBex.Api
                 };
                 var requestModelJson = model.ToJson();
 
-                var request = new HttpRequestMessage(new HttpMethod("PATCH"), resource);
-                request.Content = new StringContent(requestModelJson, Encoding.UTF8, "application/json;odata=verbose");
+                var request = new HttpRequestMessage(new HttpMethod("PATCH"), GetEndpoint(resource));
+                request.Content = new StringContent(requestModelJson, Encoding.UTF8, "application/json");
                 var result = await GetClient().SendAsync(request);
 
                 if ((int) result.StatusCode == 404)
