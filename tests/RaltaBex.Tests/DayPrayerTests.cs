@@ -150,4 +150,29 @@ public class DayPrayerTests
         phone.Tap("ivReminderDelete");
         Assert.Empty((await users.GetUserFromServer()).DayReminders);
     }
+
+    [Fact]
+    public async Task Deleting_day_prayers_skips_those_not_loaded_here_and_fails_when_the_server_refuses()
+    {
+        await TestApp.LoggedInUser();
+        var fromOtherPhone = TestApp.NewPost("dayprayer", "Added on the tablet");
+        fromOtherPhone.RemindEvery = 1;
+        var id = (await DI.Container.GetInstance<RaltaBex.Interfaces.ApiEndpoints.IModelEndpoint<Post>>().AddItem(fromOtherPhone)).Id.Value;
+
+        Assert.True(await Posts.DeleteItems(new List<int> { id }));
+        Assert.Empty(await DayPrayers());
+
+        await AddDayPrayer("Kept when offline", 1, "Family");
+        var kept = (await DayPrayers()).Single(p => p.Title == "Kept when offline").Id.Value;
+        var api = ConfigSettings.ApiUrl;
+        ConfigSettings.ApiUrl = "http://127.0.0.1:9/api/";
+        try
+        {
+            Assert.False(await Posts.DeleteItems(new List<int> { kept }));
+        }
+        finally
+        {
+            ConfigSettings.ApiUrl = api;
+        }
+    }
 }
