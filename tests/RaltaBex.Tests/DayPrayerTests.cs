@@ -52,6 +52,17 @@ public class DayPrayerTests
     }
 
     [Fact]
+    public async Task Pulling_the_week_once_the_any_day_prayers_are_gone_drops_their_row()
+    {
+        using var phone = await WeekOverview();
+        var anyDay = (await DayPrayers()).Single(p => p.Title == "Peace on earth");
+        Assert.True(await Posts.DeleteItems(new List<int> { anyDay.Id.Value }));
+
+        Assert.Equal("ok", phone.Execute("pull"));
+        Assert.DoesNotContain("Others", WeekRows(phone));
+    }
+
+    [Fact]
     public async Task A_day_groups_its_prayers_by_category_and_ticking_finishes_one_today()
     {
         using var phone = await WeekOverview();

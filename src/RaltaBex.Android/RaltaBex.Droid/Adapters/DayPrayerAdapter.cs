@@ -39,6 +39,7 @@ namespace RaltaBex.Droid.Adapters
         public void SetItems(List<Dictionary<int, List<Post>>> items)
         {
             Posts = items;
+            FirstSectionCount = SecondSectionCount = 0;
             if (Posts.Count > 0)
             {
                 FirstSectionCount = Posts.ElementAt(0).Count;
@@ -75,7 +76,7 @@ namespace RaltaBex.Droid.Adapters
                     break;
 
             }
-            if (position == this.Posts.Count - 4)
+            if (position == this.ItemCount - 4)
             {
                 MoreItems?.Invoke();
             }
