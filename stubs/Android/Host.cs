@@ -3,7 +3,8 @@
 // Host API (used by stubs/Device and the tests; everything else they touch is public Android view API):
 //   Set-up      Assembly AppAssembly {get;set;}      the app assembly (found by scanning loaded assemblies for Resource.Layout if unset)
 //               string DataDirectory                 $RALTABEX_DATA, else LocalApplicationData/RaltaBex; Preferences, SecureStorage, cache, files live here
-//               string PackageName                   the app's package; every permission request is granted
+//               string PackageName                   the app's package; every permission request is granted, but:
+//               HashSet<string> DeniedPermissions    permissions the user refuses (checks and requests answer denied)
 //               void ResetStorage()                  forget Preferences and SecureStorage (memory and files)
 //   UI thread   void RunOnUi(Action) / T RunOnUi<T>(Func<T>)   run on the UI thread and wait (exceptions reach the caller)
 //               void Post(Action)                    bool IsUiThread     bool WaitIdle(int timeoutMs = 10000)  (UI queue empty, incl. work due within 1 s)
@@ -87,6 +88,7 @@ namespace Android.Standin
         static Assembly appAssembly;
 
         public static string PackageName => "nl.lorsaro.raltabex";
+        public static HashSet<string> DeniedPermissions { get; } = new HashSet<string>();
         public static List<Exception> Errors { get; } = new List<Exception>();
         public static List<string> Toasts { get; } = new List<string>();
         public static List<PostedNotification> Notifications { get; } = new List<PostedNotification>();
@@ -434,7 +436,7 @@ namespace Android.Standin
         {
             Post(() =>
             {
-                var results = permissions.Select(p => Permission.Granted).ToArray();
+                var results = permissions.Select(p => DeniedPermissions.Contains(p) ? Permission.Denied : Permission.Granted).ToArray();
                 lock (granted)
                 {
                     granted.UnionWith(permissions);
@@ -454,7 +456,7 @@ namespace Android.Standin
         {
             lock (granted)
             {
-                return granted.Contains(permission) ? Permission.Granted : Permission.Denied;
+                return granted.Contains(permission) && !DeniedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
             }
         }
 

@@ -167,4 +167,22 @@ public class EditorTests
         var entry = (await ServerPosts()).Single();
         Assert.Equal(new[] { "Image", "Image", "Audio" }, entry.Media.Select(m => m.Type.ToString()).Order().Reverse());
     }
+
+    [Fact]
+    public async Task Without_the_microphone_the_recorder_says_it_has_no_permission()
+    {
+        await TestApp.LoggedInUser();
+        using var phone = TestApp.StartPastSubscription();
+        OpenEditor(phone, "Diary");
+        Android.Standin.Host.DeniedPermissions.Add(Android.Manifest.Permission.RecordAudio);
+        try
+        {
+            phone.Tap("Add audio");
+            Assert.Contains("The app does not have permissions!", phone.Screen());
+        }
+        finally
+        {
+            Android.Standin.Host.DeniedPermissions.Clear();
+        }
+    }
 }

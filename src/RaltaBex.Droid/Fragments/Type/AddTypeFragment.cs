@@ -1035,7 +1035,7 @@ namespace RaltaBex.Droid.Fragments.Type
 
                 }, (a, b) =>
                 {
-                    CameraButton_TouchUpInside(null, null);
+                    if (BaseActivity.Instance.hasPermissions(Android.Manifest.Permission.Camera)) CameraButton_TouchUpInside(null, null);
                 }, 123);
             }
         }
@@ -1064,7 +1064,7 @@ namespace RaltaBex.Droid.Fragments.Type
 
                 }, (a, b) =>
                 {
-                    PhotoLibButton_TouchUpInside(null, null);
+                    if (b) PhotoLibButton_TouchUpInside(null, null);
                 }, 999);
             }
         }

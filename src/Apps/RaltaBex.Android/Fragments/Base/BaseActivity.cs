@@ -417,10 +417,14 @@ namespace RaltaBex.Droid.Fragments.Base
         {
             if (requestCode == this.lastRequestCode)
             {
-                if (grantResults.Count() > 0 && grantResults[0] == Permission.Granted)
+                if (grantResults.Count() > 0 && grantResults.All(g => g == Permission.Granted))
                 {
                     // permission granted, return true.
                     PermissionGranted?.Invoke(null, true);
+                }
+                else
+                {
+                    PermissionGranted?.Invoke(null, false);
                 }
                 this.lastRequestCode = 0;
                 this.PermissionGranted = null;

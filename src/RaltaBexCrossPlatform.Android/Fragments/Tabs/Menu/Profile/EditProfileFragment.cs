@@ -270,7 +270,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile
                 BaseActivity.Instance.GetPermissions(new string[]{
                     Android.Manifest.Permission.Camera,  Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage},(a,b)=>
                     {
-                        CameraButton_TouchUpInside(null,null);
+                        if (BaseActivity.Instance.hasPermissions(Android.Manifest.Permission.Camera)) CameraButton_TouchUpInside(null,null);
                     }, 123);
             }
 
@@ -287,7 +287,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile
                 BaseActivity.Instance.GetPermissions(new string[]{
                     Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage},(a,b)=>
                     {
-                        PhotoLibButton_TouchUpInside(null,null);
+                        if (b) PhotoLibButton_TouchUpInside(null,null);
                     }, 999);
             }
             else

@@ -439,7 +439,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             {
                 BaseActivity.Instance.GetPermissions(new string[] { Android.Manifest.Permission.Camera, Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }, delegate (object a, bool b)
                 {
-                    CameraButton_TouchUpInside(null, null);
+                    if (BaseActivity.Instance.hasPermissions(Android.Manifest.Permission.Camera)) CameraButton_TouchUpInside(null, null);
                 }, 123);
             }
         }
@@ -462,7 +462,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             {
                 BaseActivity.Instance.GetPermissions(new string[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }, delegate (object a, bool b)
                 {
-                    PhotoLibButton_TouchUpInside(null, null);
+                    if (b) PhotoLibButton_TouchUpInside(null, null);
                 }, 999);
             }
         }
