@@ -54,7 +54,8 @@ namespace RaltaBex.Droid.Helpers
         {
             FilePath = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "camera_" + Guid.NewGuid() + ".jpg");
             var intent = new Intent(MediaStore.ActionImageCapture);
-            intent.PutExtra(MediaStore.ExtraOutput, Android.Net.Uri.FromFile(new Java.IO.File(FilePath)));
+            intent.PutExtra(MediaStore.ExtraOutput, AndroidX.Core.Content.FileProvider.GetUriForFile(Application.Context, Application.Context.PackageName + ".fileprovider", new Java.IO.File(FilePath)));
+            intent.AddFlags(ActivityFlags.GrantWriteUriPermission);
             return intent;
         }
 

@@ -159,6 +159,12 @@ namespace AndroidX.Core.Content
         public static int CheckSelfPermission(Context context, string permission) => (int)Host.CheckPermission(permission);
     }
 
+    public class FileProvider : Java.Lang.Object
+    {
+        // A content address for the file: here its path is the file's own path.
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) => Android.Net.Uri.Parse("content://" + authority + file.AbsolutePath);
+    }
+
 }
 
 namespace AndroidX.Core.App

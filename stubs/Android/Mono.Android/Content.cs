@@ -51,6 +51,7 @@ namespace Android.Content
         SingleTop = 0x20000000,
         ClearTop = 0x04000000,
         ClearTask = 0x00008000,
+        GrantWriteUriPermission = 0x00000002,
     }
 
     public class Intent : Java.Lang.Object, IParcelable
