@@ -69,7 +69,7 @@ namespace RaltaBex.Droid.Helpers
             {               
                 date = DateTime.ParseExact(initialValue, format, CultureInfo.InvariantCulture);              
             }
-            editText.Enabled = false;
+            editText.SetFocusable(ViewFocusability.NotFocusable);
             editText.Click += delegate {
 
                 DatePickerDialog datePicker = new DatePickerDialog(mContext, (sender, e) =>
