@@ -72,6 +72,9 @@ namespace RaltaBex.Droid.Views
         {
             _Context = context;
             AudioBytes = audioBytes;
+            IsLocal = true;
+            LocalFilePath = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "audio_" + Guid.NewGuid() + ".mp4");
+            System.IO.File.WriteAllBytes(LocalFilePath, AudioBytes);
         }
 
         public AudioPlayerView(Context context, IAttributeSet attrs) : base(context, attrs)
@@ -199,6 +202,7 @@ namespace RaltaBex.Droid.Views
             this.AddView(Seekbar);
             #endregion
 
+            Player?.Release();
             Player = new MediaPlayer();
             Player.Completion += PlayerOnCompletion;
 
