@@ -121,6 +121,7 @@ namespace RaltaBex.Droid.ViewHolders
                     else if (item.Type == Store.Enums.MediaType.Audio)
                     {
                         hasAudio = true;
+                        var post = PostItem;
                         Task.Run(async () =>
                         {
                             var outputFilePath = await MediaService.DownloadAudio(item.Url, item.Id.Value);
@@ -132,7 +133,7 @@ namespace RaltaBex.Droid.ViewHolders
                                 duration = AndroidHelper.GetDuration(outputFilePath);
                             }
 
-                            MainThread.BeginInvokeOnMainThread(() => DurationTextView.Text = duration);
+                            MainThread.BeginInvokeOnMainThread(() => { if (PostItem == post) DurationTextView.Text = duration; });
                         });
 
                     }
@@ -195,6 +196,9 @@ namespace RaltaBex.Droid.ViewHolders
 
         private void ImagesScrollViewOnTouch(object sender, View.TouchEventArgs e)
         {
+            // let the scroll view scroll as well.
+            e.Handled = false;
+
             if (e.Event.Action == MotionEventActions.Down)
             {
                 PreformOnClick = true;

@@ -347,6 +347,8 @@ namespace Android.Widget
     {
         public HorizontalScrollView(Context context) : base(context) { }
         public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        // As Android's, it takes the touches on its content (to scroll it).
+        public override bool OnTouchEvent(MotionEvent e) => ChildCount > 0;
     }
 
     public class ProgressBar : View
