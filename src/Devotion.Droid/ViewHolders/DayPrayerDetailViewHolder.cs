@@ -68,6 +68,11 @@ namespace RaltaBex.Droid.ViewHolders
                 TextTextView.SetTextColor(ColorHelper.GetSubTextColor());
                 ForwardImage.Visibility = ViewStates.Gone;
             }
+            else
+            {
+                TextTextView.SetTextColor(ColorHelper.GetTextColor());
+                ForwardImage.Visibility = ViewStates.Visible;
+            }
 
         }
 
