@@ -36,6 +36,10 @@ namespace RaltaBex.Droid.ViewHolders
             {
                 IconImage.SetImageResource(ImageResizerHelper.GetImageRescourceIdFromName(BaseActivity.Instance, iconName));
             }
+            else
+            {
+                IconImage.SetImageDrawable(null);
+            }
             
             TopTv.Text = topText;
             BottomTv.Text = bottomText;

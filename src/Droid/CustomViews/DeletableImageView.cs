@@ -66,7 +66,7 @@ namespace RaltaBex.Droid.Views
 			return memoryStream;
 		}
 
-		public void SetView(int deleteImageResourceId = 2131165312)
+		public void SetView(int deleteImageResourceId = Resource.Drawable.ic_close_white_8dp)
 		{
 			int margin = AndroidHelper.pxFromDp(_Context, 10);
 

@@ -56,6 +56,7 @@ namespace RaltaBex.Droid.Views
 
 		public SegmentedControl(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
 		{
+			_Context = context;
 		}
 
 

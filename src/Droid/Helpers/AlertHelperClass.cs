@@ -24,10 +24,10 @@ namespace RaltaBex.Droid.Helpers
             var alert = new AlertDialog.Builder(context);
             alert.SetTitle(LanguageHelper.GetLocalized(title))
                  .SetMessage(LanguageHelper.GetLocalized(message))
-                 .SetPositiveButton(button1Text, button1Click ?? ((s, e) => { }));
+                 .SetPositiveButton(LanguageHelper.GetLocalized(button1Text), button1Click ?? ((s, e) => { }));
             if (button2Text != null)
             {
-                alert.SetNegativeButton(button2Text, button2Click ?? ((s, e) => { }));
+                alert.SetNegativeButton(LanguageHelper.GetLocalized(button2Text), button2Click ?? ((s, e) => { }));
             }
             alert.Create().Show();
         }

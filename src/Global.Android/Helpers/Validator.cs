@@ -80,7 +80,7 @@ namespace RaltaBex
             if (Regex.Match(password, @"[a-z]", RegexOptions.ECMAScript).Success &&
               Regex.Match(password, @"[A-Z]", RegexOptions.ECMAScript).Success)
                 score++;
-            if (Regex.Match(password, @".[!,@,#,$,%,^,&,*,?,_,~,-,£,(,)]", RegexOptions.ECMAScript).Success)
+            if (Regex.Match(password, @"[!,@,#,$,%,^,&,*,?,_,~,-,£,(,)]", RegexOptions.ECMAScript).Success)
                 score++;
 
             return (PasswordScore)score;
