@@ -359,7 +359,7 @@ namespace Android.Standin
                 Post(() => LaunchOwn(type, intent));
                 return;
             }
-            // As on Android 7 and later (the manifest's target SDK is past 24), a file:// address may not leave the app.
+            // As on Android 7 and later (the manifest's target SDK is 24 or more), a file:// address may not leave the app.
             if (intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) is Android.Net.Uri output && output.Scheme == "file")
             {
                 throw new Java.Lang.RuntimeException("android.os.FileUriExposedException: " + output + " exposed beyond app through Intent");
