@@ -27,7 +27,7 @@ namespace RaltaBex.Droid.Fragments
         Stopwatch Stopwatch;
         Status Status;
 
-        string path = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/myRecord.mp4";
+        string path = extractPath + "/myRecord.mp4";
         Android.Media.MediaRecorder Recorder;
         Android.Media.MediaPlayer Player;
 
@@ -198,7 +198,7 @@ namespace RaltaBex.Droid.Fragments
 
         private void StopRecording()
         {
-            if (Recorder == null || Status == Status.Unknown)
+            if (Recorder == null || Status != Status.Recording)
             {
                 return;
             }
@@ -213,8 +213,14 @@ namespace RaltaBex.Droid.Fragments
                 Stopwatch.Stop();
                 Stopwatch = null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Recorder?.Reset();
+                this.Status = Status.Unknown;
+                RecordBtn.SetImageResource(Resource.Drawable.record);
+                Stopwatch?.Stop();
+                Stopwatch = null;
+                ShowErrorOfType(ex);
             }
         }
 
@@ -256,7 +262,10 @@ namespace RaltaBex.Droid.Fragments
             else if (Status == Status.Recording)
             {
                 StopRecording();
-                this.ShowRightBtn("Save", new EventHandler(SaveBtnOnClick), null, false);
+                if (Status == Status.Recorded)
+                {
+                    this.ShowRightBtn("Save", new EventHandler(SaveBtnOnClick), null, false);
+                }
             }
             else if (Status == Status.Recorded)
             {
