@@ -1015,10 +1015,8 @@ namespace RaltaBex.Droid.Fragments.Type
 
         void CameraButton_TouchUpInside(object sender, EventArgs e)
         {
-            BaseActivity.Instance.PermissionGranted += (a, b) =>
-            {
-                CameraButton_TouchUpInside(null, null);
-            };
+            BaseActivity.Instance.PermissionGranted -= CameraPermissionGranted;
+            BaseActivity.Instance.PermissionGranted += CameraPermissionGranted;
 
             if (BaseActivity.Instance.hasPermissions(Android.Manifest.Permission.Camera))
             {
@@ -1040,12 +1038,15 @@ namespace RaltaBex.Droid.Fragments.Type
             }
         }
 
+        void CameraPermissionGranted(object a, bool b)
+        {
+            CameraButton_TouchUpInside(null, null);
+        }
+
         void PhotoLibButton_TouchUpInside(object sender, EventArgs e)
         {
-            BaseActivity.Instance.PermissionGranted += (a, b) =>
-            {
-                PhotoLibButton_TouchUpInside(null, null);
-            };
+            BaseActivity.Instance.PermissionGranted -= PhotoLibPermissionGranted;
+            BaseActivity.Instance.PermissionGranted += PhotoLibPermissionGranted;
 
             if (BaseActivity.Instance.hasPermissions(
                Android.Manifest.Permission.ReadExternalStorage,
@@ -1067,6 +1068,11 @@ namespace RaltaBex.Droid.Fragments.Type
                     PhotoLibButton_TouchUpInside(null, null);
                 }, 999);
             }
+        }
+
+        void PhotoLibPermissionGranted(object a, bool b)
+        {
+            PhotoLibButton_TouchUpInside(null, null);
         }
     }
 }

@@ -426,10 +426,8 @@ namespace RaltaBex.Droid.Fragments.Prayer
         private void CameraButton_TouchUpInside(object sender, EventArgs e)
         {
             IsAddingImage = true;
-            BaseActivity.Instance.PermissionGranted += delegate (object a, bool b)
-            {
-                CameraButton_TouchUpInside(null, null);
-            };
+            BaseActivity.Instance.PermissionGranted -= CameraPermissionGranted;
+            BaseActivity.Instance.PermissionGranted += CameraPermissionGranted;
             if (BaseActivity.Instance.hasPermissions(new string[] { Android.Manifest.Permission.Camera }))
             {
                 var intent = CameraHelper.GetCameraIntent();
@@ -444,13 +442,16 @@ namespace RaltaBex.Droid.Fragments.Prayer
             }
         }
 
+        private void CameraPermissionGranted(object a, bool b)
+        {
+            CameraButton_TouchUpInside(null, null);
+        }
+
         private void PhotoLibButton_TouchUpInside(object sender, EventArgs e)
         {
             IsAddingImage = true;
-            BaseActivity.Instance.PermissionGranted += delegate (object a, bool b)
-            {
-                PhotoLibButton_TouchUpInside(null, null);
-            };
+            BaseActivity.Instance.PermissionGranted -= PhotoLibPermissionGranted;
+            BaseActivity.Instance.PermissionGranted += PhotoLibPermissionGranted;
 
             if (BaseActivity.Instance.hasPermissions(new string[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }))
             {
@@ -465,6 +466,11 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     PhotoLibButton_TouchUpInside(null, null);
                 }, 999);
             }
+        }
+
+        private void PhotoLibPermissionGranted(object a, bool b)
+        {
+            PhotoLibButton_TouchUpInside(null, null);
         }
         
         private void SetBackgrounds()
