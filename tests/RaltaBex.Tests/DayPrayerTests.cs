@@ -91,6 +91,24 @@ public class DayPrayerTests
         Assert.Contains("#bottomTv \"Personal\"", phone.Screen());
         var added = (await DayPrayers()).Single(p => p.Title == "Strength for work");
         Assert.Equal((5, "Personal"), (added.RemindEvery, added.Label));
+
+        // No category, a day chosen then deleted, and a photo kept over a trip home: any day, "Others", one photo.
+        var photo = Path.Combine(TestApp.DataDirectory, "photo.png");
+        File.WriteAllBytes(photo, TestApp.Png);
+        phone.Tap("AddLayout");
+        phone.Type("et_title", "Rest");
+        phone.Tap("tv_select_day");
+        phone.Tap("Friday");
+        phone.Tap("tv_delete_day");
+        phone.Tap("Add photo");
+        phone.Tap("Choose photo");
+        Assert.Equal("ok", phone.Pick(photo));
+        phone.Execute("home");
+        phone.Tap("Post");
+        Assert.True(phone.Wait("Your item has been added!"));
+        phone.Tap("Ok");
+        var rest = (await DayPrayers()).Single(p => p.Title == "Rest");
+        Assert.Equal((-1, "Others", 1), (rest.RemindEvery, rest.Label, rest.Media.Count));
     }
 
     [Fact]

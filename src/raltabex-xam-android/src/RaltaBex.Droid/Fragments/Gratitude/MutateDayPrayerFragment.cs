@@ -165,7 +165,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
             PostToEdit.Title = ETTitle.Text;
             PostToEdit.Content = ETContent.Text;
-            PostToEdit.Label = TVCategory.Text ?? "Others";
+            PostToEdit.Label = TVCategory.Text == "Select a category" ? "Others" : TVCategory.Text;
             PostToEdit.RemindEvery = PostToEdit.RemindEvery == -2 ? -1 : PostToEdit.RemindEvery;
             PostToEdit.IsDraft = isDraft;
             PostToEdit.CreatedAt = isDraft ? new DateTime(3000, 1, 1) : PostToEdit.CreatedAt == new DateTime(3000, 1, 1) ? PostToEdit.CreatedAt = DateTime.Now : PostToEdit.CreatedAt;
@@ -207,10 +207,10 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
                     if (PostToEdit != null)
                     {
-                        foreach (var image in Images)
+                        foreach (var image in Images.ToList())
                         {
                             var imageData = await image.GetBitmapStream();
-                            await updateImages(imageData);
+                            if (await updateImages(imageData)) Images.Remove(image);
                         }
 
                         if (AudioFilePath != null && UploadAudio)
@@ -391,6 +391,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             TVSelectDay.Text = "Select a day";
             TVSelectDay.SetTextColor(ColorHelper.GetSubTextColor());
             IVDeleteDay.Visibility = TVDeleteDay.Visibility = ViewStates.Gone;
+            PostToEdit.RemindEvery = -2;
         }
 
         private void LLCategory_Click(object sender, EventArgs e)
