@@ -110,6 +110,18 @@ public class EditorTests
         Assert.Contains("#title \"Family\"", phone.Screen());
         phone.Execute("swipe Family");
         Assert.DoesNotContain("Family", phone.Screen());
+
+        // A books label other than the book title, as the author, goes as well.
+        phone.Execute("back");
+        phone.Execute("back");
+        phone.Tap("Books");
+        phone.Tap("Author");
+        phone.Type("et_title", "Lewis");
+        phone.Key("et_title", "done");
+        phone.Tap("Lewis");
+        Assert.Contains("#title \"Lewis\"", phone.Screen());
+        phone.Execute("swipe Lewis");
+        Assert.DoesNotContain("#title \"Lewis\"", phone.Screen());
     }
 
     [Fact]

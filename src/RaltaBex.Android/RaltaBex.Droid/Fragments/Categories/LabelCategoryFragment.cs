@@ -75,7 +75,7 @@ namespace RaltaBex.Droid.Fragments.Categories
                              }
 
                          }
-                         if (Type != "books")
+                         if (Type != "books" || StringTitle.ToLower() != "book title")
                          {
                              if (StringTitle.ToLower() != "book title")
                                  await DI.Container.GetInstance<IHistoryLabelRepository>().DeleteForLabel(StringTitle, Type.ToLower(), tappedToDelete);
