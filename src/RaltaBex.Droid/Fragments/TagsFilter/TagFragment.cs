@@ -68,10 +68,10 @@ namespace RaltaBex.Droid.Fragments.TagsFilter
             return v;
         }
 
-        private void getItems()
+        private System.Threading.Tasks.Task getItems()
         {
             SwipeContainer.Refreshing = true;
-            _ = System.Threading.Tasks.Task.Run(async () =>
+            return System.Threading.Tasks.Task.Run(async () =>
             {
                 try
                 {
@@ -105,7 +105,7 @@ namespace RaltaBex.Droid.Fragments.TagsFilter
                 fragment.ShouldUpdateList = async post =>
                 {
                     IsLoading = true;
-                    getItems();
+                    await getItems();
                     IsLoading = false;
                 };
                 BaseActivity.Instance.ShowFragment(fragment);
@@ -117,7 +117,7 @@ namespace RaltaBex.Droid.Fragments.TagsFilter
                 fragment.ShouldUpdateList  = async(post) =>
                 {
                     IsLoading = true;
-                    getItems();
+                    await getItems();
                     IsLoading = false;
 
                 };
@@ -130,7 +130,7 @@ namespace RaltaBex.Droid.Fragments.TagsFilter
                 fragment.ShouldUpdateList = async (post) =>
                 {
                     IsLoading = true;
-                    getItems();
+                    await getItems();
                     IsLoading = false;
 
                 };
