@@ -165,7 +165,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
             PostToEdit.Title = ETTitle.Text;
             PostToEdit.Content = ETContent.Text;
-            PostToEdit.Label = TVCategory.Text ?? "Others";
+            PostToEdit.Label = TVCategory.Text == "Select a category" ? "Others" : TVCategory.Text;
             PostToEdit.RemindEvery = PostToEdit.RemindEvery == -2 ? -1 : PostToEdit.RemindEvery;
             PostToEdit.IsDraft = isDraft;
             PostToEdit.CreatedAt = isDraft ? new DateTime(3000, 1, 1) : PostToEdit.CreatedAt == new DateTime(3000, 1, 1) ? PostToEdit.CreatedAt = DateTime.Now : PostToEdit.CreatedAt;
@@ -207,10 +207,10 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
                     if (PostToEdit != null)
                     {
-                        foreach (var image in Images)
+                        foreach (var image in Images.ToList())
                         {
                             var imageData = await image.GetBitmapStream();
-                            await updateImages(imageData);
+                            if (await updateImages(imageData)) Images.Remove(image);
                         }
 
                         if (AudioFilePath != null && UploadAudio)
@@ -391,6 +391,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             TVSelectDay.Text = "Select a day";
             TVSelectDay.SetTextColor(ColorHelper.GetSubTextColor());
             IVDeleteDay.Visibility = TVDeleteDay.Visibility = ViewStates.Gone;
+            PostToEdit.RemindEvery = -2;
         }
 
         private void LLCategory_Click(object sender, EventArgs e)
@@ -426,10 +427,8 @@ namespace RaltaBex.Droid.Fragments.Prayer
         private void CameraButton_TouchUpInside(object sender, EventArgs e)
         {
             IsAddingImage = true;
-            BaseActivity.Instance.PermissionGranted += delegate (object a, bool b)
-            {
-                CameraButton_TouchUpInside(null, null);
-            };
+            BaseActivity.Instance.PermissionGranted -= CameraPermissionGranted;
+            BaseActivity.Instance.PermissionGranted += CameraPermissionGranted;
             if (BaseActivity.Instance.hasPermissions(new string[] { Android.Manifest.Permission.Camera }))
             {
                 var intent = CameraHelper.GetCameraIntent();
@@ -444,13 +443,16 @@ namespace RaltaBex.Droid.Fragments.Prayer
             }
         }
 
+        private void CameraPermissionGranted(object a, bool b)
+        {
+            CameraButton_TouchUpInside(null, null);
+        }
+
         private void PhotoLibButton_TouchUpInside(object sender, EventArgs e)
         {
             IsAddingImage = true;
-            BaseActivity.Instance.PermissionGranted += delegate (object a, bool b)
-            {
-                PhotoLibButton_TouchUpInside(null, null);
-            };
+            BaseActivity.Instance.PermissionGranted -= PhotoLibPermissionGranted;
+            BaseActivity.Instance.PermissionGranted += PhotoLibPermissionGranted;
 
             if (BaseActivity.Instance.hasPermissions(new string[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }))
             {
@@ -465,6 +467,11 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     if (b) PhotoLibButton_TouchUpInside(null, null);
                 }, 999);
             }
+        }
+
+        private void PhotoLibPermissionGranted(object a, bool b)
+        {
+            PhotoLibButton_TouchUpInside(null, null);
         }
         
         private void SetBackgrounds()
