@@ -94,4 +94,29 @@ public class ProfileTests
         var blessings = await DI.Container.GetInstance<IPostService>().GetListItems(new Dictionary<string, object> { { "category", "blessing" } }, true);
         Assert.Contains(blessings, p => p.Category == "blessing" && p.Content.Trim() == "read the bible");
     }
+
+    [Fact]
+    public async Task A_goal_with_a_long_title_a_repeat_without_a_time_and_two_recordings_shows_refreshes_and_shares()
+    {
+        await TestApp.LoggedInUser();
+        var posts = DI.Container.GetInstance<IPostService>();
+        var goal = TestApp.NewPost("goals", string.Concat(Enumerable.Repeat("Grow in faith and love ", 15)).Trim());
+        goal.RemindEvery = -1;
+        goal = await posts.AddItem(goal);
+        await posts.AddMedia(goal.Id.Value, "audio", new MemoryStream(new byte[] { 1, 2, 3 }));
+        await posts.AddMedia(goal.Id.Value, "audio", new MemoryStream(new byte[] { 4, 5, 6 }));
+        using var phone = TestApp.StartPastSubscription();
+
+        OpenProfileOption(phone, "Goals");
+        Assert.Contains("#goalsInfoTextView \"Grow in faith", phone.Screen());
+        phone.Tap("options");
+        phone.Tap("Edit");
+        phone.Tap("Post");
+        Assert.Equal(2, phone.Screen().Split("AudioPlayerView").Length - 1);
+
+        // The text file named after the title cannot be written: the share reports it instead of failing the app.
+        phone.Tap("options");
+        Assert.DoesNotContain("failed", phone.Execute("tap Share"));
+        Assert.Contains("There is a problem with your connection", phone.Screen());
+    }
 }

@@ -156,6 +156,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 
                 } catch (Android.Content.ActivityNotFoundException) {
                     Android.Widget.Toast.MakeText(BaseActivity.Instance.ApplicationContext, "No App Available", Android.Widget.ToastLength.Long)?.Show();
+                } catch (Exception ex) {
+                    ShowErrorOfType(ex);
                 }
 			}, ColorHelper.GetTextColor());
 
@@ -246,12 +248,12 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 		private void SetMedia()
 		{
 			ImagesLayout.RemoveAllViews();
-			if (AudioPlayerView != null)
+			foreach (var audioPlayerView in AudioPlayerViews)
 			{
-				ContainerLayout.RemoveView(AudioPlayerView);
-				AudioPlayerView.Dispose();
-				AudioPlayerView = null;
+				ContainerLayout.RemoveView(audioPlayerView);
+				audioPlayerView.Dispose();
 			}
+			AudioPlayerViews.Clear();
 
 			if (selectedPost.Media != null)
 			{
@@ -292,13 +294,14 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 		}
 
 		bool hasImages = false, hasAudio = false;
-		AudioPlayerView AudioPlayerView = null;
+		List<AudioPlayerView> AudioPlayerViews = new List<AudioPlayerView>();
 
 		private void SetAudio(int itemId, string Url)
 		{
-			AudioPlayerView = new AudioPlayerView(BaseActivity.Instance, itemId, Url, false);
+			var AudioPlayerView = new AudioPlayerView(BaseActivity.Instance, itemId, Url, false);
 			AudioPlayerView.SetView(addMarginTopBottom: true, showDelete: false);
             ContainerLayout.AddView(AudioPlayerView);
+			AudioPlayerViews.Add(AudioPlayerView);
 		}
 
 		void setContents()
@@ -307,7 +310,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 			TitleTextView.Text = selectedPost.Label;
 			InfoTextView.Text = selectedPost.Title;
 			ReminderText.Text = selectedPost.RemindEvery != -2 ? 
-                $"{selectedPost.GetRemindEvery()} at {selectedPost.NextReminder.Value:HH:mm} beginning from: {selectedPost.NextReminder:dd-MM-yyyy}" : "-";
+                $"{selectedPost.GetRemindEvery()} at {selectedPost.NextReminder:HH:mm} beginning from: {selectedPost.NextReminder:dd-MM-yyyy}" : "-";
 			ReminderLayout.Visibility = !selectedPost.NextReminder.HasValue ? ViewStates.Gone : ViewStates.Visible;
 			DetailsTextView.Text = selectedPost.PrayerPointsString;
 			AddToBlessingsBtn.Visibility = ViewStates.Gone;
@@ -431,13 +434,13 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 				try
 				{
 					var updatedPost = await DI.Container.GetInstance<IPostService>().UpdateItem(selectedPost);
-					selectedPost = updatedPost;
-					if (selectedPost == null)
+					if (updatedPost == null)
 					{
 						throw new Exception("Holy crash...");
 					}
 
 					RunOnUiThread(() =>{
+						selectedPost = updatedPost;
 						if (hideThis)
 						{
 							HideFragment(this);
