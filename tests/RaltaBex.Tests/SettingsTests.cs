@@ -111,6 +111,18 @@ public class SettingsTests
         var terms = phone.Screen();
         Assert.Contains("Use of the app", terms);
         Assert.DoesNotContain("*", terms);
+
+        // Offline the account stays, and the failure is shown.
+        var api = ConfigSettings.ApiUrl;
+        ConfigSettings.ApiUrl = "http://127.0.0.1:1/api/";
+        phone.Tap("I DISAGREE, DELETE MY ACCOUNT");
+        phone.Tap("Delete my account");
+        ConfigSettings.ApiUrl = api;
+        Assert.Contains("There is a problem with your connection", phone.Screen());
+        phone.Tap("Ok");
+        Assert.Contains("I DISAGREE, DELETE MY ACCOUNT", phone.Screen());
+        Assert.NotNull(await Users.CurrentUser());
+
         phone.Tap("I DISAGREE, DELETE MY ACCOUNT");
         phone.Tap("Delete my account");
 

@@ -67,7 +67,7 @@ namespace RaltaBex.Droid.Fragments.Settings
             for (int k = 0; k < index.Count; k += 2) 
             {
                 int start = index[k] == 0 ? index[k] : index[k] - k;
-                int len = index[k + 1] - index[k];
+                int len = index[k + 1] - index[k] - 1;
                 tuples.Add((start, start+ len));
             }
 
@@ -138,6 +138,7 @@ namespace RaltaBex.Droid.Fragments.Settings
                     {
                         
                         var success = await DI.Container.GetInstance<IUserService>().Delete();
+                        if (!success) throw new Exception("Account not deleted");
                         RunOnUiThread(() =>
                         {
                             IsLoading = false;
