@@ -37,6 +37,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Search
 
 		private SearchAdapter Adapter;
 		private List<Post> posts = new List<Post>();
+		private int NumberOfTries;
 
 		public SearchFragment()
 		{
@@ -115,6 +116,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Search
 					{"max", 999},
 					{"searching", 1}
 				}, true);
+				NumberOfTries = 0;
 
 				RunOnUiThread(() =>
 				{
@@ -122,17 +124,21 @@ namespace RaltaBex.Droid.Fragments.Tabs.Search
 					Adapter.SetItems(posts);
 				});
 			}
-			catch (Exception ex) when (ex is System.Threading.Tasks.TaskCanceledException)
+			catch (Exception ex) when (ex is System.Threading.Tasks.TaskCanceledException && NumberOfTries < 3)
 			{
+				NumberOfTries++;
 				await getItems();
 			}
 			catch (Exception ex)
 			{
-				if (ex.Message.ToLower().Contains("canceled"))
+				if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
 				{
+					NumberOfTries++;
 					await getItems();
+					return;
 				}
 
+				NumberOfTries = 0;
 				ShowErrorOfType(ex);
 			}
 			finally
