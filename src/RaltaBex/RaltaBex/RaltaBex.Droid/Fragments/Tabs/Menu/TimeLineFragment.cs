@@ -44,6 +44,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
         TimeLineAdapter Adapter;
         List<Post> Posts = new List<Post>();
         List<PostSummary> summaries = new List<PostSummary>();
+        int NumberOfTries;
         bool JustLoggedIn;
 
         public TimeLineFragment(bool justLoggedIn = false)
@@ -239,6 +240,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                 };
 
                 var list = await service.GetListItems(dict, true);
+                NumberOfTries = 0;
                 List<Post> posts = list;
                 if (posts.Count == 0) return true;
                 var date = new DateTime(postSummary.CreatedAt.Year, postSummary.CreatedAt.Month, 1);
@@ -255,18 +257,21 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                 });
                 return true;
             }
-            catch (TaskCanceledException ex)
+            catch (TaskCanceledException ex) when (NumberOfTries < 3)
             {
+                NumberOfTries++;
                 var success = await getMoreItems(postSummary);
                 return success;
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var success = await getMoreItems(postSummary);
                     return success;
                 }
+                NumberOfTries = 0;
                 ShowErrorOfType(ex);
                 return false;
             }
@@ -300,6 +305,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                 Posts = posts;
 
                 summaries = await DI.Container.GetInstance<IPostSummaryService>().GetItems(null, force);
+                NumberOfTries = 0;
                 var summary = summaries.Find(s => s.From.Month == DateTime.Today.Month);
                 if (summary != null)
                 {
@@ -324,18 +330,21 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                 });
                 return true;
             }
-            catch (TaskCanceledException ex)
+            catch (TaskCanceledException ex) when (NumberOfTries < 3)
             {
+                NumberOfTries++;
                 var success = await getItems(force);
                 return success;
             }
             catch (Exception ex)
             {
-                if (ex.Message.ToLower().Contains("canceled"))
+                if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
+                    NumberOfTries++;
                     var success = await getItems(force);
                     return success;
                 }
+                NumberOfTries = 0;
                 ShowErrorOfType(ex);
                 return false;
             }
