@@ -29,6 +29,7 @@ namespace AndroidX.Fragment.App
         public FragmentActivity Activity => Manager?.HostActivity;
         public Context Context => Activity;
         public View View { get; private set; }
+        public Bundle Arguments { get; set; }
         public string Tag { get; internal set; }
         public int Id => ContainerId;
         public bool IsAdded => Manager != null;

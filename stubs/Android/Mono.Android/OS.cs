@@ -43,7 +43,12 @@ namespace Android.OS
 
     public sealed class Bundle : Java.Lang.Object, IParcelable
     {
+        readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public Bundle() { }
+        public void PutString(string key, string value) => values[key] = value;
+        public void PutInt(string key, int value) => values[key] = value;
+        public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
+        public int GetInt(string key) => values.TryGetValue(key, out var value) && value is int i ? i : 0;
     }
 
     public sealed class PersistableBundle : Java.Lang.Object { }

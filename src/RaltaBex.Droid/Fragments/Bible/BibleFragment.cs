@@ -21,6 +21,7 @@ namespace RaltaBex.Droid.Fragments.Bible
         private BibleAdapter Adapter;
         private Action<string> ChapterSelected;
         private string SelectedType;
+        public BibleFragment() { }
         public BibleFragment(Action<string> chapterSelected)
         {
             this.ChapterSelected = chapterSelected;

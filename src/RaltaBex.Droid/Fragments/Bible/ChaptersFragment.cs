@@ -25,13 +25,19 @@ namespace RaltaBex.Droid.Fragments.Bible {
         (string book, int count) BibleChapters;
         Action<string> ChapterSelected;
 
+        public ChaptersFragment() { }
+
         public ChaptersFragment((string book, int count) bibleChapters, Action<string> chapterSelected) {
             this.BibleChapters = bibleChapters;
             this.ChapterSelected = chapterSelected;
+            Arguments = new Bundle();
+            Arguments.PutString("book", bibleChapters.book);
+            Arguments.PutInt("count", bibleChapters.count);
         }
 
         public override void OnCreate(Bundle savedInstanceState) {
             base.OnCreate(savedInstanceState);
+            BibleChapters = (Arguments.GetString("book"), Arguments.GetInt("count"));
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {
