@@ -32,6 +32,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Vision
             base.OnCreate(savedInstanceState);
         }
 
+        public EditVisionFragment() { }
+
         public EditVisionFragment(System.Action update)
         {
             Update = update;
