@@ -255,7 +255,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile
 
         void CameraButton_TouchUpInside(object sender, EventArgs e)
         {
-            BaseActivity.Instance.PermissionGranted += (a, b) =>
+            BaseActivity.Instance.PermissionGranted = (a, b) =>
             {
                 CameraButton_TouchUpInside(null, null);
             };
@@ -277,7 +277,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile
         }
         void PhotoLibButton_TouchUpInside(object sender, EventArgs e)
         {
-            BaseActivity.Instance.PermissionGranted += (a, b) =>
+            BaseActivity.Instance.PermissionGranted = (a, b) =>
             {
                 PhotoLibButton_TouchUpInside(null, null);
             };
