@@ -104,7 +104,16 @@ namespace RaltaBex.Droid.Fragments.Auth
 
             Task.Run(async () =>
             {
-                bool sent = await DI.Container.GetInstance<IUserService>().ResetPassword(this.Email);
+                bool sent;
+                try
+                {
+                    sent = await DI.Container.GetInstance<IUserService>().ResetPassword(this.Email);
+                }
+                catch (Exception ex)
+                {
+                    ShowErrorOfType(ex);
+                    return;
+                }
 
                 RunOnUiThread(() =>
                 {
