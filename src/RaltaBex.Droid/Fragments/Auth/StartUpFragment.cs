@@ -25,7 +25,7 @@ namespace RaltaBex.Droid.Fragments.Auth
         {
             View v = inflater.Inflate(Resource.Layout.fragment_startup, container, false);
             Cheeseknife.Inject(this, v);
-            v.SetBackgroundResource(2131165274);
+            v.SetBackgroundResource(Resource.Drawable.gray_1F1F1F_leva);
 
             LoginBtn.Background = ColorHelper.GetBorder(ColorHelper.GetBackgroundColor(),1, ColorHelper.GetBackgroundColor(), 24, BaseActivity.Instance);
             CreateAccountBtn.Background = ColorHelper.GetBorder(ColorHelper.GetMainColor(), 1, ColorHelper.GetMainColor(), 24, BaseActivity.Instance);
