@@ -47,8 +47,10 @@ namespace Android.OS
         public Bundle() { }
         public void PutString(string key, string value) => values[key] = value;
         public void PutInt(string key, int value) => values[key] = value;
+        public void PutBoolean(string key, bool value) => values[key] = value;
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
         public int GetInt(string key) => values.TryGetValue(key, out var value) && value is int i ? i : 0;
+        public bool GetBoolean(string key) => values.TryGetValue(key, out var value) && value is bool b && b;
     }
 
     public sealed class PersistableBundle : Java.Lang.Object { }

@@ -37,11 +37,20 @@ namespace RaltaBex.Droid.Fragments.Settings
             Text = text;
             IsRegistering = isRegistering;
             Agreed = agreed;
+            Arguments = new Bundle();
+            Arguments.PutString("text", text);
+            Arguments.PutString("title", title);
+            Arguments.PutBoolean("isRegistering", isRegistering);
+            Arguments.PutBoolean("hideAgree", hideAgree);
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            Text = Arguments.GetString("text");
+            Title = Arguments.GetString("title");
+            IsRegistering = Arguments.GetBoolean("isRegistering");
+            HideAgree = Arguments.GetBoolean("hideAgree");
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
