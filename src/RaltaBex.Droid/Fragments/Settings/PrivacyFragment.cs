@@ -37,11 +37,20 @@ namespace RaltaBex.Droid.Fragments.Settings
             Text = text;
             IsRegistering = isRegistering;
             Agreed = agreed;
+            Arguments = new Bundle();
+            Arguments.PutString("text", text);
+            Arguments.PutString("title", title);
+            Arguments.PutBoolean("isRegistering", isRegistering);
+            Arguments.PutBoolean("hideAgree", hideAgree);
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            Text = Arguments.GetString("text");
+            Title = Arguments.GetString("title");
+            IsRegistering = Arguments.GetBoolean("isRegistering");
+            HideAgree = Arguments.GetBoolean("hideAgree");
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -67,7 +76,7 @@ namespace RaltaBex.Droid.Fragments.Settings
             for (int k = 0; k < index.Count; k += 2) 
             {
                 int start = index[k] == 0 ? index[k] : index[k] - k;
-                int len = index[k + 1] - index[k];
+                int len = index[k + 1] - index[k] - 1;
                 tuples.Add((start, start+ len));
             }
 
@@ -138,6 +147,7 @@ namespace RaltaBex.Droid.Fragments.Settings
                     {
                         
                         var success = await DI.Container.GetInstance<IUserService>().Delete();
+                        if (!success) throw new Exception("Account not deleted");
                         RunOnUiThread(() =>
                         {
                             IsLoading = false;
