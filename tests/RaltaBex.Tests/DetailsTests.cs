@@ -100,6 +100,18 @@ public class DetailsTests
     }
 
     [Fact]
+    public async Task A_prayer_without_points_moves_to_blessings()
+    {
+        await TestApp.LoggedInUser();
+        await Posts.AddItem(TestApp.NewPost("prayer", "Thanks for the rain"));
+        using var phone = TestApp.StartPastSubscription();
+        phone.Tap("Thanks for the rain");
+
+        phone.Tap("ADD TO BLESSINGS");
+        Assert.Equal("blessing", (await ServerPosts()).Single().Category);
+    }
+
+    [Fact]
     public async Task The_options_share_and_edit_an_entry()
     {
         await TestApp.LoggedInUser();

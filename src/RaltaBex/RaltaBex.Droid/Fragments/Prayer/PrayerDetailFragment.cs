@@ -461,7 +461,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             {
                 selectedPost.Category = "blessing";
                 var pointsString = "";
-                foreach (var p in selectedPost.PrayerPoints)
+                foreach (var p in selectedPost.PrayerPoints ?? new List<PrayerPoint>())
                 {
                     pointsString = pointsString + p.Point + "\n";
                 }
