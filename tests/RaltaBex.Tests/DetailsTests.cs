@@ -90,6 +90,10 @@ public class DetailsTests
         phone.Tap("CheckBox");
         phone.Tap("CheckBox 2");
         Assert.Equal(new[] { true, true, false }, (await ServerPosts()).Single().PrayerPoints.Select(p => p.Done));
+        phone.Tap("CheckBox 3");
+        Assert.Contains("#button \"ADD TO BLESSINGS\"", phone.Screen());
+        phone.Tap("CheckBox 3");
+        Assert.Contains("#button \"CHECK EVERYTHING OFF\"", phone.Screen());
         phone.Tap("CHECK EVERYTHING OFF");
         phone.Tap("ADD TO BLESSINGS");
 

@@ -382,6 +382,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                             point.Done = checkbox.Checked;
                             selectedPost.PrayerPoints[index].Done = point.Done;
                             checkbox.SetButtonDrawable(point.Done ? Resource.Drawable.iconcheckchecked : Resource.Drawable.iconcheckbox);
+                            setBelssingsBtn();
                             saveChanges(false);
                         };
                         PrayerPointLayout.AddView(checkbox);
