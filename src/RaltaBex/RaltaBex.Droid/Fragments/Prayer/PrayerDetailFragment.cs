@@ -479,12 +479,12 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 try
                 {
                     var editedPost = await DI.Container.GetInstance<IPostService>().UpdateItem(selectedPost);
-                    selectedPost = editedPost;
 
-                    if (selectedPost == null)
+                    if (editedPost == null)
                     {
                         throw new Exception("Holy crash...");
                     }
+                    selectedPost = editedPost;
 
                     if (hideThis)
                     {
