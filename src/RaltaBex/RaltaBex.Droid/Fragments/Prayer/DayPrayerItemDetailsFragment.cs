@@ -336,9 +336,10 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 try
                 {
 
-                    Prayer = await DI.Container.GetInstance<IPostService>().UpdateItem(Prayer);
-                    if (Prayer == null)
+                    var updatedPrayer = await DI.Container.GetInstance<IPostService>().UpdateItem(Prayer);
+                    if (updatedPrayer == null)
                         throw new Exception("Holy crash...");
+                    Prayer = updatedPrayer;
                     RunOnUiThread(() =>
                     {
                         HideFragment(this, true);
