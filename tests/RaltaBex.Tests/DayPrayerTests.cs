@@ -117,12 +117,21 @@ public class DayPrayerTests
     }
 
     [Fact]
-    public async Task A_day_prayer_moves_to_blessings_from_its_details()
+    public async Task A_day_prayer_shows_the_tapped_photo_and_moves_to_blessings_from_its_details()
     {
         using var phone = await WeekOverview();
+        var family = (await DayPrayers()).Single(p => p.Title == "Pray for my family");
+        await Posts.AddMedia(family.Id.Value, "picture", new MemoryStream(TestApp.Png));
+        await Posts.AddMedia(family.Id.Value, "picture", new MemoryStream(TestApp.Png));
         phone.Tap("Monday");
         phone.Tap("Pray for my family");
         Assert.Contains("#list_button_text \"Pray for my family\"", phone.Screen());
+
+        phone.Execute("swipe viewPager");
+        var second = phone.Screen().Split('\n').SkipWhile(l => !l.Contains("#viewPager")).ElementAt(1).Split('[')[1];
+        phone.Tap("ImageView");
+        Assert.Equal(second, phone.Screen().Split('\n').Single(l => l.Contains("#image_touch")).Split('[')[1]);
+        phone.Tap("closeButton");
 
         phone.Tap("move_to_blessing");
         Assert.DoesNotContain(await DayPrayers(), p => p.Title == "Pray for my family");

@@ -257,7 +257,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     imageUrls.Add(((int)media.Id, media.Conversions.Standard));
                     image.Click += (object sender, EventArgs args) =>
                     {
-                        FullScreenImagePagerFragment fragment = FullScreenImagePagerFragment.Create(imageUrls, 0);
+                        FullScreenImagePagerFragment fragment = FullScreenImagePagerFragment.Create(imageUrls, imageUrls.IndexOf(((int)media.Id, media.Conversions.Standard)));
                         ShowFragment(fragment);
                     };
                     fragments.Add(image);
