@@ -171,6 +171,10 @@ namespace RaltaBex.Droid.Fragments.Type
 				{
 					Toast.MakeText(Instance.ApplicationContext, "No App Available", ToastLength.Long)?.Show();
 				}
+				catch (Exception ex)
+				{
+					ShowErrorOfType(ex);
+				}
 			}, ColorHelper.GetTextColor());
 
 			bottomSheetDialog.AddButton("Edit", (a, b) =>

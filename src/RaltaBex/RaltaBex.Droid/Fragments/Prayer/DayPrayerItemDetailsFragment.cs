@@ -124,6 +124,10 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     var toast = Toast.MakeText(BaseActivity.Instance.ApplicationContext, "No App Available", ToastLength.Long);
                     toast?.Show();
                 }
+                catch (Exception ex)
+                {
+                    ShowErrorOfType(ex);
+                }
             }, ColorHelper.GetTextColor());
 
             bottomSheet.AddButton("Edit", (a, b) =>

@@ -171,6 +171,10 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 {
                     Toast.MakeText(BaseActivity.Instance.ApplicationContext, "No App Available", ToastLength.Long)?.Show();
                 }
+                catch (Exception ex)
+                {
+                    ShowErrorOfType(ex);
+                }
             }, ColorHelper.GetTextColor());
 
             sheet.AddButton("Edit", (a, b) =>
