@@ -30,6 +30,7 @@ namespace AndroidX.Fragment.App
         public Context Context => Activity;
         public View View { get; private set; }
         public string Tag { get; internal set; }
+        public Bundle Arguments { get; set; }
         public int Id => ContainerId;
         public bool IsAdded => Manager != null;
         public bool IsHidden { get; internal set; }

@@ -43,7 +43,18 @@ namespace Android.OS
 
     public sealed class Bundle : Java.Lang.Object, IParcelable
     {
+        readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
         public Bundle() { }
+        public void PutInt(string key, int value) => values[key] = value;
+        public int GetInt(string key) => Get<int>(key);
+        public void PutString(string key, string value) => values[key] = value;
+        public string GetString(string key) => Get<string>(key);
+        public void PutIntArray(string key, int[] value) => values[key] = value;
+        public int[] GetIntArray(string key) => Get<int[]>(key);
+        public void PutStringArray(string key, string[] value) => values[key] = value;
+        public string[] GetStringArray(string key) => Get<string[]>(key);
+        T Get<T>(string key) => values.TryGetValue(key, out var value) && value is T found ? found : default;
     }
 
     public sealed class PersistableBundle : Java.Lang.Object { }

@@ -24,14 +24,17 @@ namespace RaltaBex.Droid.Fragments.ViewPager {
 
         public static FullScreenImageFragment Create(string url, int itemId, CustomViewPager viewPager = null) {
             var fragment = new FullScreenImageFragment();
-            fragment.urlString = url;
+            fragment.Arguments = new Bundle();
+            fragment.Arguments.PutString("url", url);
             fragment.viewPager = viewPager;
-            fragment.itemId = itemId;
+            fragment.Arguments.PutInt("itemId", itemId);
             return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState) {
             base.OnCreate(savedInstanceState);
+            urlString = Arguments.GetString("url");
+            itemId = Arguments.GetInt("itemId");
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {

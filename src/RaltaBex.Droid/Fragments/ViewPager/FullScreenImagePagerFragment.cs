@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -23,13 +24,18 @@ namespace RaltaBex.Droid.Fragments.ViewPager {
 
         public static FullScreenImagePagerFragment Create(List<(int id, string url)> imageUrls, int currentPage = 0) {
             var pager = new FullScreenImagePagerFragment();
-            pager.imageUrls = imageUrls;
-            pager.currentPage = currentPage;
+            pager.Arguments = new Bundle();
+            pager.Arguments.PutIntArray("ids", imageUrls.Select(image => image.id).ToArray());
+            pager.Arguments.PutStringArray("urls", imageUrls.Select(image => image.url).ToArray());
+            pager.Arguments.PutInt("currentPage", currentPage);
             return pager;
         }
 
         public override void OnCreate(Bundle savedInstanceState) {
             base.OnCreate(savedInstanceState);
+            var ids = Arguments.GetIntArray("ids");
+            imageUrls = Arguments.GetStringArray("urls").Select((url, i) => (ids[i], url)).ToList();
+            currentPage = Arguments.GetInt("currentPage");
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {
