@@ -66,6 +66,8 @@ namespace RaltaBex.Droid.Fragments.ViewPager {
 
         public override void OnViewCreated(View view, Bundle savedInstanceState) {
             base.OnViewCreated(view, savedInstanceState);
+            fragments.Clear();
+            isFirstIndicator = true;
 
             foreach (var imageWrapper in imageUrls) {
                 if (!string.IsNullOrEmpty(imageWrapper.url)) {
