@@ -63,6 +63,7 @@ namespace RaltaBex.Droid.Fragments.ViewPager {
                 if (headerView.Alpha == 0) {
                     transparent = 1;
                     state = ViewStates.Visible;
+                    headerView.Visibility = state;
                 }
                 headerView.Animate().Alpha(transparent).SetDuration(500).Start();
                 
