@@ -74,6 +74,14 @@ public class BrowsingTests
         Assert.Contains("\"Pray for rain\"", prayers);
         Assert.Contains(ConfigSettings.PrayerEndText, prayers);
         Assert.DoesNotContain("Mere Christianity", prayers);
+
+        await Add("blessing", "Rain came", DateTime.Now);
+        phone.Tap("MenuLayout");
+        phone.Tap("Blessing");
+        phone.Tap("goToBlessingText");
+        phone.Execute("back");
+        phone.Tap("BLESSING");
+        Assert.Contains("#headerTitle \"Blessing\"", phone.Screen());
     }
 
     [Fact]

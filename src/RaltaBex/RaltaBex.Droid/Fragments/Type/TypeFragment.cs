@@ -348,6 +348,7 @@ namespace RaltaBex.Droid.Fragments.Type
 
         private void TypeTapped(MenuItemObject type)
         {
+            BaseActivity.Instance.SelectedMenuItem = type;
             var frag = new TypeFragment();
             BaseActivity.Instance.ShowFragment(frag);
         }
