@@ -1,3 +1,5 @@
+using Android.Standin;
+using AndroidX.SwipeRefreshLayout.Widget;
 using RaltaBex.Device;
 using RaltaBex.Interfaces.Repositories;
 using RaltaBex.Interfaces.Services;
@@ -65,6 +67,10 @@ public class BrowsingTests
         Assert.Contains("#headerTitle \"Books\"", books);
         Assert.Contains("Button \"Mere Christianity\"", books);
         Assert.DoesNotContain("Pray for rain", books);
+        var list = Host.RunOnUi(() => Host.CurrentActivity.FindViewById<SwipeRefreshLayout>(Host.IdOf("swipeContainer")));
+        Host.RunOnUi(() => { Host.PullToRefresh(list); Host.PullToRefresh(list); });
+        phone.Settle();
+        Assert.Single(phone.Screen().Split('\n'), l => l.Contains("#TitleTextView \"Bible\""));
         phone.Tap("Mere Christianity");
         Assert.DoesNotContain("#TitleTextView \"Bible\"", phone.Screen());
 

@@ -250,6 +250,7 @@ namespace RaltaBex.Droid.Fragments.Type
                 return;
             }
             SwipeContainer.Refreshing = true;
+            var requestedPosts = Posts;
             Task.Run(async () => {
                 try
                 {
@@ -258,14 +259,18 @@ namespace RaltaBex.Droid.Fragments.Type
                     body.Add("category", BaseActivity.Instance.SelectedMenuItem.Name.ToLower());
                     body.Add("max", MaxItemsPerRequest);
                     body.Add("selected_book", SelectedBook);
-                    body.Add("skip", Posts.Count);
+                    body.Add("skip", requestedPosts.Count);
                     List<Post> posts = await service.GetListItems(body, force);
+                    if (requestedPosts != Posts)
+                    {
+                        return;
+                    }
                     var list = posts;
                     if (list.Count < MaxItemsPerRequest || list.Count == 0)
                     {
                         EndReached = true;
                     }
-                    Posts.AddRange(list);
+                    requestedPosts.AddRange(list);
                     RunOnUiThread(() => {
                         Adapter.SetItems(Posts);
                     });
