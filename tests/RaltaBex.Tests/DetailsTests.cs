@@ -90,6 +90,10 @@ public class DetailsTests
         phone.Tap("CheckBox");
         phone.Tap("CheckBox 2");
         Assert.Equal(new[] { true, true, false }, (await ServerPosts()).Single().PrayerPoints.Select(p => p.Done));
+        phone.Tap("CheckBox 3");
+        Assert.Contains("#button \"ADD TO BLESSINGS\"", phone.Screen());
+        phone.Tap("CheckBox 3");
+        Assert.Contains("#button \"CHECK EVERYTHING OFF\"", phone.Screen());
         phone.Tap("CHECK EVERYTHING OFF");
         phone.Tap("ADD TO BLESSINGS");
 
@@ -97,6 +101,18 @@ public class DetailsTests
         var blessing = (await ServerPosts()).Single();
         Assert.Equal("blessing", blessing.Category);
         Assert.All(blessing.PrayerPoints, p => Assert.True(p.Done));
+    }
+
+    [Fact]
+    public async Task A_prayer_without_points_moves_to_blessings()
+    {
+        await TestApp.LoggedInUser();
+        await Posts.AddItem(TestApp.NewPost("prayer", "Thanks for the rain"));
+        using var phone = TestApp.StartPastSubscription();
+        phone.Tap("Thanks for the rain");
+
+        phone.Tap("ADD TO BLESSINGS");
+        Assert.Equal("blessing", (await ServerPosts()).Single().Category);
     }
 
     [Fact]

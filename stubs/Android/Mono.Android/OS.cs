@@ -45,12 +45,17 @@ namespace Android.OS
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public Bundle() { }
-        public void PutString(string key, string value) => values[key] = value;
         public void PutInt(string key, int value) => values[key] = value;
+        public int GetInt(string key) => Get<int>(key);
+        public void PutString(string key, string value) => values[key] = value;
+        public string GetString(string key) => Get<string>(key);
         public void PutBoolean(string key, bool value) => values[key] = value;
-        public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
-        public int GetInt(string key) => values.TryGetValue(key, out var value) && value is int i ? i : 0;
-        public bool GetBoolean(string key) => values.TryGetValue(key, out var value) && value is bool b && b;
+        public bool GetBoolean(string key) => Get<bool>(key);
+        public void PutIntArray(string key, int[] value) => values[key] = value;
+        public int[] GetIntArray(string key) => Get<int[]>(key);
+        public void PutStringArray(string key, string[] value) => values[key] = value;
+        public string[] GetStringArray(string key) => Get<string[]>(key);
+        T Get<T>(string key) => values.TryGetValue(key, out var value) && value is T found ? found : default;
     }
 
     public sealed class PersistableBundle : Java.Lang.Object { }

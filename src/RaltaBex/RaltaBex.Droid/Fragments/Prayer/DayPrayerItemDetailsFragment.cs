@@ -124,6 +124,10 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     var toast = Toast.MakeText(BaseActivity.Instance.ApplicationContext, "No App Available", ToastLength.Long);
                     toast?.Show();
                 }
+                catch (Exception ex)
+                {
+                    ShowErrorOfType(ex);
+                }
             }, ColorHelper.GetTextColor());
 
             bottomSheet.AddButton("Edit", (a, b) =>
@@ -257,7 +261,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     imageUrls.Add(((int)media.Id, media.Conversions.Standard));
                     image.Click += (object sender, EventArgs args) =>
                     {
-                        FullScreenImagePagerFragment fragment = FullScreenImagePagerFragment.Create(imageUrls, 0);
+                        FullScreenImagePagerFragment fragment = FullScreenImagePagerFragment.Create(imageUrls, imageUrls.IndexOf(((int)media.Id, media.Conversions.Standard)));
                         ShowFragment(fragment);
                     };
                     fragments.Add(image);
@@ -336,9 +340,10 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 try
                 {
 
-                    Prayer = await DI.Container.GetInstance<IPostService>().UpdateItem(Prayer);
-                    if (Prayer == null)
+                    var updatedPrayer = await DI.Container.GetInstance<IPostService>().UpdateItem(Prayer);
+                    if (updatedPrayer == null)
                         throw new Exception("Holy crash...");
+                    Prayer = updatedPrayer;
                     RunOnUiThread(() =>
                     {
                         HideFragment(this, true);

@@ -171,6 +171,10 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 {
                     Toast.MakeText(BaseActivity.Instance.ApplicationContext, "No App Available", ToastLength.Long)?.Show();
                 }
+                catch (Exception ex)
+                {
+                    ShowErrorOfType(ex);
+                }
             }, ColorHelper.GetTextColor());
 
             sheet.AddButton("Edit", (a, b) =>
@@ -382,6 +386,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                             point.Done = checkbox.Checked;
                             selectedPost.PrayerPoints[index].Done = point.Done;
                             checkbox.SetButtonDrawable(point.Done ? Resource.Drawable.iconcheckchecked : Resource.Drawable.iconcheckbox);
+                            setBelssingsBtn();
                             saveChanges(false);
                         };
                         PrayerPointLayout.AddView(checkbox);
@@ -461,7 +466,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             {
                 selectedPost.Category = "blessing";
                 var pointsString = "";
-                foreach (var p in selectedPost.PrayerPoints)
+                foreach (var p in selectedPost.PrayerPoints ?? new List<PrayerPoint>())
                 {
                     pointsString = pointsString + p.Point + "\n";
                 }
@@ -478,12 +483,12 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 try
                 {
                     var editedPost = await DI.Container.GetInstance<IPostService>().UpdateItem(selectedPost);
-                    selectedPost = editedPost;
 
-                    if (selectedPost == null)
+                    if (editedPost == null)
                     {
                         throw new Exception("Holy crash...");
                     }
+                    selectedPost = editedPost;
 
                     if (hideThis)
                     {
