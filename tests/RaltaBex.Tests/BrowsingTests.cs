@@ -144,5 +144,8 @@ public class BrowsingTests
         Assert.Contains("\"Mere Christianity\"", tagged);
         Assert.Contains("\"Old sermon\"", tagged);
         Assert.DoesNotContain("Pray for rain", tagged);
+
+        phone.Tap("SERMONS");
+        Assert.Contains("#headerTitle \"Sermons\"", phone.Screen());
     }
 }

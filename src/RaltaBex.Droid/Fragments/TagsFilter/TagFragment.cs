@@ -49,6 +49,7 @@ namespace RaltaBex.Droid.Fragments.TagsFilter
             }, 
             type =>
             {
+                BaseActivity.Instance.SelectedMenuItem = type;
                 TypeFragment f = new TypeFragment();
                 BaseActivity.Instance.ShowFragment(f);
             });
