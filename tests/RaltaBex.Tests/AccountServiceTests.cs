@@ -20,15 +20,10 @@ public class AccountServiceTests
     public async Task Registering_while_the_server_cannot_be_reached_fails()
     {
         await TestApp.Reset();
-        ConfigSettings.ApiUrl = "http://127.0.0.1:9/api/";
-        try
+        var email = TestApp.NewEmail();
+        using (TestApp.Offline())
         {
-            var email = TestApp.NewEmail();
             Assert.False(await Users.Register(email, email, "Secret12", "Secret12", true));
-        }
-        finally
-        {
-            await TestApp.Reset();
         }
     }
 

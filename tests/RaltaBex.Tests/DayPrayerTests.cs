@@ -202,15 +202,9 @@ public class DayPrayerTests
 
         await AddDayPrayer("Kept when offline", 1, "Family");
         var kept = (await DayPrayers()).Single(p => p.Title == "Kept when offline").Id.Value;
-        var api = ConfigSettings.ApiUrl;
-        ConfigSettings.ApiUrl = "http://127.0.0.1:9/api/";
-        try
+        using (TestApp.Offline())
         {
             Assert.False(await Posts.DeleteItems(new List<int> { kept }));
-        }
-        finally
-        {
-            ConfigSettings.ApiUrl = api;
         }
     }
 }

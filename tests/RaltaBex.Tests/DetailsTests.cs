@@ -191,16 +191,10 @@ public class DetailsTests
         phone.Tap("RightBtn");
         phone.Tap("Delete this post");
 
-        var api = ConfigSettings.ApiUrl;
-        ConfigSettings.ApiUrl = "http://127.0.0.1:9/api/";
-        try
+        using (TestApp.Offline())
         {
             phone.Tap("Delete this post");
             Assert.Contains("There is a problem with your connection", phone.Screen());
-        }
-        finally
-        {
-            ConfigSettings.ApiUrl = api;
         }
         phone.Tap("Ok");
         Assert.Contains("#title \"For the harvest\"", phone.Screen());

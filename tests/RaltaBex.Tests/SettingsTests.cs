@@ -113,11 +113,11 @@ public class SettingsTests
         Assert.DoesNotContain("*", terms);
 
         // Offline the account stays, and the failure is shown.
-        var api = ConfigSettings.ApiUrl;
-        ConfigSettings.ApiUrl = "http://127.0.0.1:1/api/";
-        phone.Tap("I DISAGREE, DELETE MY ACCOUNT");
-        phone.Tap("Delete my account");
-        ConfigSettings.ApiUrl = api;
+        using (TestApp.Offline())
+        {
+            phone.Tap("I DISAGREE, DELETE MY ACCOUNT");
+            phone.Tap("Delete my account");
+        }
         Assert.Contains("There is a problem with your connection", phone.Screen());
         phone.Tap("Ok");
         Assert.Contains("I DISAGREE, DELETE MY ACCOUNT", phone.Screen());

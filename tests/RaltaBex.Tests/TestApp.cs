@@ -80,4 +80,17 @@ public static class TestApp
 
     public static Post NewPost(string category, string title) =>
         new Post { Id = 0, Category = category, Title = title, Content = "Content of " + title };
+
+    // Until disposed, the app's calls go to a local port where nothing listens, as when the backend can't be reached.
+    public static IDisposable Offline()
+    {
+        var api = ConfigSettings.ApiUrl;
+        ConfigSettings.ApiUrl = "http://127.0.0.1:9/api/";
+        return new Online(api);
+    }
+
+    sealed class Online(string api) : IDisposable
+    {
+        public void Dispose() => ConfigSettings.ApiUrl = api;
+    }
 }
