@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 using RaltaBex.Exceptions.Http;
 using RaltaBex.Store.Models.Posts;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace RaltaBex.Api
@@ -21,7 +20,7 @@ namespace RaltaBex.Api
             {
                 var result = await GetClient().GetAsync(GetEndpoint(resource));
 
-                if ((int) result.StatusCode == 404)
+                if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     throw new HttpNotFoundException();
                 }
@@ -44,7 +43,7 @@ namespace RaltaBex.Api
             {
                 var result = await GetClient().DeleteAsync(GetEndpoint(resource));
 
-                if ((int) result.StatusCode == 404)
+                if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     throw new HttpNotFoundException();
                 }
@@ -65,17 +64,11 @@ namespace RaltaBex.Api
         {
             try
             {
-                var settings = new JsonSerializerSettings
-                {
-                    DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                };
-                var requestModelJson = model.ToJson();
-
                 var request = new HttpRequestMessage(new HttpMethod("PATCH"), GetEndpoint(resource));
-                request.Content = new StringContent(requestModelJson, Encoding.UTF8, "application/json");
+                request.Content = new StringContent(model.ToJson(), Encoding.UTF8, "application/json");
                 var result = await GetClient().SendAsync(request);
 
-                if ((int) result.StatusCode == 404)
+                if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     throw new HttpNotFoundException();
                 }
@@ -99,7 +92,7 @@ namespace RaltaBex.Api
                 var result = await GetClient().PostAsync(GetEndpoint(resource),
                     new StringContent(model.ToJson(), Encoding.UTF8, "application/json"));
 
-                if ((int) result.StatusCode == 404)
+                if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     throw new HttpNotFoundException();
                 }
@@ -123,7 +116,7 @@ namespace RaltaBex.Api
                 var result = await GetClient().PostAsync(GetEndpoint(resource),
                     new StringContent(stringContent, Encoding.UTF8, "application/json"));
 
-                if ((int) result.StatusCode == 404)
+                if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     throw new HttpNotFoundException();
                 }
@@ -146,7 +139,7 @@ namespace RaltaBex.Api
             {
                 var result = await GetClient().PostAsync(GetEndpoint(resource), payload);
 
-                if ((int) result.StatusCode == 404)
+                if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     throw new HttpNotFoundException();
                 }
@@ -169,7 +162,7 @@ namespace RaltaBex.Api
             {
                 var result = await GetClient().PostAsync(GetEndpoint(resource), payload);
 
-                if ((int) result.StatusCode == 404)
+                if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     throw new HttpNotFoundException();
                 }

@@ -131,7 +131,7 @@ namespace RaltaBex.Api
                 request.Content = new StringContent(stringContent, Encoding.UTF8, "application/json");
                 var result = await GetClient().SendAsync(request);
                 
-                if ((int) result.StatusCode == 404)
+                if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     throw new HttpNotFoundException();
                 }
@@ -211,7 +211,7 @@ namespace RaltaBex.Api
                 {
                     request.Content = payload;
                 }
-                var client = GetRealSpecialClient();
+                var client = GetDownloadClient();
                 try {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + Token);
                 } catch (FormatException) { }

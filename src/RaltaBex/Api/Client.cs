@@ -20,7 +20,7 @@ namespace RaltaBex.Api
             return SharedClient;
         }
 
-        protected HttpClient GetRealSpecialClient()
+        protected HttpClient GetDownloadClient()
         {
             return new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
         }
