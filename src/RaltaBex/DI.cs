@@ -86,7 +86,7 @@ namespace RaltaBex
             container.Register<IModelEndpoint<Post>, GenericAuthenticatedAPIClient<Post>>(Lifestyle.Singleton);
             container.Register<IMediaEndpoint, MediaEndpoint>();
             container.Register<IModelEndpoint<PostSummary>, GenericAuthenticatedAPIClient<PostSummary>>();
-            container.Register<IUser, UserEndpoint>();
+            container.Register<IUserEndpoint, UserEndpoint>();
             #endregion
 
             #region Droid Platform

@@ -33,7 +33,7 @@ namespace RaltaBex.Services
 
             try
             {
-                var user = await DI.Container.GetInstance<IUser>().Login(email, password);
+                var user = await DI.Container.GetInstance<IUserEndpoint>().Login(email, password);
 
                 if (user == null)
                 {
@@ -51,8 +51,7 @@ namespace RaltaBex.Services
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var qUser = await Login(email, password);
-                    return qUser;
+                    return await Login(email, password);
                 }
                 else
                 {
@@ -77,7 +76,7 @@ namespace RaltaBex.Services
         public async Task<bool> Delete()
         {
             var current = await Repository.CurrentUser();
-            if (!await DI.Container.GetInstance<IUser>().Delete((int)current.Id))
+            if (!await DI.Container.GetInstance<IUserEndpoint>().Delete((int)current.Id))
             {
                 return false;
             }
@@ -89,7 +88,7 @@ namespace RaltaBex.Services
 
         public async Task<bool> ResetPassword(string email)
         {
-            return await DI.Container.GetInstance<IUser>().ResetPassword(email);
+            return await DI.Container.GetInstance<IUserEndpoint>().ResetPassword(email);
         }
 
         public async Task<User> CurrentUser()
@@ -107,15 +106,14 @@ namespace RaltaBex.Services
 
             try
             {
-                return await DI.Container.GetInstance<IUser>().Register(name, email, password, termsAccepted);
+                return await DI.Container.GetInstance<IUserEndpoint>().Register(name, email, password, termsAccepted);
             }
             catch (Exception e)
             {
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var rUser = await Register(name, email, password, passwordRep, termsAccepted);
-                    return rUser;
+                    return await Register(name, email, password, passwordRep, termsAccepted);
                 }
                 else
                 {
@@ -168,8 +166,7 @@ namespace RaltaBex.Services
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var profU = await UpdateProfile(user, imageData);
-                    return profU;
+                    return await UpdateProfile(user, imageData);
                 }
                 else
                     throw e;
@@ -180,16 +177,14 @@ namespace RaltaBex.Services
         {
             try
             {
-                var img = await DI.Container.GetInstance<IProfileEndpoint>().UploadProfileImage(imageData);
-                return img;
+                return await DI.Container.GetInstance<IProfileEndpoint>().UploadProfileImage(imageData);
             }
             catch (Exception e)
             {
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var imgU = await UploadProfileImage(imageData);
-                    return imgU;
+                    return await UploadProfileImage(imageData);
                 }
                 else
                     throw e;
@@ -207,8 +202,7 @@ namespace RaltaBex.Services
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var notifU = await SaveNotificationToken(notifToken);
-                    return notifU;
+                    return await SaveNotificationToken(notifToken);
                 }
                 return false;
             }
@@ -236,8 +230,7 @@ namespace RaltaBex.Services
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var feedbackU = await SendFeedback(message);
-                    return feedbackU;
+                    return await SendFeedback(message);
                 }
                 return false;
             }

@@ -25,7 +25,7 @@ namespace RaltaBex.Api.Endpoints
 
             var response = await client.Post("oauth/token", new FormUrlEncodedContent(new[]{
                 new KeyValuePair<string, string>("grant_type", "refresh_token"),
-                new KeyValuePair<string, string>("client_id", 1.ToString()),
+                new KeyValuePair<string, string>("client_id", "1"),
                 new KeyValuePair<string, string>("client_secret", "YOUR_CLIENT_SECRET"),
                 new KeyValuePair<string, string>("refresh_token", user.RefreshToken),
             }));

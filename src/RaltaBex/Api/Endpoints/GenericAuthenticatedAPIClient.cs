@@ -96,18 +96,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var returnModel = await GetItem(id);
-
-                    return returnModel;
+                    return await GetItem(id);
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnModel = await GetItem(id);
-
-                        return returnModel;
+                        return await GetItem(id);
                     }
                 }
 
@@ -176,17 +172,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var model = await GetItems(filters);
-                    return model;
+                    return await GetItems(filters);
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnModel = await GetItems(filters);
-
-                        return returnModel;
+                        return await GetItems(filters);
                     }
                 }
 
@@ -255,17 +248,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var model = await GetItemsOffline();
-                    return model;
+                    return await GetItemsOffline();
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnModel = await GetItemsOffline();
-
-                        return returnModel;
+                        return await GetItemsOffline();
                     }
                 }
 
@@ -304,18 +294,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var returnBool = await DeleteAllOffline();
-
-                    return returnBool;
+                    return await DeleteAllOffline();
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnBool = await DeleteAllOffline();
-
-                        return returnBool;
+                        return await DeleteAllOffline();
                     }
                 }
 
@@ -352,18 +338,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var returnModel = await AddItem(newModel);
-
-                    return returnModel;
+                    return await AddItem(newModel);
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnModel = await AddItem(newModel);
-
-                        return returnModel;
+                        return await AddItem(newModel);
                     }
                 }
 
@@ -399,18 +381,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var returnModel = await UpdateItem(newModel);
-
-                    return returnModel;
+                    return await UpdateItem(newModel);
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnModel = await UpdateItem(newModel);
-
-                        return returnModel;
+                        return await UpdateItem(newModel);
                     }
                 }
 
@@ -451,18 +429,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var returnModel = await DeleteItem(id);
-
-                    return returnModel;
+                    return await DeleteItem(id);
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnModel = await DeleteItem(id);
-
-                        return returnModel;
+                        return await DeleteItem(id);
                     }
                 }
 
@@ -503,18 +477,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var returnModel = await AddMedia(modelId, name, media);
-
-                    return returnModel;
+                    return await AddMedia(modelId, name, media);
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnModel = await AddMedia(modelId, name, media);
-
-                        return returnModel;
+                        return await AddMedia(modelId, name, media);
                     }
                 }
 
@@ -549,18 +519,14 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var returnModel = await DeleteMedia(modelId, mediaId);
-
-                    return returnModel;
+                    return await DeleteMedia(modelId, mediaId);
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
                     if (NumberOfTries < 3)
                     {
                         NumberOfTries++;
-                        var returnModel = await DeleteMedia(modelId, mediaId);
-
-                        return returnModel;
+                        return await DeleteMedia(modelId, mediaId);
                     }
                 }
 
@@ -693,9 +659,7 @@ namespace RaltaBex.Api.Endpoints
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var success = await DeleteItems(ids);
-
-                    return success;
+                    return await DeleteItems(ids);
                 }
                 else if (ex.Message.ToLower() == "unauthorized" || ex.Message.ToLower() == "unauthenticated.")
                 {
@@ -703,9 +667,7 @@ namespace RaltaBex.Api.Endpoints
                     {
                         NumberOfTries++;
                         
-                        var success = await DeleteItems(ids);
-
-                        return success;
+                        return await DeleteItems(ids);
                     }
                 }
 

@@ -62,8 +62,7 @@ namespace RaltaBex.Api.Endpoints
 
             var response = await ProtectedCaller.PerformCall(
                 async client => {
-                    var result = await  client.PostAsync("user/media", destination, content);
-                    return result;
+                    return await client.PostAsync("user/media", destination, content);
                 }
             );
 
@@ -89,8 +88,7 @@ namespace RaltaBex.Api.Endpoints
                         var content = new System.Net.Http.MultipartFormDataContent();
                         content.Add(byteData, name, Guid.NewGuid().ToString());
 
-                        var result = await client.PostWithMultiPart(uri, content);
-                        return result;
+                        return await client.PostWithMultiPart(uri, content);
                     }
                 );
 
@@ -140,8 +138,7 @@ namespace RaltaBex.Api.Endpoints
                             var content = new System.Net.Http.MultipartFormDataContent();
                             content.Add(byteData, name, Guid.NewGuid().ToString());
 
-                            var result = await client.PostWithMultiPart(uri, content);
-                            return result;
+                            return await client.PostWithMultiPart(uri, content);
                         }
                     );
 
@@ -183,7 +180,7 @@ namespace RaltaBex.Api.Endpoints
                         }
                     });
 
-                    var result = await DI.Container.GetInstance<IPostService>().UpdateItem(post);
+                    await DI.Container.GetInstance<IPostService>().UpdateItem(post);
 
                     return true;
                 }
@@ -224,8 +221,7 @@ namespace RaltaBex.Api.Endpoints
                         async client =>
                         {
                             var uri = string.Format("posts/{0}/media/{1}", modelId, mediaId);
-                            var result = await client.Delete(uri);
-                            return result;
+                            return await client.Delete(uri);
                         }
                     );
 
@@ -249,7 +245,7 @@ namespace RaltaBex.Api.Endpoints
                         }
                         post.Media.Remove(post.Media.Find(m => m.Id == mediaId));
 
-                        var result = await DI.Container.GetInstance<IPostService>().UpdateItem(post);
+                        await DI.Container.GetInstance<IPostService>().UpdateItem(post);
                     }
 
                     return true;

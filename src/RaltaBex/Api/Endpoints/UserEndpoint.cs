@@ -15,7 +15,7 @@ using StringContent = System.Net.Http.StringContent;
 
 namespace RaltaBex.Api.Endpoints
 {
-    public class UserEndpoint : BaseEndpoint, IUser
+    public class UserEndpoint : BaseEndpoint, IUserEndpoint
     {
         protected IApiClient client;
         private IProtectedEndpointCaller ProtectedCaller;
@@ -31,7 +31,7 @@ namespace RaltaBex.Api.Endpoints
         {
             var response = await client.Post("oauth/token", new FormUrlEncodedContent(new[]{
                 new KeyValuePair<String, String>("grant_type", "password"),
-                new KeyValuePair<String, String>("client_id", 1.ToString()),
+                new KeyValuePair<String, String>("client_id", "1"),
                 new KeyValuePair<String, String>("client_secret", "YOUR_CLIENT_SECRET"),
                 new KeyValuePair<String, String>("username", email),
                 new KeyValuePair<String, String>("password", password),

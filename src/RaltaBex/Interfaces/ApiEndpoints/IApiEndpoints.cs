@@ -46,7 +46,7 @@ namespace RaltaBex.Interfaces.ApiEndpoints {
         Task<byte[]> PerformDataCall(DataCallerEvent caller);
     }
 
-    public interface IUser {
+    public interface IUserEndpoint {
         Task<User> Login(string username, string password);
         Task<bool> Delete(int userId);
         Task<bool> Register(string name, string email, string password, bool termsAccepted);
