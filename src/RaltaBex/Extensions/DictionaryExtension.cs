@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace RaltaBex.Extensions
 {
-    public static class DictionaryExtenstion
+    public static class DictionaryExtension
     {
         public static void AddRange<T, S>(this Dictionary<T, S> source, Dictionary<T, S> collectionToAdd, Action<T, S> handleDuplicateKey = null)
         {

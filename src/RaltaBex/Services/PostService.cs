@@ -20,12 +20,12 @@ namespace RaltaBex.Services
 {
     public class PostService : IPostService
     {
-        IModelEndpoint<Post> PostEdnpoint;
+        IModelEndpoint<Post> PostEndpoint;
         private int NumberOfTries;
 
         public PostService(IModelEndpoint<Post> endpoint)
         {
-            PostEdnpoint = endpoint;
+            PostEndpoint = endpoint;
         }
 
         public async Task<Post> CloneItem(Post newModel)
@@ -36,9 +36,7 @@ namespace RaltaBex.Services
 
             newModel.Id = null;
 
-            Post res = await AddItem(newModel);
-
-            return res;
+            return await AddItem(newModel);
         }
 
         public async Task<Post> AddItem(Post newModel)
@@ -93,8 +91,7 @@ namespace RaltaBex.Services
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    Post res = await AddItem(newModel);
-                    return res;
+                    return await AddItem(newModel);
                 } else
                 {
                     throw e;
@@ -109,7 +106,7 @@ namespace RaltaBex.Services
                 bool res = await DI.Container.GetInstance<IMediaEndpoint>().AddMedia(modelId, name, media);
                 if (res)
                 {
-                    Post post = await GetItem(modelId, true);
+                    await GetItem(modelId, true);
                 }
                 return res;
             }
@@ -118,8 +115,7 @@ namespace RaltaBex.Services
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    bool res = await AddMedia(modelId, name, media);
-                    return res;
+                    return await AddMedia(modelId, name, media);
                 }
                 else
                 {
@@ -135,8 +131,7 @@ namespace RaltaBex.Services
                 var repo = new CachedRepository<BaseRepository<Post>, GenericAuthenticatedAPIClient<Post>, Post>();
                 User user = await DI.Container.GetInstance<IUserService>().CurrentUser();
                 Post post = new Post() { Id = id };
-                bool res = await repo.Delete(post, user.AppUsage == AppUsage.Backend);
-                return res;
+                return await repo.Delete(post, user.AppUsage == AppUsage.Backend);
             } catch(Exception e)
             {
                 Console.WriteLine(e);
@@ -150,8 +145,7 @@ namespace RaltaBex.Services
             {
                 var repo = new CachedRepository<BaseRepository<Post>, GenericAuthenticatedAPIClient<Post>, Post>();
                 User user = await DI.Container.GetInstance<IUserService>().CurrentUser();
-                bool res = await repo.DeleteItems(ids, user.AppUsage == AppUsage.Backend);
-                return res;
+                return await repo.DeleteItems(ids, user.AppUsage == AppUsage.Backend);
             }
             catch (Exception e)
             {
@@ -163,16 +157,14 @@ namespace RaltaBex.Services
         public async Task<bool> DeleteMedia(int modelId, int mediaId)
         {
             try {
-                bool res = await DI.Container.GetInstance<IMediaEndpoint>().DeleteMedia(modelId, mediaId);
-                return res;
+                return await DI.Container.GetInstance<IMediaEndpoint>().DeleteMedia(modelId, mediaId);
             }
             catch (Exception e)
             {
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    bool r = await DeleteMedia(modelId, mediaId);
-                    return r;
+                    return await DeleteMedia(modelId, mediaId);
                 }
                 else
                 {
@@ -186,16 +178,14 @@ namespace RaltaBex.Services
             try {
                 User user = await DI.Container.GetInstance<IUserService>().CurrentUser();
                 var repo = new CachedRepository<BaseRepository<Post>, GenericAuthenticatedAPIClient<Post>, Post>();
-                Post p = await repo.Get(id, force && user.AppUsage == AppUsage.Backend);
-                return p;
+                return await repo.Get(id, force && user.AppUsage == AppUsage.Backend);
             }
             catch (Exception e)
             {
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    Post r = await GetItem(id, force);
-                    return r;
+                    return await GetItem(id, force);
                 }
                 else
                 {
@@ -223,7 +213,7 @@ namespace RaltaBex.Services
         {
             try
             {
-                var items = await PostEdnpoint.GetItemsOffline();
+                var items = await PostEndpoint.GetItemsOffline();
 
                 int count = 0;
                 foreach (var item in items)
@@ -233,7 +223,7 @@ namespace RaltaBex.Services
                     {
                         foreach (var m in item.Media)
                         {
-                            string tempFile =  await DI.Container.GetInstance<IMediaEndpoint>().DownloadFile(m.Id.GetValueOrDefault(), m.Type.ToString().ToLower(), RemoveSpecialCharacters(m.Url));
+                            await DI.Container.GetInstance<IMediaEndpoint>().DownloadFile(m.Id.GetValueOrDefault(), m.Type.ToString().ToLower(), RemoveSpecialCharacters(m.Url));
                         }
                     }
                     downloadUpdated?.Invoke((count, items.Count));
@@ -242,15 +232,14 @@ namespace RaltaBex.Services
                 var repo = new CachedRepository<BaseRepository<Post>, GenericAuthenticatedAPIClient<Post>, Post>();
 
                 await repo.InsertAll(items);
-                var res = await repo.All(null, false);
+                await repo.All(null, false);
             }
             catch (Exception e)
             {
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    bool res = await GetAllOffline(downloadUpdated);
-                    return res;
+                    return await GetAllOffline(downloadUpdated);
                 }
                 else
                 {
@@ -264,16 +253,14 @@ namespace RaltaBex.Services
         {
             try
             {
-                bool res = await PostEdnpoint.DeleteAllOffline();
-                return res;
+                return await PostEndpoint.DeleteAllOffline();
             }
             catch (Exception e)
             {
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    bool r = await DeleteAllOffline();
-                    return r;
+                    return await DeleteAllOffline();
                 }
                 else
                 {
@@ -306,7 +293,7 @@ namespace RaltaBex.Services
                             if (File.Exists(file))
                             {
                                 byte[] bytes = File.ReadAllBytes(file);
-                                var posted = await DI.Container.GetInstance<IMediaEndpoint>().UploadMedia(updated.Id.Value, m.Type.ToString().ToLower(), bytes);
+                                await DI.Container.GetInstance<IMediaEndpoint>().UploadMedia(updated.Id.Value, m.Type.ToString().ToLower(), bytes);
                             }
                         }
                     }
@@ -318,8 +305,7 @@ namespace RaltaBex.Services
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    bool res = await UploadAllOnline(downloadUpdated);
-                    return res;
+                    return await UploadAllOnline(downloadUpdated);
                 }
                 else
                 {
@@ -502,24 +488,24 @@ namespace RaltaBex.Services
 
                 int current_day = (int)DateTime.Today.DayOfWeek;
 
-                var orderdedGroupedList = new Dictionary<int, List<Post>>();
+                var orderedGroupedList = new Dictionary<int, List<Post>>();
 
                 for (int i = current_day; i < 7; i++)
                 {
                     if (groupedList.Keys.ToList().IndexOf(i) != -1)
                     {
-                        orderdedGroupedList[i] = groupedList[i];
+                        orderedGroupedList[i] = groupedList[i];
                     }
                 }
                 for (int i = -1; i < current_day; i++)
                 {
                     if (groupedList.Keys.ToList().IndexOf(i) != -1)
                     {
-                        orderdedGroupedList[i] = groupedList[i];
+                        orderedGroupedList[i] = groupedList[i];
                     }
                 }
 
-                groupedList = orderdedGroupedList;
+                groupedList = orderedGroupedList;
 
                 // Put the any day items in a separate group at the end
                 if (groupedList.Keys.Count > 0 && any_day_index != -1)
@@ -617,16 +603,14 @@ namespace RaltaBex.Services
                     await DI.Container.GetInstance<IUserRepository>().SaveUser(user);
                 }
 
-                Post res = await repo.Update(newModel, user.AppUsage == AppUsage.Backend);
-                return res;
+                return await repo.Update(newModel, user.AppUsage == AppUsage.Backend);
             }
             catch (Exception e)
             {
                 if (e.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    Post res = await UpdateItem(newModel);
-                    return res;
+                    return await UpdateItem(newModel);
                 }
                 else
                 {

@@ -8,11 +8,11 @@ using RaltaBex.Store.Models.Posts;
 
 namespace RaltaBex.Services {
     public class PostSummaryService : IPostSummaryService {
-        private IModelEndpoint<PostSummary> PostSummaryEdnpoint;
+        private IModelEndpoint<PostSummary> PostSummaryEndpoint;
         private int NumberOfTries;
 
         public PostSummaryService(IModelEndpoint<PostSummary> endpoint) {
-            PostSummaryEdnpoint = endpoint;
+            PostSummaryEndpoint = endpoint;
         }
 
         public async Task<List<PostSummary>> GetItems(Dictionary<string, object> filters = null, bool force = false) {

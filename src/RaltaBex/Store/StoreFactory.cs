@@ -11,10 +11,8 @@ namespace RaltaBex.Store
     {
 		public Store BuildStore()
 		{
-			var path = ":memory:";
-
 			SQLitePCL.Batteries.Init();
-            path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RaltaBex");
+            var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RaltaBex");
 
 			var store = new Store(path, SQLiteOpenFlags.Create | SQLiteOpenFlags.ReadWrite);
 			try

@@ -40,8 +40,7 @@ namespace RaltaBex.Store.Repositories
 
         public async Task<List<T>> All(Dictionary<string, object> filters = null, bool force = false)
         {
-            var result = await connection.Table<T>().ToListAsync();
-            return result;
+            return await connection.Table<T>().ToListAsync();
         }
 
         public async Task<bool> Truncate()

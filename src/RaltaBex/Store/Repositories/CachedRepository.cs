@@ -49,8 +49,7 @@ namespace RaltaBex.Store.Repositories
                 await this.All();
             }
 
-            int count = await _repository.Count();
-            return count;
+            return await _repository.Count();
         }
 
         public async Task<V> Get(int id, bool fromOnline)
@@ -119,8 +118,7 @@ namespace RaltaBex.Store.Repositories
         {
             try
             {
-                GenericAuthenticatedAPIClient<V> apiClient = (GenericAuthenticatedAPIClient<V>)this._apiClient;
-                await apiClient.DeleteItem(model.Id.GetValueOrDefault());
+                await _apiClient.DeleteItem(model.Id.GetValueOrDefault());
 
             }
             catch (HttpNotFoundException)
@@ -182,7 +180,7 @@ namespace RaltaBex.Store.Repositories
         {
             for (int i = 0; i < items.Count; i++)
             {
-                V model = await _repository.Insert(items.ElementAt(i));
+                await _repository.Insert(items.ElementAt(i));
             }
             return true;
         }

@@ -25,8 +25,7 @@ namespace RaltaBex.Store.Repositories
 
         public async Task<Post> GetFirst()
         {
-            var post = await connection.Table<Post>().Where(p => p.IsDraft == false).OrderBy(p => p.CreatedAt).FirstOrDefaultAsync();
-            return post;
+            return await connection.Table<Post>().Where(p => p.IsDraft == false).OrderBy(p => p.CreatedAt).FirstOrDefaultAsync();
         }
 
         public async Task<bool> DeleteItems(List<int> ids)
