@@ -12,17 +12,17 @@ namespace RaltaBex.Droid.Adapters
     {
          Context Context;
         readonly LayoutInflater LayoutInflater;
-        List<(string name, int post)> Books = new List<(string name, int post)>();
-        private Action<(string name, int post)> Selected;
+        List<(string name, int chapters)> Books = new List<(string name, int chapters)>();
+        private Action<(string name, int chapters)> Selected;
 
-        public BibleAdapter(Context context, Action<(string name, int post)> sel = null)
+        public BibleAdapter(Context context, Action<(string name, int chapters)> sel = null)
         {
             this.Context = context;
             LayoutInflater = context.GetSystemService(Context.LayoutInflaterService) as LayoutInflater;
             Selected = sel;
         }
 
-        public void SetItems(List<(string name, int post)> items)
+        public void SetItems(List<(string name, int chapters)> items)
         {
             Books = items;
             NotifyDataSetChanged();

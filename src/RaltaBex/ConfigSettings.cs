@@ -68,7 +68,7 @@ namespace RaltaBex
         public static string StorageTitle = "Where do you want to keep your items?";
         public static string StorageText = "Remote keeps your items on the Devoted server, so they are safe and on every device you log in on. Local keeps them only on this phone: your items are downloaded and removed from the server.";
 
-        public static List<(string name, int post)> OldTestemant = new List<(string name, int post)>
+        public static List<(string name, int chapters)> OldTestament = new List<(string name, int chapters)>
         {
             ("Genesis", 50), ("Exodus", 40), ("Leviticus", 27), ("Numbers", 36), ("Deuteronomy", 34), ("Joshua", 24),
             ("Judges", 21), ("Ruth", 4), ("1 Samuel", 31), ("2 Samuel", 24), ("1 Kings", 22), ("2 Kings", 25),
@@ -79,14 +79,14 @@ namespace RaltaBex
             ("Malachi", 4),
         };
 
-        public static List<(string name, int post)> DC = new List<(string name, int post)>
+        public static List<(string name, int chapters)> DC = new List<(string name, int chapters)>
         {
             ("Tobit", 14), ("Judith", 16), ("Additions to Esther", 6), ("Wisdom", 19), ("Sirach", 51), ("Baruch", 6),
             ("1 Maccabees", 16), ("2 Maccabees", 15), ("1 Esdras", 9), ("Prayer of Manasseh", 1), ("Psalm 151", 1),
             ("3 Maccabees", 7), ("2 Esdras", 16), ("4 Maccabees", 18),
         };
 
-        public static List<(string name, int post)> NewTestemant = new List<(string name, int post)>
+        public static List<(string name, int chapters)> NewTestament = new List<(string name, int chapters)>
         {
             ("Matthew", 28), ("Mark", 16), ("Luke", 24), ("John", 21), ("Acts", 28), ("Romans", 16), ("1 Corinthians", 16),
             ("2 Corinthians", 13), ("Galatians", 6), ("Ephesians", 6), ("Philippians", 4), ("Colossians", 4),

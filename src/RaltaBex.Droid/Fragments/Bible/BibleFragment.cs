@@ -59,13 +59,13 @@ namespace RaltaBex.Droid.Fragments.Bible
                 switch (s)
                 {
                     case "OT":
-                        Adapter.SetItems(ConfigSettings.OldTestemant);
+                        Adapter.SetItems(ConfigSettings.OldTestament);
                         break;
                     case "DC":
                         Adapter.SetItems(ConfigSettings.DC);
                         break;
                     case "NT":
-                        Adapter.SetItems(ConfigSettings.NewTestemant);
+                        Adapter.SetItems(ConfigSettings.NewTestament);
                         break;
                 }
             }, SelectedType ?? "OT", ColorHelper.GetMainColor(), ColorHelper.GetBackgroundColor())
@@ -75,7 +75,7 @@ namespace RaltaBex.Droid.Fragments.Bible
 
             BooksTypeLayout.AddView(segmentedControl);
 
-            Adapter.SetItems(ConfigSettings.OldTestemant);
+            Adapter.SetItems(ConfigSettings.OldTestament);
 
             return view;
         }
