@@ -178,27 +178,27 @@ namespace RaltaBex.Droid.Services
 
             var id = prayer.Id.Value;
 
-            var notificationService = DI.Container.GetInstance<INotificationRepository>();
+            var notificationRepository = DI.Container.GetInstance<INotificationRepository>();
 
             var dayInterval = prayer.RemindEvery;
             var today = (int)DateTime.Today.DayOfWeek;
 
             int daysUntilnextReminder = 1;
-            int executeLoop = 1;
+            int daysBetweenReminders = 1;
             if (dayInterval == -1)
             {
-                daysUntilnextReminder = executeLoop = 1; // 1 day
+                daysUntilnextReminder = daysBetweenReminders = 1; // 1 day
             }
             else
             {
                 daysUntilnextReminder = (6 - today + dayInterval) % 7 + 1; // day interval
-                executeLoop = 7; //weekly
+                daysBetweenReminders = 7; //weekly
             }
-            var numberOfDaysToSchedule = 31 / executeLoop;
+            var numberOfDaysToSchedule = 31 / daysBetweenReminders;
 
             for (int i = 1; i <= numberOfDaysToSchedule; i++)
             {
-                var day = DateTime.Today.AddDays(daysUntilnextReminder + (i - 1) * executeLoop);
+                var day = DateTime.Today.AddDays(daysUntilnextReminder + (i - 1) * daysBetweenReminders);
                 var scheduled = new DateTime(day.Year, day.Month, day.Day, prayer.NextReminder.Value.Hour, prayer.NextReminder.Value.Minute, 0);
 
                 var minutesTilChange = (int)(scheduled - DateTime.Now).TotalMinutes;
