@@ -44,7 +44,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
         int currentPage;
 
-        List<View> fragments = new List<View>();
+        List<View> pages = new List<View>();
 
         Store.Models.Posts.Post Prayer;
         IPostService Service;
@@ -138,8 +138,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     try
                     {
                         IsLoading = true;
-                        var serviceResult = await DI.Container.GetInstance<IPostService>().GetItem((int)post.Id, true);
-                        Prayer = serviceResult;
+                        Prayer = await DI.Container.GetInstance<IPostService>().GetItem((int)post.Id, true);
                     }
                     catch (Exception ex)
                     {
@@ -160,11 +159,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
             bottomSheet.AddButton("Delete this post", (a, b) =>
             {
-                string title = Prayer.Title;
-                string body = Prayer.Content;
-                string cancelText = "Cancel";
-                EventHandler cancelHandler = delegate { };
-                AlertHelperClass.ShowCustomView(title, body, cancelText, cancelHandler , "Delete this post", (s, e3) =>
+                AlertHelperClass.ShowCustomView(Prayer.Title, Prayer.Content, "Cancel", delegate { }, "Delete this post", (s, e3) =>
                 {
                     DeletePost(Prayer);
                 });
@@ -173,7 +168,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             bottomSheet.Show();
         }
 
-        private async Task<bool> DeletePost(Store.Models.Posts.Post category)
+        private async Task<bool> DeletePost(Store.Models.Posts.Post post)
         {
             RunOnUiThread(() =>
             {
@@ -182,7 +177,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
             try
             {
-                var isSuccess = await DI.Container.GetInstance<IPostService>().DeleteItem((int)category.Id);
+                var isSuccess = await DI.Container.GetInstance<IPostService>().DeleteItem((int)post.Id);
                 if (!isSuccess)
                     throw new Exception("APIError");
 
@@ -249,7 +244,6 @@ namespace RaltaBex.Droid.Fragments.Prayer
         {
             imageUrls = new List<(int, string)>();
 
-            int i = 0;
             foreach (var media in Prayer.Media)
             {
                 if (media.Type == MediaType.Image)
@@ -264,8 +258,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                         FullScreenImagePagerFragment fragment = FullScreenImagePagerFragment.Create(imageUrls, imageUrls.IndexOf(((int)media.Id, media.Conversions.Standard)));
                         ShowFragment(fragment);
                     };
-                    fragments.Add(image);
-                    i++;
+                    pages.Add(image);
                 }
                 else
                 {
@@ -285,7 +278,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     audioPlayerView.SetView(true, false);
                     linLay.AddView(audioPlayerView);
 
-                    fragments.Add(rl);
+                    pages.Add(rl);
                 }
 
                 var indicator = createIndicator();
@@ -299,7 +292,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 image.SetScaleType(ImageView.ScaleType.CenterCrop);
                 image.SetImageResource(Resource.Drawable.waves_gif);
                 
-                fragments.Add(image);
+                pages.Add(image);
             }
 
             if (Prayer.Media != null && Prayer.Media.Count > 0)
@@ -307,7 +300,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 indicator_container.GetChildAt(0).SetBackgroundResource(Resource.Drawable.active_dot);
             }
 
-            viewPager.Adapter = new MediaPagerAdapter(fragments);
+            viewPager.Adapter = new MediaPagerAdapter(pages);
 
             viewPager.PageSelected += (object sender, AndroidX.ViewPager.Widget.ViewPager.PageSelectedEventArgs e) =>
             {
@@ -381,7 +374,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             MoveToBlessingBtn.Typeface = FontHelper.GetSFDisplayBold(BaseActivity.Instance);
         }
 
-        private void td(object a, EventArgs b)
+        private void RemindEveryDay_Click(object a, EventArgs b)
         {
             Prayer.RemindEvery = -1;
             saveChanges();

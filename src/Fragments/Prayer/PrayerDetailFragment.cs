@@ -185,8 +185,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     try
                     {
                         IsLoading = true;
-                        var goingToBeSelected = await DI.Container.GetInstance<IPostService>().GetItem(post.Id.Value, true);
-                        selectedPost = goingToBeSelected;
+                        selectedPost = await DI.Container.GetInstance<IPostService>().GetItem(post.Id.Value, true);
                     }
                     catch (Exception ex)
                     {
@@ -220,14 +219,14 @@ namespace RaltaBex.Droid.Fragments.Prayer
             sheet.Show();
         }
 
-        private async Task<bool> DeletePost(Store.Models.Posts.Post category)
+        private async Task<bool> DeletePost(Store.Models.Posts.Post post)
         {
             RunOnUiThread(() => { IsLoading = true; });
 
             try
             {
-                var ItemDelete = await DI.Container.GetInstance<IPostService>().DeleteItem(category.Id.Value);
-                if (!ItemDelete)
+                var isSuccess = await DI.Container.GetInstance<IPostService>().DeleteItem(post.Id.Value);
+                if (!isSuccess)
                 {
                     throw new Exception("APIError");
                 }
@@ -239,7 +238,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                     BaseActivity.Instance.HideFragment(this, true);
                 });
 
-                return ItemDelete;
+                return isSuccess;
             }
             catch (Exception e)
             {
@@ -355,7 +354,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 AddToBlessingsBtn.Visibility = ViewStates.Visible;
                 AddToBlessingsBtn.Click -= AddToBlessingsBtn_Click;
                 AddToBlessingsBtn.Click += AddToBlessingsBtn_Click;
-                setBelssingsBtn();
+                setBlessingsBtn();
 
                 SetTags();
                 SetMedia();
@@ -386,7 +385,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                             point.Done = checkbox.Checked;
                             selectedPost.PrayerPoints[index].Done = point.Done;
                             checkbox.SetButtonDrawable(point.Done ? Resource.Drawable.iconcheckchecked : Resource.Drawable.iconcheckbox);
-                            setBelssingsBtn();
+                            setBlessingsBtn();
                             saveChanges(false);
                         };
                         PrayerPointLayout.AddView(checkbox);
@@ -432,7 +431,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
             setColorsAndFonts();
         }
 
-        void setBelssingsBtn()
+        void setBlessingsBtn()
         {
             isChecked = (selectedPost.PrayerPoints?.Where(pp => pp.Done)?.Count() == selectedPost.PrayerPoints?.Count);
             if (isChecked)
@@ -458,7 +457,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 {
                     p.Done = isChecked;
                 }
-                setBelssingsBtn();
+                setBlessingsBtn();
                 setContents();
                 saveChanges(false);
             }

@@ -146,10 +146,10 @@ namespace RaltaBex.Droid.Fragments.Type
 							continue;
 						}
 
-						byte[] imgBytes = await File.ReadAllBytesAsync(fileName);
+						byte[] bytes = await File.ReadAllBytesAsync(fileName);
 						var file = Path.Combine(FileSystem.CacheDirectory,
 						                        ImageResizerHelper.RemoveSpecialCharacters(item.Type == MediaType.Image ? item.Conversions.Standard : item.Url));
-						await File.WriteAllBytesAsync(file, imgBytes);
+						await File.WriteAllBytesAsync(file, bytes);
 						files.Add(new ShareFile(file));
 					}
 
@@ -159,13 +159,11 @@ namespace RaltaBex.Droid.Fragments.Type
 					await File.WriteAllTextAsync(titleFile, fullText);
 					files.Add(new ShareFile(titleFile));
 
-					var fm = new ShareMultipleFilesRequest
+					await Share.RequestAsync(new ShareMultipleFilesRequest
 					{
 						Title = "Share" ,
 						Files = files
-					};
-
-					await Share.RequestAsync(fm);
+					});
 				}
 				catch (ActivityNotFoundException)
 				{
@@ -186,9 +184,7 @@ namespace RaltaBex.Droid.Fragments.Type
 					{
 						IsLoading = true;
 
-						var p = await DI.Container.GetInstance<IPostService>().GetItem(post.Id.Value, true);
-
-						selectedPost = p;
+						selectedPost = await DI.Container.GetInstance<IPostService>().GetItem(post.Id.Value, true);
 					}
 					catch (Exception e)
 					{
@@ -222,13 +218,13 @@ namespace RaltaBex.Droid.Fragments.Type
 			bottomSheetDialog.Show();
 		}
 
-		private async Task<bool> DeletePost(Post category)
+		private async Task<bool> DeletePost(Post post)
 		{
 			RunOnUiThread(() => { IsLoading = true; });
 
 			try
 			{
-				var response = await DI.Container.GetInstance<IPostService>().DeleteItem(category.Id.Value);
+				var response = await DI.Container.GetInstance<IPostService>().DeleteItem(post.Id.Value);
 
 				if (!response)
 				{
