@@ -33,12 +33,12 @@ namespace RaltaBex.Droid.Fragments
 
         private static readonly string extractPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
 
-        private readonly Action<string> AudioBytes;
+        private readonly Action<string> AudioSaved;
         private readonly bool IsEditingItem;
 
-        public AudioRecordFragment(Action<string> audioBytes, bool isEditingItem = false)
+        public AudioRecordFragment(Action<string> audioSaved, bool isEditingItem = false)
         {
-            this.AudioBytes = audioBytes;
+            this.AudioSaved = audioSaved;
             this.IsEditingItem = isEditingItem;
         }
 
@@ -118,7 +118,7 @@ namespace RaltaBex.Droid.Fragments
 
         private void SaveBtnOnClick(object sender, EventArgs e)
         {
-            AudioBytes?.Invoke(path);
+            AudioSaved?.Invoke(path);
 
             if (IsEditingItem)
             {

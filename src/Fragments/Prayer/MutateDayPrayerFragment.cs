@@ -228,8 +228,8 @@ namespace RaltaBex.Droid.Fragments.Prayer
                                 {
                                     BaseActivity.Instance.SelectedMenuItem = CurrentType;
                                     BaseActivity.Instance.PopToRoot(true);
-                                    var sheet = new DayPrayerFragment();
-                                    ShowFragment(sheet, new List<int>());
+                                    var fragment = new DayPrayerFragment();
+                                    ShowFragment(fragment, new List<int>());
                                 });
                             }
                             else
@@ -478,11 +478,9 @@ namespace RaltaBex.Droid.Fragments.Prayer
         {
             var borderDrawable = ColorHelper.GetBorder(ColorHelper.GetBackgroundColor(), 0, ColorHelper.GetBackgroundColor(), 0, BaseActivity.Instance);
 
-            var _backgroundDrawable = borderDrawable;
-
             ETContent.Background = borderDrawable;
 
-            ETTitle.Background = _backgroundDrawable;
+            ETTitle.Background = borderDrawable;
         }
 
         private void SetElements()

@@ -219,13 +219,13 @@ namespace RaltaBex.Droid.Fragments.Type
             this.PostToEdit.Tags.RemoveAll(i => string.IsNullOrEmpty(i) || string.IsNullOrWhiteSpace(i));
             this.PostToEdit.Category = this.CurrentType.Name.ToLower();
 
-            var validatRes = new List<string>
+            var validationValues = new List<string>
             {
                 PostToEdit.Title,
                 PostToEdit.Content.Replace("◯", ""),
                 PostToEdit.Explanation
             };
-            var isData = validatRes.AllEmpty() == false || AudioFilePath != null;
+            var isData = validationValues.AllEmpty() == false || AudioFilePath != null;
             if (isDraft && !isData)
             {
                 this.IsLoading = false;
@@ -378,10 +378,10 @@ namespace RaltaBex.Droid.Fragments.Type
             if (string.IsNullOrEmpty(AudioFilePath)) return true;
 
             var fileBytes = await File.ReadAllBytesAsync(AudioFilePath);
-            var imageData = new MemoryStream(fileBytes);
-            imageData.Position = 0;
+            var audioData = new MemoryStream(fileBytes);
+            audioData.Position = 0;
             this.IsLoading = true;
-            bool result = await DI.Container.GetInstance<IPostService>().AddMedia(PostToEdit.Id == 0 ? 0 : PostToEdit.Id.Value, "audio", imageData);
+            bool result = await DI.Container.GetInstance<IPostService>().AddMedia(PostToEdit.Id == 0 ? 0 : PostToEdit.Id.Value, "audio", audioData);
 
             if (result)
             {
@@ -437,21 +437,21 @@ namespace RaltaBex.Droid.Fragments.Type
                 var oldVal = "";
                 ETContent.BeforeTextChanged += (object sender, Android.Text.TextChangedEventArgs args) =>
                 {
-                    oldVal = ((EditText)ETContent).Text;
+                    oldVal = ETContent.Text;
                 };
                 ETContent.AfterTextChanged += (object sender, Android.Text.AfterTextChangedEventArgs args) =>
                 {
-                    var newVal = oldVal != "" ? ((EditText)ETContent).Text.Replace(oldVal, "") : ((EditText)ETContent).Text;
+                    var newVal = oldVal != "" ? ETContent.Text.Replace(oldVal, "") : ETContent.Text;
                     if (newVal == "\n")
                     {
-                        ((EditText)ETContent).Text = oldVal + newVal.Replace("\n", "\n◯ ");
+                        ETContent.Text = oldVal + newVal.Replace("\n", "\n◯ ");
                     }
-                    if (string.IsNullOrEmpty(((EditText)ETContent).Text))
+                    if (string.IsNullOrEmpty(ETContent.Text))
                     {
-                        ((EditText)ETContent).Text = "◯ ";
+                        ETContent.Text = "◯ ";
                     }
 
-                    ETContent.SetSelection(((EditText)ETContent).Text.Length);
+                    ETContent.SetSelection(ETContent.Text.Length);
                 };
 
             }
@@ -525,15 +525,15 @@ namespace RaltaBex.Droid.Fragments.Type
         {
             if (PostToEdit.Media != null)
             {
-                foreach (var post in PostToEdit.Media)
+                foreach (var media in PostToEdit.Media)
                 {
-                    if (post.Type == MediaType.Audio)
+                    if (media.Type == MediaType.Audio)
                     {
-                        this.SetAudio(post.Id.Value, post.Url);
+                        this.SetAudio(media.Id.Value, media.Url);
                     }
                     else
                     {
-                        this.SetImage(post.Conversions.Standard, post.Id.Value);
+                        this.SetImage(media.Conversions.Standard, media.Id.Value);
                     }
                 }
             }
@@ -825,10 +825,10 @@ namespace RaltaBex.Droid.Fragments.Type
                 BookChapterEditText = this.AddCustomEditTextFor("Chapter/ page number", "chapter", PostToEdit?.Chapter);
             LLMain.AddView(BookChapterEditText, 3);
             BookChapterEditText.FocusableInTouchMode = true;
-            BookChapterEditText.FocusChange += Tv_Click;
+            BookChapterEditText.FocusChange += BookChapterEditText_FocusChange;
         }
 
-        private void Tv_Click(object sender, EventArgs e)
+        private void BookChapterEditText_FocusChange(object sender, EventArgs e)
         {
             if (!BookChapterEditText.HasFocus) return;
             var isBible = BookTitle.Text.ToLower() == "bible";
@@ -973,13 +973,13 @@ namespace RaltaBex.Droid.Fragments.Type
                     if (data == null) return;
                     Android.Net.Uri Uri = data.Data;
 
-                    int ScreenWidth = 900;
-                    int ScreenHeight = 900;
+                    int maxWidthInPX = 900;
+                    int maxHeightInPX = 900;
                     string filePath = global::RaltaBex.Droid.Helpers.ImageFilePath.GetPath(BaseActivity.Instance, Uri);
 
 
                     Java.IO.File imgFile = new Java.IO.File(filePath);
-                    var image = BitmapHelpers.LoadAndResizeBitmap(imgFile.Path, ScreenWidth, ScreenHeight);
+                    var image = BitmapHelpers.LoadAndResizeBitmap(imgFile.Path, maxWidthInPX, maxHeightInPX);
                     image = BitmapHelpers.rotateImageIfRequired(this.Activity, image, Uri, filePath);
                     if (image != null)
                     {

@@ -26,7 +26,7 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
         public TextView TvTitleReminder;
 
         int Day;
-        DayReminder TodaysReminders;
+        DayReminder Reminder;
         Action Update;
         public DayReminderFragment(int day, Action update)
         {
@@ -59,15 +59,15 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
 
         private void ETReminder_Click(object sender, EventArgs e)
         {
-            var dateToDisplay = TodaysReminders != null && TodaysReminders.ReminderAt != DateTime.MinValue ? TodaysReminders.ReminderAt : DateTime.Now;
+            var dateToDisplay = Reminder != null && Reminder.ReminderAt != DateTime.MinValue ? Reminder.ReminderAt : DateTime.Now;
             TimePickerDialog timePickerDialog = new TimePickerDialog(BaseActivity.Instance, new EventHandler<TimePickerDialog.TimeSetEventArgs>((o, args) =>
             {
-                if(TodaysReminders == null)
+                if(Reminder == null)
                 {
-                    TodaysReminders = new DayReminder { Day = Day };
+                    Reminder = new DayReminder { Day = Day };
                 }
-                TodaysReminders.ReminderAt = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, args.HourOfDay, args.Minute, 0);
-                ETReminder.Text = TodaysReminders.ReminderAt.ToString("HH:mm");
+                Reminder.ReminderAt = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, args.HourOfDay, args.Minute, 0);
+                ETReminder.Text = Reminder.ReminderAt.ToString("HH:mm");
                 setColorsAndFonts();
 
             }), dateToDisplay.Hour, dateToDisplay.Minute, true);
@@ -77,11 +77,11 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
 
         private async void RightBtnTapped(object sender, EventArgs e)
         {
-            if (TodaysReminders == null || TodaysReminders.ReminderAt == DateTime.MinValue) return;
+            if (Reminder == null || Reminder.ReminderAt == DateTime.MinValue) return;
             IsLoading = true;
             try
             {
-                var didSucceed = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IUserService>().MutateDayReminder(TodaysReminders.Day, TodaysReminders.ReminderAt, TodaysReminders.Id);
+                var didSucceed = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IUserService>().MutateDayReminder(Reminder.Day, Reminder.ReminderAt, Reminder.Id);
                 if (didSucceed)
                 {
                     GetData();
@@ -103,22 +103,22 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
         }
         private async void DeleteBtnTapped(object sender, EventArgs e)
         {
-            if (TodaysReminders == null || TodaysReminders.ReminderAt == DateTime.MinValue) return;
+            if (Reminder == null || Reminder.ReminderAt == DateTime.MinValue) return;
             IsLoading = true;
             try
             {
-                if(TodaysReminders.Id == 0)
+                if(Reminder.Id == 0)
                 {
-                    TodaysReminders = null;
+                    Reminder = null;
                     Update?.Invoke();
                     RunOnUiThread(setColorsAndFonts);
                     return;
                 }
-                var didSucceed = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IUserService>().DeleteDayReminder(TodaysReminders.Id);
+                var didSucceed = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IUserService>().DeleteDayReminder(Reminder.Id);
                 if (didSucceed)
                 {
                     Update?.Invoke();
-                    TodaysReminders = null;
+                    Reminder = null;
                     RunOnUiThread(setColorsAndFonts);
                 }
             }
@@ -145,7 +145,7 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
             try
             {
                 CurrentUser = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IUserService>().CurrentUser();
-                TodaysReminders = CurrentUser.DayReminders.FirstOrDefault(dr => dr.Day == Day) ?? new DayReminder { Day = Day };
+                Reminder = CurrentUser.DayReminders.FirstOrDefault(dr => dr.Day == Day) ?? new DayReminder { Day = Day };
                 RunOnUiThread(() =>
                 {
                     Update?.Invoke();
@@ -165,13 +165,13 @@ namespace RaltaBex.Droid.Fragments.Prayer.DayReminders
         {
             ETReminder.Typeface = FontHelper.GetSFTextRegular(BaseActivity.Instance);
             ETReminder.SetTextColor(ColorHelper.GetTextColor());
-            TvReminder.SetTextColor(TodaysReminders != null ? ColorHelper.GetMainColor() : ColorHelper.GetDarkGrayColor());
-            IvReminder.SetColorFilter(TodaysReminders != null ? ColorHelper.GetMainColor() : ColorHelper.GetDarkGrayColor(), PorterDuff.Mode.SrcAtop);
+            TvReminder.SetTextColor(Reminder != null ? ColorHelper.GetMainColor() : ColorHelper.GetDarkGrayColor());
+            IvReminder.SetColorFilter(Reminder != null ? ColorHelper.GetMainColor() : ColorHelper.GetDarkGrayColor(), PorterDuff.Mode.SrcAtop);
             IvReminderDelete.SetColorFilter(ColorHelper.GetDarkGrayColor(), PorterDuff.Mode.SrcAtop);
-            IvReminderDelete.Visibility = TodaysReminders is null ? ViewStates.Gone : ViewStates.Visible;
+            IvReminderDelete.Visibility = Reminder is null ? ViewStates.Gone : ViewStates.Visible;
 			ETReminder.SetFocusable(ViewFocusability.NotFocusable);
             
-            ETReminder.Text = TodaysReminders != null && TodaysReminders.ReminderAt != DateTime.MinValue ? TodaysReminders.ReminderAt.ToString("HH:mm") : "";
+            ETReminder.Text = Reminder != null && Reminder.ReminderAt != DateTime.MinValue ? Reminder.ReminderAt.ToString("HH:mm") : "";
             TvTitleReminder.Typeface = FontHelper.GetSFDisplayBold(BaseActivity.Instance);
 
         }
