@@ -25,7 +25,7 @@ namespace RaltaBex.Droid.Fragments.Categories
         public TextView Title;
         CategoryAdapter Adapter;
         Button SelectedCategoryItem;
-        string AudioFillPath;
+        string AudioFilePath;
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -33,7 +33,7 @@ namespace RaltaBex.Droid.Fragments.Categories
 
         public CategoryFragment(string audioFilePath = null)
         {
-            AudioFillPath = audioFilePath;
+            AudioFilePath = audioFilePath;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -51,11 +51,11 @@ namespace RaltaBex.Droid.Fragments.Categories
         {
             if (category.ItemType == MenuItemType.DayPrayer)
             {
-                var fragment = new MutateDayPrayerFragment(null, audioPath: AudioFillPath);
+                var fragment = new MutateDayPrayerFragment(null, audioPath: AudioFilePath);
                 ShowFragment(fragment, new List<int>());
                 return;
             }
-            var newFragment = new AddTypeFragment(category, null, AudioFillPath, null);
+            var newFragment = new AddTypeFragment(category, null, AudioFilePath, null);
             ShowFragment(newFragment, new List<int>());
         }
 

@@ -51,9 +51,9 @@ namespace RaltaBex.Droid.Fragments.Categories
             SetTitle(StringTitle);
             ToggleBack(true);
 
-            var swipeHelper = new Helpers.SwipeToActionRecyclerView(0, (int)ItemTouchHelper.Left, BaseActivity.Instance, (int toDelletePos) =>
+            var swipeHelper = new Helpers.SwipeToActionRecyclerView(0, ItemTouchHelper.Left, BaseActivity.Instance, (int toDeletePos) =>
              {
-                 var tappedToDelete = Items.ElementAt(toDelletePos);
+                 var tappedToDelete = Items.ElementAt(toDeletePos);
                  IsLoading = true;
                  Task.Run(async () =>
                  {
@@ -101,9 +101,9 @@ namespace RaltaBex.Droid.Fragments.Categories
             var layoutManager = new LinearLayoutManager(Activity);
             layoutManager.Orientation = LinearLayoutManager.Vertical;
             RecyclerView.SetLayoutManager(layoutManager);
-            Adapter = new LabelCategoryAdapter(BaseActivity.Instance, new List<string>(), (string sele) =>
+            Adapter = new LabelCategoryAdapter(BaseActivity.Instance, new List<string>(), (string selected) =>
             {
-                Tapped?.Invoke(sele);
+                Tapped?.Invoke(selected);
                 HideFragment(this);
             });
             RecyclerView.SetAdapter(Adapter);

@@ -130,16 +130,16 @@ namespace RaltaBex.Droid.Fragments.Prayer
             }
         }
 
-        private void PrayerItemTapped(Store.Models.Posts.Post args)
+        private void PrayerItemTapped(Store.Models.Posts.Post prayer)
         {
-            if (args.Id == null)
+            if (prayer.Id == null)
             {
-                MutateDayPrayerFragment p = new MutateDayPrayerFragment(CurrentDay, args.Label);
+                MutateDayPrayerFragment p = new MutateDayPrayerFragment(CurrentDay, prayer.Label);
                 ShowFragment(p);
                 return;
             }
 
-            DayPrayerItemDetailsFragment fragment = new DayPrayerItemDetailsFragment(args);
+            DayPrayerItemDetailsFragment fragment = new DayPrayerItemDetailsFragment(prayer);
             fragment.ShouldUpdateList = () =>
             {
                 RunOnUiThread(() =>
@@ -167,8 +167,6 @@ namespace RaltaBex.Droid.Fragments.Prayer
 
         private void getItems(bool force = false)
         {
-            System.Action action1 = null, action2 = null;
-
             SwipeContainer.Refreshing = true;
 
             Task.Run(async () =>
@@ -177,8 +175,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 {
                     if (force == true)
                     {
-                        var user = await DI.Container.GetInstance<IUserService>().CurrentUser();
-                        CurrentUser = user;
+                        CurrentUser = await DI.Container.GetInstance<IUserService>().CurrentUser();
                     }
 
                     var Service = DI.Container.GetInstance<IPostService>();
@@ -188,9 +185,8 @@ namespace RaltaBex.Droid.Fragments.Prayer
                         { "day", CurrentDay }
                     };
 
-                    List<Post> post = await Service.GetDayItemsPerCategoryAsList(query);
-                    Prayers = post;
-                    RunOnUiThread(action1 ??= () =>
+                    Prayers = await Service.GetDayItemsPerCategoryAsList(query);
+                    RunOnUiThread(() =>
                     {
                         Adapter.SetItems(Prayers, CurrentDay);
                     });
@@ -201,7 +197,7 @@ namespace RaltaBex.Droid.Fragments.Prayer
                 }
                 finally
                 {
-                    RunOnUiThread(action2 ??= () =>
+                    RunOnUiThread(() =>
                     {
                         SwipeContainer.Refreshing = false;
                         IsLoading = false;

@@ -71,9 +71,9 @@ namespace RaltaBex.Droid.Fragments.Prayer
 			};
 			SwipeContainer.Refreshing = true;
 
-			Adapter = new DayPrayerAdapter(BaseActivity.Instance, (args) =>
+			Adapter = new DayPrayerAdapter(BaseActivity.Instance, (day) =>
 			{
-				DayPrayerDetailFragment Frag = new DayPrayerDetailFragment(args);
+				DayPrayerDetailFragment Frag = new DayPrayerDetailFragment(day);
 				Frag.ShouldUpdateList = () =>
 				{
 					RunOnUiThread(() =>
@@ -116,13 +116,11 @@ namespace RaltaBex.Droid.Fragments.Prayer
 			{
 				try
 				{
-					var posts = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IPostService>().GetDayItems(new Dictionary<string, object> {
+					this.posts = await DI.Container.GetInstance<RaltaBex.Interfaces.Services.IPostService>().GetDayItems(new Dictionary<string, object> {
 						{ "category", "dayprayer" },
 						{ "max", MaxItemsPerRequest }
 					},
 						force);
-
-					this.posts = posts;
 
 					RunOnUiThread(() => { Adapter.SetItems(this.posts); });
 				}

@@ -77,8 +77,7 @@ namespace RaltaBex.Droid.Fragments.TagsFilter
                 try
                 {
                     var postService = DI.Container.GetInstance<IPostService>();
-                    var posts = await postService.GetListItems(new Dictionary<string, object> { { "tags", new string[] { TappedTag } } }, true);
-                    this.posts = posts;
+                    this.posts = await postService.GetListItems(new Dictionary<string, object> { { "tags", new string[] { TappedTag } } }, true);
                     RunOnUiThread(() =>
                     {
                         Adapter.SetItems(this.posts);

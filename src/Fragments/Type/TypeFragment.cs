@@ -105,7 +105,7 @@ namespace RaltaBex.Droid.Fragments.Type
                 close.LayoutParameters = layoutParams;
                 close.SetImageResource(Resource.Drawable.close);
                 close.SetColorFilter(Color.Gray, PorterDuff.Mode.SrcAtop);
-                close.Background = ColorHelper.GetBorder(new int[] { (int)ColorHelper.GetBackgroundColor(), (int)ColorHelper.GetBackgroundColor() },
+                close.Background = ColorHelper.GetBorder(new int[] { ColorHelper.GetBackgroundColor(), ColorHelper.GetBackgroundColor() },
                                                           AndroidHelper.pxFromDp(BaseActivity.Instance, 20),
                                                           BaseActivity.Instance);
                 close.SetScaleType(ImageView.ScaleType.CenterInside);
@@ -265,12 +265,11 @@ namespace RaltaBex.Droid.Fragments.Type
                     {
                         return;
                     }
-                    var list = posts;
-                    if (list.Count < MaxItemsPerRequest || list.Count == 0)
+                    if (posts.Count < MaxItemsPerRequest || posts.Count == 0)
                     {
                         EndReached = true;
                     }
-                    requestedPosts.AddRange(list);
+                    requestedPosts.AddRange(posts);
                     RunOnUiThread(() => {
                         Adapter.SetItems(Posts);
                     });
