@@ -58,14 +58,14 @@ namespace RaltaBex.Droid.Fragments.ViewPager {
             };
             photoView.LongClickable = true;
             photoView.Click += (sender, e) => {
-                float transparent = 0;
+                float alpha = 0;
                 var state = ViewStates.Gone;
                 if (headerView.Alpha == 0) {
-                    transparent = 1;
+                    alpha = 1;
                     state = ViewStates.Visible;
                     headerView.Visibility = state;
                 }
-                headerView.Animate().Alpha(transparent).SetDuration(500).Start();
+                headerView.Animate().Alpha(alpha).SetDuration(500).Start();
                 
                 Task.Run(async () => {
                     await Task.Delay(500);

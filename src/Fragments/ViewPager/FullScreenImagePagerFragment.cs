@@ -47,9 +47,9 @@ namespace RaltaBex.Droid.Fragments.ViewPager {
 
         private ImageView createIndicator() {
             var indicator = new ImageView(BaseActivity.Instance);
-            var sizeInDp = AndroidHelper.pxFromDp(BaseActivity.Instance, 10);
-            var layoutParams = new LinearLayout.LayoutParams(sizeInDp, sizeInDp);
-            layoutParams.SetMargins(sizeInDp/2, 0, sizeInDp/2, 0);
+            var size = AndroidHelper.pxFromDp(BaseActivity.Instance, 10);
+            var layoutParams = new LinearLayout.LayoutParams(size, size);
+            layoutParams.SetMargins(size/2, 0, size/2, 0);
             indicator.LayoutParameters = layoutParams;
 
             if (isFirstIndicator) {
@@ -86,8 +86,8 @@ namespace RaltaBex.Droid.Fragments.ViewPager {
                     indicator_container.GetChildAt(i).SetBackgroundResource(Resource.Drawable.circle_empty);
                 }
                 
-                var selectedInicator = indicator_container.GetChildAt(e.Position);
-                selectedInicator.SetBackgroundResource(Resource.Drawable.circle_filled);
+                var selectedIndicator = indicator_container.GetChildAt(e.Position);
+                selectedIndicator.SetBackgroundResource(Resource.Drawable.circle_filled);
             };
 
             viewPager.Adapter.NotifyDataSetChanged();
