@@ -33,8 +33,6 @@ namespace RaltaBex.Droid
         {
             base.OnCreate(savedInstanceState);
             
-            var context = Xamarin.Essentials.Platform.AppContext;
-            var curentActivity = Xamarin.Essentials.Platform.CurrentActivity;
             Instance = this;
             
             SetContentView(Resource.Layout.activity_main);

@@ -156,14 +156,11 @@ namespace RaltaBex.Droid.Fragments.Auth
 
             try
             {
-                BaseActivity act = BaseActivity.Instance;
-                var u = await DI.Container.GetInstance<IUserService>().Login(email, password);
-
-                act.CurrentUser = u;
+                BaseActivity.Instance.CurrentUser = await DI.Container.GetInstance<IUserService>().Login(email, password);
 
                 if (BaseActivity.Instance.CurrentUser != null)
                 {
-                    ((Android.App.Activity)BaseActivity.Instance).RunOnUiThread(() =>
+                    BaseActivity.Instance.RunOnUiThread(() =>
                     {
                         BaseActivity.Instance.PopToRoot();
                         TimeLineFragment frag = new TimeLineFragment(true);
