@@ -13,13 +13,13 @@ using Com.Lilarcor.Cheeseknife;
 namespace RaltaBex.Droid.Fragments.Bible {
     public class ChaptersFragment : BaseFragment {
         
-        [Cheeseknife.InjectView(Resource.Id.scrollView)]
+        [InjectView(Resource.Id.scrollView)]
         public ScrollView ScrollView;
         
-        [Cheeseknife.InjectView(Resource.Id.chaptersLayout)]
+        [InjectView(Resource.Id.chaptersLayout)]
         public LinearLayout ChaptersLayout;
 
-        [Cheeseknife.InjectView(Resource.Id.titleTextView)]
+        [InjectView(Resource.Id.titleTextView)]
         public TextView TitleTextView;
 
         (string book, int count) BibleChapters;
@@ -68,22 +68,21 @@ namespace RaltaBex.Droid.Fragments.Bible {
             var displayMetrics = BaseActivity.Instance.Resources.DisplayMetrics;
             var margin = AndroidHelper.pxFromDp(BaseActivity.Instance, 64);
             var height = (displayMetrics.WidthPixels - margin) / 5;
-            var margin2 = 3;
-            var topMargin = AndroidHelper.pxFromDp(BaseActivity.Instance, margin2);
+            var spacing = AndroidHelper.pxFromDp(BaseActivity.Instance, 3);
             
             LinearLayout layout = null;
             for (var i = 0; i < BibleChapters.count; i++) {
                 if (i % 5 == 0 || layout == null) {
                     layout = new LinearLayout(BaseActivity.Instance) { Orientation = Android.Widget.Orientation.Horizontal };
                     var p = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, height, 1) { Weight = 5 };
-                    p.SetMargins(0, 0, 0, topMargin);
+                    p.SetMargins(0, 0, 0, spacing);
                     layout.LayoutParameters = p;
                     ChaptersLayout.AddView(layout);
                 }
 
                 var chapterButton = new Button(BaseActivity.Instance);
                 var p1 = new LinearLayout.LayoutParams(0, ViewGroup.LayoutParams.MatchParent, 1);
-                p1.SetMargins(topMargin, 0, 0, 0);
+                p1.SetMargins(spacing, 0, 0, 0);
                 chapterButton.LayoutParameters = p1;
                 chapterButton.SetTextColor(ColorHelper.GetTextColor());
                 chapterButton.Typeface = FontHelper.GetSFTextRegular(BaseActivity.Instance);
@@ -99,15 +98,15 @@ namespace RaltaBex.Droid.Fragments.Bible {
         private Button CurrentSelectedChapter;
         
         void SelectChapterTapped(object sender, EventArgs e) {
-            var layout = sender as Button;
-            if (layout == null) {return;}
+            var button = sender as Button;
+            if (button == null) {return;}
 
             if (CurrentSelectedChapter != null) {
                 CurrentSelectedChapter.SetTextColor(ColorHelper.GetTextColor());
                 CurrentSelectedChapter.SetBackgroundColor(ColorHelper.GetLightGrayColor());
             }
             
-            CurrentSelectedChapter = layout;
+            CurrentSelectedChapter = button;
             CurrentSelectedChapter.SetTextColor(ColorHelper.GetBackgroundColor());
             CurrentSelectedChapter.SetBackgroundColor(ColorHelper.GetMainColor());
         }

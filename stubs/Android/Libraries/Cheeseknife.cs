@@ -23,11 +23,6 @@ namespace Com.Lilarcor.Cheeseknife
     {
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        public class InjectView : Com.Lilarcor.Cheeseknife.InjectView
-        {
-            public InjectView(int value) : base(value) { }
-        }
-
         public static void Inject(Activity parent) => Inject(parent, parent.Window.DecorView);
 
         public static void Inject(object parent, View view)
