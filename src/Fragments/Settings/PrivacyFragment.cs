@@ -84,7 +84,7 @@ namespace RaltaBex.Droid.Fragments.Settings
 
             SpannableString ss = new SpannableString(Text);
 
-            if((int)Build.VERSION.SdkInt > 23)
+            if(Build.VERSION.SdkInt > BuildVersionCodes.M)
             {
                 ss.SetSpan(new TypefaceSpan(FontHelper.GetSFTextRegular(BaseActivity.Instance)), 0, Text.Length, SpanTypes.ExclusiveExclusive);
                 foreach (var item in tuples)

@@ -97,7 +97,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                 fragment.ShouldUpdateList = async (Post post) =>
                 {
                     IsLoading = true;
-                    var success = await getItems(true);
+                    await getItems(true);
                     IsLoading = false;
                 };
                 ShowFragment(fragment, new List<int>());
@@ -108,7 +108,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                 fragment.ShouldUpdateList = async (Post post) =>
                 {
                     IsLoading = true;
-                    var success = await getItems(true);
+                    await getItems(true);
                     IsLoading = false;
                 };
                 ShowFragment(fragment, new List<int>());
@@ -119,7 +119,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                 fragment.ShouldUpdateList = async (Post post) =>
                 {
                     IsLoading = true;
-                    var success = await getItems(true);
+                    await getItems(true);
                     IsLoading = false;
                 };
                 ShowFragment(fragment, new List<int>());
@@ -197,7 +197,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                         await DI.Container.GetInstance<IProfileEndpoint>().ValidateSubsciption(purchase.PurchaseToken, "google", purchase.Sku);
                     }
                 }
-                var success = await getItems(true);
+                await getItems(true);
             }
             catch (Exception ex)
             {
@@ -239,9 +239,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                     { "to", postSummary.CreatedAt.AddMonths(1) }
                 };
 
-                var list = await service.GetListItems(dict, true);
+                var posts = await service.GetListItems(dict, true);
                 NumberOfTries = 0;
-                List<Post> posts = list;
                 if (posts.Count == 0) return true;
                 var date = new DateTime(postSummary.CreatedAt.Year, postSummary.CreatedAt.Month, 1);
                 Posts.Remove(Posts.Find(p => p.CreatedAt == date && p.PostType == PostType.Archive));
@@ -260,16 +259,14 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
             catch (TaskCanceledException ex) when (NumberOfTries < 3)
             {
                 NumberOfTries++;
-                var success = await getMoreItems(postSummary);
-                return success;
+                return await getMoreItems(postSummary);
             }
             catch (Exception ex)
             {
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var success = await getMoreItems(postSummary);
-                    return success;
+                    return await getMoreItems(postSummary);
                 }
                 NumberOfTries = 0;
                 ShowErrorOfType(ex);
@@ -301,8 +298,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
                     { "max", 999 }
                 };
 
-                var posts = await service.GetListItems(dict, force);
-                Posts = posts;
+                Posts = await service.GetListItems(dict, force);
 
                 summaries = await DI.Container.GetInstance<IPostSummaryService>().GetItems(null, force);
                 NumberOfTries = 0;
@@ -333,16 +329,14 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu
             catch (TaskCanceledException ex) when (NumberOfTries < 3)
             {
                 NumberOfTries++;
-                var success = await getItems(force);
-                return success;
+                return await getItems(force);
             }
             catch (Exception ex)
             {
                 if (ex.Message.ToLower().Contains("canceled") && NumberOfTries < 3)
                 {
                     NumberOfTries++;
-                    var success = await getItems(force);
-                    return success;
+                    return await getItems(force);
                 }
                 NumberOfTries = 0;
                 ShowErrorOfType(ex);

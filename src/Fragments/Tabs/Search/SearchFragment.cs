@@ -73,8 +73,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Search
 			{
 				if (args.Category != "prayer")
 				{
-					var editFragment = new TypeDetailsFragment(args);
-					Instance.ShowFragment(editFragment);
+					var detailsFragment = new TypeDetailsFragment(args);
+					Instance.ShowFragment(detailsFragment);
 				}
 			}, (tag) =>
 			{

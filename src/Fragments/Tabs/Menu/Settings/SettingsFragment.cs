@@ -102,8 +102,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Settings
                                         break;
                                     }
                                 case 3:
-                                    FeedbackFragment fragment3 = new FeedbackFragment();
-                                    ShowFragment(fragment3, new List<int>());
+                                    FeedbackFragment feedbackFragment = new FeedbackFragment();
+                                    ShowFragment(feedbackFragment, new List<int>());
                                     break;
                                 case 4:
                                     OpenBrowser(new Uri("https://www.app-home.example"));
@@ -111,18 +111,18 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Settings
                                     break; 
                                 case 5:
                                     string privacyTXT = ResourceHelper.GetAssetText(BaseActivity.Instance, "privacy.txt");
-                                    var fragment4 = new PrivacyFragment(privacyTXT, "Privacy");
-                                    ShowFragment(fragment4, new List<int>());
+                                    var privacyFragment = new PrivacyFragment(privacyTXT, "Privacy");
+                                    ShowFragment(privacyFragment, new List<int>());
 
                                     break;
                                 case 6:
                                     string termsTXT = ResourceHelper.GetAssetText(BaseActivity.Instance, "term.txt");
-                                    var fragment5 = new PrivacyFragment(termsTXT, "Terms");
-                                    ShowFragment(fragment5, new List<int>());
+                                    var termsFragment = new PrivacyFragment(termsTXT, "Terms");
+                                    ShowFragment(termsFragment, new List<int>());
                                     break; 
                                 case 7:
-                                    var fragment6 = new StorageFragment();
-                                    ShowFragment(fragment6, new List<int>());
+                                    var storageFragment = new StorageFragment();
+                                    ShowFragment(storageFragment, new List<int>());
                                     break;
                                 case 8:
                                     PromptLogout();

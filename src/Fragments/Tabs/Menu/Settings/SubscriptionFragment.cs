@@ -277,8 +277,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Settings
             {
                 Clicked = url =>
                 {
-                    var privacyText = ResourceHelper.GetAssetText(BaseActivity.Instance, "term.txt");
-                    var fragment = new PrivacyFragment(privacyText, "Terms & Conditions");
+                    var termsText = ResourceHelper.GetAssetText(BaseActivity.Instance, "term.txt");
+                    var fragment = new PrivacyFragment(termsText, "Terms & Conditions");
                     ShowFragment(fragment, new List<int>());
                 }
             };
