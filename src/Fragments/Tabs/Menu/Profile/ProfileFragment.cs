@@ -158,7 +158,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile
             IsLoading = true;
             try
             {
-                var user = CurrentUser ?? (CurrentUser = await DI.Container.GetInstance<IUserService>().GetUserFromServer());
+                CurrentUser ??= await DI.Container.GetInstance<IUserService>().GetUserFromServer();
                 RunOnUiThread(SetUserInfo);
                 return true;
             }

@@ -105,7 +105,6 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 		public override void OnActivityCreated(Bundle savedInstanceState)
 		{
 			base.OnActivityCreated(savedInstanceState);
-			View rootView = View;
 		}
 
 		private void RightBtnTapped(object sender, EventArgs e)
@@ -168,9 +167,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 					try
 					{
 						IsLoading = true;
-						var user = CurrentUser;
-						var newPost = await DI.Container.GetInstance<IPostService>().GetItem(selectedPost.Id.Value, true);
-						user.Goals = selectedPost = newPost;
+						CurrentUser.Goals = selectedPost = await DI.Container.GetInstance<IPostService>().GetItem(selectedPost.Id.Value, true);
 					}
 					catch (Exception)
 					{
@@ -187,9 +184,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 					try
 					{
 						IsLoading = true;
-						var user = CurrentUser;
-						var newPost = await DI.Container.GetInstance<IPostService>().GetItem(post.Id.Value, true);
-						user.Goals = selectedPost = newPost;
+						CurrentUser.Goals = selectedPost = await DI.Container.GetInstance<IPostService>().GetItem(post.Id.Value, true);
 					}
 					catch (Exception ex)
 					{
@@ -354,7 +349,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 						}, LanguageHelper.GetLocalized("to_bless_title"), 
 						(sender, args) =>
 						{
-							var newBelssing = new Post()
+							var newBlessing = new Post()
 							{
 								Title = "Goal achieved!",
 								Content = point.Point,
@@ -366,8 +361,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Goals
 							{
 								try
 								{
-									newBelssing = await DI.Container.GetInstance<IPostService>().AddItem(newBelssing);
-									if (newBelssing != null)
+									newBlessing = await DI.Container.GetInstance<IPostService>().AddItem(newBlessing);
+									if (newBlessing != null)
 									{
 										RunOnUiThread(() =>
 										{

@@ -129,8 +129,8 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Vision
                 etext.SetMinimumHeight(AndroidHelper.pxFromDp(BaseActivity.Instance, 100));
             }
 
-            int bottomMargin = AndroidHelper.pxFromDp(BaseActivity.Instance, 2);
-            etextParams.SetMargins(0, bottomMargin, 0, 0);
+            int topMargin = AndroidHelper.pxFromDp(BaseActivity.Instance, 2);
+            etextParams.SetMargins(0, topMargin, 0, 0);
             etext.SetPadding(0, 0, 0, 0);
             etext.LayoutParameters = etextParams;
             etext.SetTextSize(Android.Util.ComplexUnitType.Sp, 15);
@@ -208,11 +208,7 @@ namespace RaltaBex.Droid.Fragments.Tabs.Menu.Profile.Vision
                 }
                 else
                 {
-                    string title = "oeps";
-                    string description = "profile_error";
-                    string button = "ok";
-                    System.EventHandler eventHandler = (o, s) => { };
-                    AlertHelperClass.ShowCustomView(title,description,button,eventHandler);
+                    AlertHelperClass.ShowCustomView("oeps", "profile_error", "ok", (o, s) => { });
                     
                 }
             }
