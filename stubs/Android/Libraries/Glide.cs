@@ -1,14 +1,14 @@
-// Stand-in for Glide (Xamarin.Android.Glide: BumpTech.GlideLib): Load(...).Into(imageView) sets the image view's source at once, decoding local files.
+// Stand-in for Glide (Com.Bumptech.Glide): Load(...).Into(imageView) sets the image view's source at once, decoding local files.
 using System;
 using System.IO;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Widget;
-using BumpTech.GlideLib.Load;
-using BumpTech.GlideLib.Request;
+using Com.Bumptech.Glide.Load;
+using Com.Bumptech.Glide.Request;
 
-namespace BumpTech.GlideLib
+namespace Com.Bumptech.Glide
 {
     public class Glide : Java.Lang.Object
     {
@@ -59,36 +59,21 @@ namespace BumpTech.GlideLib
     }
 }
 
-namespace BumpTech.GlideLib.Load
+namespace Com.Bumptech.Glide.Load
 {
     public interface ITransformation : Android.Runtime.IJavaObject { }
 }
 
-namespace BumpTech.GlideLib.Load.Resources.Bitmap
+namespace Com.Bumptech.Glide.Load.Resource.Bitmap
 {
     public class CircleCrop : Java.Lang.Object, ITransformation { }
 }
 
-namespace BumpTech.GlideLib.Request
+namespace Com.Bumptech.Glide.Request
 {
     public class RequestOptions : Java.Lang.Object
     {
         public RequestOptions Transform(ITransformation transformation) => this;
         public RequestOptions DontTransform() => this;
     }
-}
-
-namespace BumpTech.GlideLib.Requests
-{
-    public interface IRequestListener : Android.Runtime.IJavaObject { }
-}
-
-namespace Com.Bumptech.Glide
-{
-    public class GlideBuilder : Java.Lang.Object { }
-}
-
-namespace Com.Bumptech.Glide.Request
-{
-    public class BaseRequestOptions : Java.Lang.Object { }
 }

@@ -3,7 +3,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using BumpTech.GlideLib;
+using Com.Bumptech.Glide;
 using Com.Lilarcor.Cheeseknife;
 using RaltaBex.Droid.Dialogs;
 using RaltaBex.Droid.Fragments.Base;
