@@ -98,7 +98,7 @@ namespace RaltaBex.Droid.Fragments.Base
         [InjectView(Resource.Id.drawer)]
         public DrawerLayout Drawer;
         /// <summary>
-        /// the l v menu.
+        /// the side menu list.
         /// </summary>
         [InjectView(Resource.Id.lv_menu)]
         public RecyclerView LVMenu;
@@ -128,12 +128,12 @@ namespace RaltaBex.Droid.Fragments.Base
         [InjectView(Resource.Id.settingTextView)]
         public TextView SettingTextView;
         /// <summary>
-        /// the is showing i a p
+        /// whether the subscription screen is showing.
         /// </summary>
         public static bool IsShowingIAP;
         private MenuAdapter Adapter;
         /// <summary>
-        /// the i a p manager.
+        /// the in-app purchase manager.
         /// </summary>
         public IAPManager IAPManager;
 
@@ -186,7 +186,7 @@ namespace RaltaBex.Droid.Fragments.Base
                 {
                     foreach (var category in ConfigSettings.DefaultDayCategories)
                     {
-                        await DI.Container.GetInstance<IHistoryLabelRepository>().SaveForLabel("Prayer category", "DAYPRAYER".ToLower(), category);
+                        await DI.Container.GetInstance<IHistoryLabelRepository>().SaveForLabel("Prayer category", "dayprayer", category);
                     }
 
                     Preferences.Set("added_categories_prayers", true);
@@ -568,7 +568,7 @@ namespace RaltaBex.Droid.Fragments.Base
         }
 
         /// <summary>
-        /// the show i a p.
+        /// shows the subscription screen.
         /// </summary>
         /// <param name="afterLogin">The afterLogin.</param>
         public void ShowIAP(bool afterLogin = false)
@@ -675,7 +675,7 @@ namespace RaltaBex.Droid.Fragments.Base
         {
             Vibrator vibrator = (Vibrator)GetSystemService(Context.VibratorService);
 
-            if ((int)Build.VERSION.SdkInt >= 26 /*Build.VERSION_CODES.O*/)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 vibrator.Vibrate(VibrationEffect.CreateOneShot(duration, amplitude));
             }
@@ -691,9 +691,9 @@ namespace RaltaBex.Droid.Fragments.Base
         public override void OnBackPressed()
         {
             InvokedForBack = false;
-            if (Drawer.IsDrawerOpen((int)GravityCompat.Start))
+            if (Drawer.IsDrawerOpen(GravityCompat.Start))
             {
-                Drawer.CloseDrawer((int)GravityCompat.Start);
+                Drawer.CloseDrawer(GravityCompat.Start);
             }
             else if (SupportFragmentManager.BackStackEntryCount == 1)
             {
@@ -724,9 +724,9 @@ namespace RaltaBex.Droid.Fragments.Base
             {
                 return;
             }
-            if (Drawer.IsDrawerOpen((int)GravityCompat.Start))
+            if (Drawer.IsDrawerOpen(GravityCompat.Start))
             {
-                Drawer.CloseDrawer((int)GravityCompat.Start);
+                Drawer.CloseDrawer(GravityCompat.Start);
             }
             else
             {
@@ -735,7 +735,7 @@ namespace RaltaBex.Droid.Fragments.Base
                     ImageResizerHelper.SetImage(BaseActivity.Instance, CurrentUser.AvatarId, CurrentUser.AvatarURL, UserImageView, true);
                 }
                 Adapter.NotifyDataSetChanged();
-                Drawer.OpenDrawer((int)GravityCompat.Start);
+                Drawer.OpenDrawer(GravityCompat.Start);
 
                 HideKeyboard();
             }
@@ -835,9 +835,7 @@ namespace RaltaBex.Droid.Fragments.Base
         void DrawerOnDrawerSlide(object sender, DrawerLayout.DrawerSlideEventArgs e)
         {
             //move fragment
-            float toMove = 0;
-            toMove = e.DrawerView.Width * e.SlideOffset;
-            mainFragment.TranslationX = toMove;
+            mainFragment.TranslationX = e.DrawerView.Width * e.SlideOffset;
         }
 
         private void SettingsLayout_Click(object sender, EventArgs e)
@@ -860,11 +858,9 @@ namespace RaltaBex.Droid.Fragments.Base
             {
                 try
                 {
-                    string deviceToken;
-
                     var result = await FirebaseInstanceId.Instance.GetInstanceId().AsAsync<IInstanceIdResult>();
 
-                    deviceToken = result.Token;
+                    var deviceToken = result.Token;
 
                     if (!string.IsNullOrEmpty(deviceToken))
                     {
