@@ -36,10 +36,10 @@ namespace RaltaBex.Droid.Helpers
 
         public static int GetActionBarSize(Context context)
         {
-            int[] textSizeAttr = new int[] { Android.Resource.Attribute.ActionBarSize };
-            var indexOfAttrTextSize = 0;
-            var styledAttributes = context.Theme.ObtainStyledAttributes(textSizeAttr);
-            var actionBarSize = (int)styledAttributes.GetDimension(indexOfAttrTextSize, 0);
+            int[] actionBarSizeAttr = new int[] { Android.Resource.Attribute.ActionBarSize };
+            var indexOfActionBarSize = 0;
+            var styledAttributes = context.Theme.ObtainStyledAttributes(actionBarSizeAttr);
+            var actionBarSize = (int)styledAttributes.GetDimension(indexOfActionBarSize, 0);
             styledAttributes.Recycle();
             return actionBarSize;
         }
@@ -57,8 +57,7 @@ namespace RaltaBex.Droid.Helpers
 
         public static void SetDatePicker(Context mContext,EditText editText,string initialValue,string format)
         {
-            Locale locale = mContext.Resources.Configuration.Locale;
-            Locale.Default = locale;
+            Locale.Default = mContext.Resources.Configuration.Locale;
             DateTime date;
 
             if (string.IsNullOrEmpty(initialValue))
@@ -82,13 +81,11 @@ namespace RaltaBex.Droid.Helpers
 
         public static void SetDatePicker(Context mContext, EditText editText, string format)
         {
-            Locale locale = mContext.Resources.Configuration.Locale;
-            Locale.Default = locale;
+            Locale.Default = mContext.Resources.Configuration.Locale;
             DateTime date;
             try
             {
-                var val = editText.Text;
-                date = DateTime.ParseExact(val, format, CultureInfo.InvariantCulture);
+                date = DateTime.ParseExact(editText.Text, format, CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -102,7 +99,7 @@ namespace RaltaBex.Droid.Helpers
                 {
                     editText.Text = e.Date.ToString(format);
                 }, date.Year, date.Month - 1, date.Day);
-                datePicker.DatePicker.MaxDate = DateHelper.DateTimeToMiliSeconds(DateTime.Now);
+                datePicker.DatePicker.MaxDate = DateHelper.DateTimeToMilliseconds(DateTime.Now);
                 datePicker.Show();
             };
         }

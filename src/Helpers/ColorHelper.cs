@@ -17,7 +17,7 @@ namespace RaltaBex.Droid.Helpers
         private static readonly Color LightPinkColor = new Color(255, 235, 232);
         private static readonly Color PurpleColor = new Color(60, 0, 100);
         private static readonly Color LightGrayColor = new Color(245,245,245);
-        private static readonly Color DrakGrayColor = new Color(170, 170, 170);
+        private static readonly Color DarkGrayColor = new Color(170, 170, 170);
         private static readonly Color MoreBtnBackgroundColor = new Color(240, 240, 240);
         private static readonly Color TagsColor = new Color(75, 131, 255);
 
@@ -29,7 +29,7 @@ namespace RaltaBex.Droid.Helpers
         {
             return MainColor;
         }
-        public static Color GetLightWavecolor()
+        public static Color GetLightWaveColor()
         {
             return LightWaveColor;
         }
@@ -62,7 +62,7 @@ namespace RaltaBex.Droid.Helpers
 
         public static Color GetDarkGrayColor()
         {
-            return DrakGrayColor;
+            return DarkGrayColor;
         }
         public static Color GetMoreBtnBackgroundColor()
         {
@@ -85,7 +85,7 @@ namespace RaltaBex.Droid.Helpers
             var radius = TypedValue.ApplyDimension(ComplexUnitType.Dip, cornerRadius, context.Resources.DisplayMetrics);
             var gd = new GradientDrawable();
             gd.SetCornerRadius(radius);
-            gd.SetColor((int)backgroundColor);
+            gd.SetColor(backgroundColor);
             gd.SetStroke(borderWidth, borderColor);
             return gd;
         }

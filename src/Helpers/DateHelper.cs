@@ -24,7 +24,7 @@ namespace RaltaBex.Droid.Helpers
             return unixTimestamp.ToString();
         }
 
-        public static long DateTimeToMiliSeconds(DateTime dateTime)
+        public static long DateTimeToMilliseconds(DateTime dateTime)
         {
             DateTime universalTime = dateTime.ToUniversalTime();
             int unixTimestamp = (int)(universalTime.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;

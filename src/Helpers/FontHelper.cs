@@ -75,16 +75,16 @@ namespace RaltaBex.Droid.Helpers
             return PoppinsMedium;
         }
 
-        public static void SetHtmlText(TextView textText, string text)
+        public static void SetHtmlText(TextView textView, string text)
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N)
             {
-                textText.SetText(Html.FromHtml(text, FromHtmlOptions.ModeCompact), TextView.BufferType.Spannable);
+                textView.SetText(Html.FromHtml(text, FromHtmlOptions.ModeCompact), TextView.BufferType.Spannable);
             }
             else
             {
 #pragma warning disable CS0618 // Type or member is obsolete
-                textText.SetText(Html.FromHtml(text), TextView.BufferType.Spannable);
+                textView.SetText(Html.FromHtml(text), TextView.BufferType.Spannable);
 #pragma warning restore CS0618 // Type or member is obsolete
             }
         }

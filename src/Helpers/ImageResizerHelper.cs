@@ -25,16 +25,14 @@ namespace RaltaBex.Droid.Helpers
     {
         public static List<string> downloadedPaths = new List<string>();
 
-        public static readonly bool Prisistant = true;
+        public static readonly bool Persistent = true;
         public static async Task<byte[]> ToByteArray(Bitmap image)
         {
             MemoryStream stream = new MemoryStream();
 
             await image.CompressAsync(Bitmap.CompressFormat.Png, 0, stream);
 
-            var b = stream.ToArray();
-
-            return b;
+            return stream.ToArray();
         }
         private static readonly string extractPath = MediaEndpoint.Documents;
 
@@ -46,7 +44,7 @@ namespace RaltaBex.Droid.Helpers
             {
                 RequestOptions options = new RequestOptions();
 
-                if (File.Exists(LocalFile) && Prisistant)
+                if (File.Exists(LocalFile) && Persistent)
                 {
                     if (circleCrop)
                     {
@@ -180,14 +178,14 @@ namespace RaltaBex.Droid.Helpers
             };
 
             // Calculate height of bitmap
-            Bitmap bitmap = await BitmapFactory.DecodeFileAsync(PathName, options);
+            await BitmapFactory.DecodeFileAsync(PathName, options);
             height = options.OutHeight;
             width = options.OutWidth;
             Console.WriteLine($"Original Size= {width}x{height}");
             return options;
         }
 
-        public static int GetImageRescourceIdFromName(Android.App.Activity context, string name)
+        public static int GetImageResourceIdFromName(Android.App.Activity context, string name)
         {
             if (name == "")
             {
@@ -197,8 +195,7 @@ namespace RaltaBex.Droid.Helpers
             var file = name.Contains(".") ? name.Split('.').First() : name;
             try
             {
-                int res = (int)typeof(Resource.Drawable).GetField(file).GetValue(null);
-                return res;
+                return (int)typeof(Resource.Drawable).GetField(file).GetValue(null);
             }
             catch (Exception e)
             {
@@ -211,8 +208,7 @@ namespace RaltaBex.Droid.Helpers
             BitmapFactory.Options options = await GetBitmapOptionsOfImageAsync(PathName);
             options.InSampleSize = CalculateInSampleSize(options, reqWidth, reqHeight);
             options.InJustDecodeBounds = false;
-            var retVal = await FixOrientation(PathName, options);
-            return retVal;
+            return await FixOrientation(PathName, options);
         }
 
         public static async Task ClearDownloadedImages()

@@ -26,9 +26,7 @@ namespace RaltaBex.Droid.Helpers
             }
 
             var downloadItem = RemoveSpecialCharacters(url);
-            var fileName = await DI.Container.GetInstance<IMediaEndpoint>().DownloadFile(ItemId, "audio", downloadItem);
-
-            return fileName;
+            return await DI.Container.GetInstance<IMediaEndpoint>().DownloadFile(ItemId, "audio", downloadItem);
         }
 
         public static string RemoveSpecialCharacters(string str)

@@ -69,7 +69,7 @@ namespace RaltaBex.Droid.Helpers
             bool isCanceled = dX == 0f && !isCurrentlyActive;
             if (isCanceled)
             {
-                clearCanvas(c, itemView.Right + dX, (float)itemView.Top, (float)itemView.Right, (float)itemView.Bottom);
+                clearCanvas(c, itemView.Right + dX, itemView.Top, itemView.Right, itemView.Bottom);
                 base.OnChildDrawOver(c, recyclerView, viewHolder, dX, dY, actionState, isCurrentlyActive);
                 return;
             }
@@ -93,9 +93,9 @@ namespace RaltaBex.Droid.Helpers
             base.OnChildDrawOver(c, recyclerView, viewHolder, dX, dY, actionState, isCurrentlyActive);
         }
 
-        void clearCanvas(Canvas c, float v, float top, float right, float bottom)
+        void clearCanvas(Canvas c, float left, float top, float right, float bottom)
         {
-            c.DrawRect(v, top, right, bottom, clearPaint);
+            c.DrawRect(left, top, right, bottom, clearPaint);
         }
 
 

@@ -16,7 +16,7 @@ namespace RaltaBex.Droid.Views
     public class AudioWaveView : View
     {
         Color WaveColor = ColorHelper.GetMainColor();
-        Color LightWaveColor = ColorHelper.GetLightWavecolor();
+        Color LightWaveColor = ColorHelper.GetLightWaveColor();
 
         float DefaultFrequency = 1.5f;
         float IdleAmplitude = 0.01f;
