@@ -10,7 +10,7 @@ namespace RaltaBex.Droid.Adapters
     public class DayPrayerDetailAdapter : RecyclerView.Adapter
     {
         private const int SectionHeaderType = 2;
-        private const int SermonDetailType = 5;
+        private const int PrayerDetailType = 5;
         private const int NoContentType = 6;
 
          Context Context;
@@ -45,7 +45,7 @@ namespace RaltaBex.Droid.Adapters
                     headerHolder.SetToBoldFontAndColor();
                     headerHolder.SetData();
                     break;
-                case SermonDetailType:
+                case PrayerDetailType:
                     var holderContent = holder as ViewHolders.DayPrayerDetailViewHolder;
                     holderContent.SetData(Posts.ElementAt(position), CurrentDay);
                     break;
@@ -70,7 +70,7 @@ namespace RaltaBex.Droid.Adapters
             {
                 case SectionHeaderType:
                     return GetRecyclerSectionHeader(parent);
-                case SermonDetailType:
+                case PrayerDetailType:
                     return GetRecyclerDefault(parent);
                 default:
                     return GetRecyclerNoItems(parent);
@@ -100,7 +100,7 @@ namespace RaltaBex.Droid.Adapters
                 case PostType.Header:
                     return SectionHeaderType;
             }
-            return SermonDetailType;
+            return PrayerDetailType;
         }
 
         public override int ItemCount => Posts == null || Posts.Count == 0 ? 1 : Posts.Count;

@@ -68,9 +68,9 @@ namespace RaltaBex.Droid.Adapters
                     prayerItem.SetData();
                     break;
                 case (int)ViewTypes.PostBlock:
-                    var simpleItem = holder as TimeLineViewHolder;
-                    simpleItem.PostItem = item;
-                    simpleItem.SetData();
+                    var postHolder = holder as TimeLineViewHolder;
+                    postHolder.PostItem = item;
+                    postHolder.SetData();
                     break;
             }
             if (position == this.Posts.Count - 4)

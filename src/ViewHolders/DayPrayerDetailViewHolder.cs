@@ -101,7 +101,7 @@ namespace RaltaBex.Droid.ViewHolders
             {
                 try
                 {
-                    var result = await DI.Container.GetInstance<IPostService>().UpdateItem(postItem);
+                    await DI.Container.GetInstance<IPostService>().UpdateItem(postItem);
                 }
                 catch (Exception ex)
                 {

@@ -34,7 +34,7 @@ namespace RaltaBex.Droid.ViewHolders
 
             if (Validator.NotEmpty(iconName))
             {
-                IconImage.SetImageResource(ImageResizerHelper.GetImageRescourceIdFromName(BaseActivity.Instance, iconName));
+                IconImage.SetImageResource(ImageResizerHelper.GetImageResourceIdFromName(BaseActivity.Instance, iconName));
             }
             else
             {

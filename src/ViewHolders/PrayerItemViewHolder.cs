@@ -82,9 +82,8 @@ namespace RaltaBex.Droid.ViewHolders
                 BorderView.SetBackgroundColor(Color.Transparent);
             }
 
-            int paddingPixel = 20;
-            int valuetoSet = AndroidHelper.pxFromDp(BaseActivity.Instance, paddingPixel);
-            BorderView.SetPadding(valuetoSet, valuetoSet, valuetoSet, valuetoSet);
+            var padding = AndroidHelper.pxFromDp(BaseActivity.Instance, 20);
+            BorderView.SetPadding(padding, padding, padding, padding);
 
 
             AddBtn.Background = ColorHelper.GetBorder(PostItem.IsDraft ? ColorHelper.GetDarkGrayColor() : ColorHelper.GetPinkColor(), 1, PostItem.IsDraft ? ColorHelper.GetDarkGrayColor() : ColorHelper.GetPinkColor(), 13, BaseActivity.Instance);

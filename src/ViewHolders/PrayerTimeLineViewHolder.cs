@@ -45,7 +45,7 @@ namespace RaltaBex.Droid.ViewHolders
 
             TitleTextView.Text = PostItem.Title;
 
-            DateTextView.Text = PostItem.RemindEvery != -2 ? $"{PostItem.GetRemindEvery()} at " + $"{PostItem.NextReminder.Value:HH:mm}" : "-";
+            DateTextView.Text = PostItem.RemindEvery != -2 ? $"{PostItem.GetRemindEvery()} at {PostItem.NextReminder.Value:HH:mm}" : "-";
 
             TypeBtn.Text = PostItem.Category.ToUpper();
 

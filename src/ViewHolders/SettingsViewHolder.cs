@@ -26,7 +26,7 @@ namespace RaltaBex.Droid.ViewHolders
 
         public void SetData(string iconName, string leftText, string rightText)
         {
-            IconImage.SetImageResource(ImageResizerHelper.GetImageRescourceIdFromName(BaseActivity.Instance, iconName));
+            IconImage.SetImageResource(ImageResizerHelper.GetImageResourceIdFromName(BaseActivity.Instance, iconName));
             LeftText.Text = leftText;
             RightText.Text = rightText;
         }

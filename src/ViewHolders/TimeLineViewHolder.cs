@@ -37,7 +37,7 @@ namespace RaltaBex.Droid.ViewHolders
 
         public Post PostItem;
         private AudioPlayerView AudioPlayerView;
-        private bool PreformOnClick;
+        private bool PerformOnClick;
 
         public TimeLineViewHolder(View itemView) : base(itemView)
         {
@@ -201,19 +201,19 @@ namespace RaltaBex.Droid.ViewHolders
 
             if (e.Event.Action == MotionEventActions.Down)
             {
-                PreformOnClick = true;
+                PerformOnClick = true;
             }
 
             if (e.Event.Action == MotionEventActions.Move)
             {
-                PreformOnClick = false;
+                PerformOnClick = false;
             }
 
             if (e.Event.Action == MotionEventActions.Up)
             {
-                if (PreformOnClick)
+                if (PerformOnClick)
                 {
-                    PreformOnClick = false;
+                    PerformOnClick = false;
                     ItemView.CallOnClick();
                 }
             }

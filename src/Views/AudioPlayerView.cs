@@ -1,5 +1,4 @@
 using System;
-using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Media;
@@ -108,7 +107,7 @@ namespace RaltaBex.Droid.Views
             IBPlay = new ImageButton(_Context);
             IBPlay.Id = 2345;
 
-            #region IBPictureSource
+            #region IBPlay
             int ibPlayDeleteWidthPx = AndroidHelper.pxFromDp(_Context, IBPlayDeleteWidth);
             int ibPaddingPx = AndroidHelper.pxFromDp(_Context, 10);
             int marginPx = AndroidHelper.pxFromDp(_Context, 3);
@@ -227,7 +226,7 @@ namespace RaltaBex.Droid.Views
 
         void SeekbarOnProgressChanged(object sender, SeekBar.ProgressChangedEventArgs e)
         {
-            if ((Player != null))
+            if (Player != null)
             {
                 if (e.FromUser)
                 {
@@ -292,7 +291,7 @@ namespace RaltaBex.Droid.Views
         {
             if (LocalFilePath != null)
             {
-                (BaseActivity.Instance as Activity).RunOnUiThread(() =>
+                BaseActivity.Instance.RunOnUiThread(() =>
                 {
                     if (!DataSourceSet)
                     {
@@ -369,7 +368,7 @@ namespace RaltaBex.Droid.Views
 
         void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            (BaseActivity.Instance as Activity).RunOnUiThread(() =>
+            BaseActivity.Instance.RunOnUiThread(() =>
             {
                 if (Player != null)
                 {

@@ -13,7 +13,7 @@ namespace RaltaBex.Droid.Views
         Paint paint;
         int W, H;
 
-        readonly Color ShadwoColor = Color.ParseColor("#80000000");
+        readonly Color ShadowColor = Color.ParseColor("#80000000");
 
         public CardWithShadowView(Context context) : base(context)
         {

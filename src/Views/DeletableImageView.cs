@@ -62,8 +62,7 @@ namespace RaltaBex.Droid.Views
 
 		public async Task<MemoryStream> GetBitmapStream()
 		{
-			MemoryStream memoryStream = await ImageResizerHelper.ToStream(Image);
-			return memoryStream;
+			return await ImageResizerHelper.ToStream(Image);
 		}
 
 		public void SetView(int deleteImageResourceId = Resource.Drawable.ic_close_white_8dp)

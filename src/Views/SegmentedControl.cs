@@ -27,7 +27,7 @@ namespace RaltaBex.Droid.Views
 				AddItems();
 			}
 		}
-		string SelectedIndex { get; set; } = "";
+		string SelectedItem { get; set; } = "";
 		Context _Context;
 
 		protected SegmentedControl(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
@@ -38,7 +38,7 @@ namespace RaltaBex.Droid.Views
 		{
 			_Context = context;
 			ItemTapped = itemTapped;
-			SelectedIndex = selectedItem;
+			SelectedItem = selectedItem;
 
 			SelectedColor = selectedColor ?? ColorHelper.GetBackgroundColor();
 			SelectedTextColor = selectedTextColor ?? ColorHelper.GetLightGrayColor();
@@ -72,9 +72,9 @@ namespace RaltaBex.Droid.Views
 
 			foreach (string item in _Items)
 			{
-				if (SelectedIndex == "")
+				if (SelectedItem == "")
 				{
-					SelectedIndex = item;
+					SelectedItem = item;
 				}
 				this.AddView(MakeButton(item));
 			}
@@ -90,7 +90,7 @@ namespace RaltaBex.Droid.Views
 				TextAlignment = TextAlignment.Center,
 				Gravity = GravityFlags.Center,
 				LayoutParameters = new LayoutParams(0, ViewGroup.LayoutParams.MatchParent, 1),
-				Background = ColorHelper.GetBorder(item == SelectedIndex ? ColorHelper.GetBackgroundColor() : ColorHelper.GetLightGrayColor(), AndroidHelper.pxFromDp(_Context, 2), ColorHelper.GetLightGrayColor(), 5, _Context),
+				Background = ColorHelper.GetBorder(item == SelectedItem ? ColorHelper.GetBackgroundColor() : ColorHelper.GetLightGrayColor(), AndroidHelper.pxFromDp(_Context, 2), ColorHelper.GetLightGrayColor(), 5, _Context),
 			};
 
 			ItemTextView.Click += ItemClicked;
@@ -104,7 +104,7 @@ namespace RaltaBex.Droid.Views
 		{
 			if (sender is TextView itemTextView)
 			{
-				SelectedIndex = itemTextView.Text;
+				SelectedItem = itemTextView.Text;
 				ItemTapped?.Invoke(itemTextView.Text);
 				SetSelected();
 			}
@@ -116,8 +116,8 @@ namespace RaltaBex.Droid.Views
 			{
 				if (this.GetChildAt(i) is TextView itemTextView)
 				{
-					itemTextView.Background = ColorHelper.GetBorder(SelectedIndex != null && itemTextView.Text.ToLower() == SelectedIndex.ToLower() ? SelectedColor : ColorHelper.GetLightGrayColor(), AndroidHelper.pxFromDp(_Context, 2), ColorHelper.GetLightGrayColor(), 5, _Context);
-					itemTextView.SetTextColor(SelectedIndex != null && itemTextView.Text.ToLower() == SelectedIndex.ToLower() ? SelectedTextColor : ColorHelper.GetTextColor());
+					itemTextView.Background = ColorHelper.GetBorder(SelectedItem != null && itemTextView.Text.ToLower() == SelectedItem.ToLower() ? SelectedColor : ColorHelper.GetLightGrayColor(), AndroidHelper.pxFromDp(_Context, 2), ColorHelper.GetLightGrayColor(), 5, _Context);
+					itemTextView.SetTextColor(SelectedItem != null && itemTextView.Text.ToLower() == SelectedItem.ToLower() ? SelectedTextColor : ColorHelper.GetTextColor());
 				}
 			}
 		}

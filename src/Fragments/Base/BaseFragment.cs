@@ -154,7 +154,7 @@
 
             if (isIcon)
             {
-                RightBtnImage.SetImageResource(ImageResizerHelper.GetImageRescourceIdFromName(BaseActivity.Instance, text));
+                RightBtnImage.SetImageResource(ImageResizerHelper.GetImageResourceIdFromName(BaseActivity.Instance, text));
                 RightBtnImage.Visibility = ViewStates.Visible;
                 RightBtnImage.Click -= clickAction;
                 RightBtnImage.Click += clickAction;
